@@ -1,0 +1,23 @@
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Extension methods for writing common Unity objects to a BinaryWriter
+/// </summary>
+public static class BinaryWriterExtensions
+{
+    public static void Write(this BinaryWriter writer, Vector3 vector)
+    {
+        writer.Write(vector.x);
+        writer.Write(vector.y);
+        writer.Write(vector.z);
+    }
+
+    public static void Write(this BinaryWriter writer, Quaternion quaternion)
+    {
+        writer.Write(quaternion.x);
+        writer.Write(quaternion.y);
+        writer.Write(quaternion.z);
+        writer.Write(quaternion.w);
+    }
+}

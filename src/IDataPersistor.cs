@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface IDataPersistor
+{
+    bool Save();
+    bool Load();
+    void Delete();
+}

@@ -1,0 +1,4 @@
+public class NimbleBridge_MockDataStorage
+{
+    public NimbleBridge_MockDataStorage() { }
+}

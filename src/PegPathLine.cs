@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class PegPathLine : PegPath
+{
+    public float length;
+}

@@ -1,0 +1,7 @@
+public class PlatformDecider 
+{
+    public IPlatform Decide()
+    {
+        return new AndroidPlatform();
+    }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class ResetButton : MonoBehaviour
+{
+    private string currentScene;
+
+    void OnEnable()
+    {
+        this.GetComponent<tk2dUIItem>().OnClickUIItem += Clicked;
+        currentScene = Application.loadedLevelName;
+    }
+
+    private void Clicked(tk2dUIItem clickedUIItem)
+    {
+        PDebug.Log("Clicked the reset button.");
+        SharedManagers.levelManager.LoadLevel(currentScene, false);
+    }
+
+    void OnDisable()
+    {
+        this.GetComponent<tk2dUIItem>().OnClickUIItem -= Clicked;
+    }
+}

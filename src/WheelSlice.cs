@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class WheelSlice
+{
+	public UISprite rewardIcon;
+	public UILabel quantityLabel;
+}

@@ -1,0 +1,5 @@
+public class iMFSServerExecutable
+{
+	public string[] accounts;
+	public string execute = "friends";
+}
