@@ -3,6 +3,8 @@ using System;
 using System.Text.RegularExpressions;
 
 public class AgeGateTOSDialog : MonoBehaviour {
+	public enum AgeGateRequirement { None = 0, COPPAOnly, ToSOnly, COPPAandToS }
+
 	const string AgeGateRegistryKey = "AgeGateFlag";
 	const string AgeGateTypeRegistryKey = "AgeGateType";
 	public bool hasAgeSlider;

@@ -76,7 +76,7 @@ public class BaddieManager : MonoBehaviour, ABTestable
   {
     string baddieCountValue;
     if(variables.TryGetValue(ABTestVariableBaddieCountMultiplier, out baddieCountValue)) {
-      ABTestManager.TryConvertValueMultiplier<int>(baddieCountValue, ref baddieCount, MinBaddieCount, 1);
+      ABTestManager.TryConvertValueMultiplier(baddieCountValue, ref baddieCount, MinBaddieCount, 1);
     }
   }
 

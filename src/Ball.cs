@@ -582,7 +582,7 @@ public class Ball : PegglePhysicsComponent {
             }
 
             Managers.boardManager.PreventCoinFlip();
-            Managers.boardManager.GrantFreeBall(false, null, "stuck_ball_failsafe");
+            Managers.boardManager.GrantFreeBall(false, null, "stuck_ball_failsafe", -1);
             Managers.boardManager.BallFinished(this);
             Managers.objectRegistry.ballReturnedPrompt.Activate(_transform.position);
         }

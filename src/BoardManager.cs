@@ -1248,7 +1248,7 @@ public class BoardManager : PeggleSerializableManager, ABTestable
         for (int i = 0; i < count; ++i)
         {
             Ball ball = _activeBalls[i];
-            float squaredDistance = ball.transform.position.Get2DDistanceSquared(point);
+            float squaredDistance = VectorUtils.Get2DDistanceSquared(ball.transform.position, point);
 
             if (squaredDistance < minSquaredDistance)
             {

@@ -98,21 +98,21 @@ public class BoostUpsellDialog : MonoBehaviour
 				ShowResultText(PurchaseFailedText);
 				buyButton.enabled = true;
 				closeButton.enabled = true;
-				MetricsManager.SendEADPCustomEvents("2641", "EVENT_BOOST_UPSELL", "IAP_PURCHASE", "IAP_FAIL", "LightningStrike");
+				MetricsManager.SendPELBERIXCustomEvents("2641", "EVENT_BOOST_UPSELL", "IAP_PURCHASE", "IAP_FAIL", "LightningStrike");
 			},
 			(string cancelReason) =>{
 				PDebug.Log("Boost purchase canceled: " + cancelReason);
 				ShowResultText(PurchaseCanceledText);
 				buyButton.enabled = true;
 				closeButton.enabled = true;
-				MetricsManager.SendEADPCustomEvents("2641", "EVENT_BOOST_UPSELL", "IAP_PURCHASE", "IAP_CANCEL", "LightningStrike");
+				MetricsManager.SendPELBERIXCustomEvents("2641", "EVENT_BOOST_UPSELL", "IAP_PURCHASE", "IAP_CANCEL", "LightningStrike");
 			},
 			(string deferReason) =>{
 				PDebug.Log("Boost purchase deferred: " + deferReason);
 				ShowResultText(PurchaseDeferredText);
 				buyButton.enabled = true;
 				closeButton.enabled = true;
-				MetricsManager.SendEADPCustomEvents("2641", "EVENT_BOOST_UPSELL", "IAP_PURCHASE", "IAP_DEFERRED", "LightningStrike");
+				MetricsManager.SendPELBERIXCustomEvents("2641", "EVENT_BOOST_UPSELL", "IAP_PURCHASE", "IAP_DEFERRED", "LightningStrike");
 			});
 	}
 }

@@ -426,7 +426,7 @@ public class BossBattleManager : MonoBehaviour, ABTestable
 		fillUI.Commit();
 
 		// Event: store boss battle event log info
-		MetricsManager.SendEADPCustomEvents("2651", aiScore.ToString(), playerScore.ToString(), _playerWonCoinToss ? "FIRST" : "SECOND", shotRefinementIterations.ToString(), shotRefinementQualityFraction.ToString(), string.Empty, false);
+		MetricsManager.SendPELBERIXCustomEvents("2651", aiScore.ToString(), playerScore.ToString(), _playerWonCoinToss ? "FIRST" : "SECOND", shotRefinementIterations.ToString(), shotRefinementQualityFraction.ToString(), string.Empty, false);
 
 		MetricsManager.telemetry_bbl = true;
 		MetricsManager.telemetry_bbsc = aiScore;

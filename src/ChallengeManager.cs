@@ -172,7 +172,7 @@ public class ChallengeManager : MonoBehaviour, ABTestable
                 case "challenges_enabled":
                     //value should be true or false if the challenges should be enabled
                     bool val = false;
-                    if (ABTestManager.TryConvertValueAbsolute(value, out val))
+                    if (ABTestManager.TryConvertValueAbsolute(value, ref val))
                     {
                         PDebug.LogColor("red", "ChallengeManager.ApplyABTestVariables value is " + val);
                         _enabledInABTest = val;
@@ -743,7 +743,7 @@ public class ChallengeManager : MonoBehaviour, ABTestable
             adsDialog.OnClose += OnLootSpinnerDialogResult;
 
             int spinsToday = PersistedDataManager.instance.GetChallengeSpinsToday();
-            adsDialog.SetWheelId(spinsToday == 0 ? AdsSpinnerDialog.WheelId.CHALLENGE_1 : AdsSpinnerDialog.WheelId.CHALLENGE_2);
+            adsDialog.SetWheelId(spinsToday == 0 ? AdsSpinnerDialog.WheelId.DailyChallengeFirst : AdsSpinnerDialog.WheelId.DailyChallengeSecond);
         }
     }
 
@@ -1186,7 +1186,7 @@ public class ChallengeManager : MonoBehaviour, ABTestable
                 int notificationTime = (int)(target - DateTime.Now).TotalSeconds;
 
                 // Cancel any existing notifications
-                lnm.CancelLocalNotficationCategory(LocalNotificationManager.NotificationCategory.ChallengeReset);
+                lnm.CancelLocalNotficationCategory((int)LocalNotificationManager.NotificationCategory.ChallengeReset);
 
                 LocalNotificationManager.LocalNotificationData notificationData = null;
 
@@ -1195,7 +1195,7 @@ public class ChallengeManager : MonoBehaviour, ABTestable
                 LocalNotificationManager.AndroidNotificationData androidData = new LocalNotificationManager.AndroidNotificationData(
                     lnm.GetLocalizedNotificationText(LocalNotificationManager.NotificationCategory.ChallengeReset),
                     lnm.GetLocalizedNotificationText(LocalNotificationManager.NotificationCategory.ChallengeReset),
-                    lnm.GetLocalizedNotificationText(LocalNotificationManager.NotificationCategory.ChallengeReset), LocalNotificationManager.NotificationCategory.ChallengeReset,
+                    lnm.GetLocalizedNotificationText(LocalNotificationManager.NotificationCategory.ChallengeReset), (int)LocalNotificationManager.NotificationCategory.ChallengeReset,
                     notificationTime);
                 notificationData = androidData;
                 lnm.ScheduleLocalNotification(notificationData, 0);
@@ -1205,7 +1205,7 @@ public class ChallengeManager : MonoBehaviour, ABTestable
             else
             {
                 // Cancel any existing notifications
-                lnm.CancelLocalNotficationCategory(LocalNotificationManager.NotificationCategory.ChallengeReset);
+                lnm.CancelLocalNotficationCategory((int)LocalNotificationManager.NotificationCategory.ChallengeReset);
             }
         }
     }

@@ -229,7 +229,7 @@ public class CoinStoreFrontRow : MonoBehaviour
 	        coinSuccess.Setup(amt, sprite, grantItemCallback);
 			
 			#region events to metrics system for telemetry
-			MetricsManager.SendEADPCustomEvents("2641", "COIN_STORE", "IAP_PURCHASE", "IAP_SUCCESS", pid, amt.ToString(), string.Empty, false);
+			MetricsManager.SendPELBERIXCustomEvents("2641", "COIN_STORE", "IAP_PURCHASE", "IAP_SUCCESS", pid, amt.ToString(), string.Empty, false);
 			#endregion
 		}
 		else
@@ -237,7 +237,7 @@ public class CoinStoreFrontRow : MonoBehaviour
 			ShowFailedDialog("MTX_INSUFFICIENT_BALANCE_WITH_FAILURE");
 			
 			#region events to metrics system for telemetry
-			MetricsManager.SendEADPCustomEvents("2641", "COIN_STORE", "IAP_PURCHASE", "IAP_FAIL", pid, string.Empty, string.Empty, false);
+			MetricsManager.SendPELBERIXCustomEvents("2641", "COIN_STORE", "IAP_PURCHASE", "IAP_FAIL", pid, string.Empty, string.Empty, false);
 			#endregion
 		}
 	}
@@ -259,7 +259,7 @@ public class CoinStoreFrontRow : MonoBehaviour
 			value = amt.primaryOffer.quantity.ToString();
 		}
 			
-		MetricsManager.SendEADPCustomEvents("2641", "COIN_STORE", "IAP_PURCHASE", "IAP_FAIL", pid, value, string.Empty, false);
+		MetricsManager.SendPELBERIXCustomEvents("2641", "COIN_STORE", "IAP_PURCHASE", "IAP_FAIL", pid, value, string.Empty, false);
 		#endregion
 	}
 	
@@ -279,7 +279,7 @@ public class CoinStoreFrontRow : MonoBehaviour
 		{
 			value = amt.primaryOffer.quantity.ToString();
 		}
-        MetricsManager.SendEADPCustomEvents("2641", "COIN_STORE", "IAP_PURCHASE", "IAP_DEFERRED", pid, value, string.Empty, false);
+        MetricsManager.SendPELBERIXCustomEvents("2641", "COIN_STORE", "IAP_PURCHASE", "IAP_DEFERRED", pid, value, string.Empty, false);
 		#endregion
 	}
 	
@@ -300,7 +300,7 @@ public class CoinStoreFrontRow : MonoBehaviour
 			value = amt.primaryOffer.quantity.ToString();
 		}
 
-		MetricsManager.SendEADPCustomEvents("2641", "COIN_STORE", "IAP_CANCEL", string.Empty, pid, value, string.Empty, false);
+		MetricsManager.SendPELBERIXCustomEvents("2641", "COIN_STORE", "IAP_CANCEL", string.Empty, pid, value, string.Empty, false);
 		#endregion
 	}
 }

@@ -156,9 +156,9 @@ public class EventManager : MonoBehaviour, ABTestable
 		LocalNotificationManager lnm = LocalNotificationManager.GetInstance();
 		if (lnm != null)
 		{
-			lnm.CancelLocalNotficationCategory(LocalNotificationManager.NotificationCategory.EventAvailable);
-			lnm.CancelLocalNotficationCategory(LocalNotificationManager.NotificationCategory.EventExpiring);
-			lnm.CancelLocalNotficationCategory(LocalNotificationManager.NotificationCategory.EventPuzzleUnlocked);
+			lnm.CancelLocalNotficationCategory((int)LocalNotificationManager.NotificationCategory.EventAvailable);
+			lnm.CancelLocalNotficationCategory((int)LocalNotificationManager.NotificationCategory.EventExpiring);
+			lnm.CancelLocalNotficationCategory((int)LocalNotificationManager.NotificationCategory.EventPuzzleUnlocked);
 			foreach (EventData ev in _events.Values)
 			{
 				ev.UpdateNotifications();
@@ -400,6 +400,20 @@ public class EventManager : MonoBehaviour, ABTestable
 		if (!result)
 		{
 			Debug.LogError("TryGetInt: " + key);
+		}
+		return result;
+	}
+
+	// A local date (and time), e.g. "2018-10-01" or "2018-10-01 09:00".
+	public static bool TryGetDayTime(string key, Dictionary<string, object> data, out DateTime value)
+	{
+		string text = null;
+		value = DateTime.MinValue;
+		bool result = TryGetString(key, data, out text) &&
+			DateTime.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out value);
+		if (!result)
+		{
+			Debug.LogError("TryGetDayTime: " + key);
 		}
 		return result;
 	}

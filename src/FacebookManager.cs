@@ -282,7 +282,7 @@ public class FacebookManager : MonoBehaviour
 
         if (!FB.IsLoggedIn)
         {
-            if (NetworkHelper.CheckForActiveNetworkConnection(this.gameObject, displayAlert: true))
+            if (NetworkHelper.CheckForActiveNetworkConnection(this.gameObject, showWarning: true))
             {
                 FB.LogInWithReadPermissions(new List<string>() { "public_profile", "user_friends" }, LoginCallback);
             }
@@ -336,7 +336,7 @@ public class FacebookManager : MonoBehaviour
                                               this.gameObject, 
                                               string.Empty, string.Empty);
 
-            MetricsManager.SendEADPCustomEvents("2645", _telemetryLocation, "CONNECT", "FAIL", string.Empty, string.Empty, string.Empty);
+            MetricsManager.SendPELBERIXCustomEvents("2645", _telemetryLocation, "CONNECT", "FAIL", string.Empty, string.Empty, string.Empty);
             MetricsManager.telemetry_rloc = _telemetryLocation;
             MetricsManager.telemetry_revt = "FBCONNECT";
             MetricsManager.telemetry_rsvt = "CONNECT";
@@ -410,7 +410,7 @@ public class FacebookManager : MonoBehaviour
         PDebug.Log("<Facebook> User First Name: " + GetFBUserProfileInfo("first_name"));
 
         MetricsManager.telemetry_fb = true;
-        MetricsManager.SendEADPCustomEvents("2645", _telemetryLocation, "CONNECT", "COMPLETE", string.Empty, "+1_Life", fbUserId);
+        MetricsManager.SendPELBERIXCustomEvents("2645", _telemetryLocation, "CONNECT", "COMPLETE", string.Empty, "+1_Life", fbUserId);
         MetricsManager.telemetry_rloc = _telemetryLocation;
         MetricsManager.telemetry_revt = "FBCONNECT";
         MetricsManager.telemetry_rsvt = "CONNECT";
@@ -912,7 +912,7 @@ public class FacebookManager : MonoBehaviour
                 string requestID = (string)dict["request"];
                 string recipients = string.Join(",", to.ConvertAll<string>(element => element.ToString()).ToArray());
                 
-                MetricsManager.SendEADPCustomEvents("2647", _appRequestTelemetryLocation, "SEND", "COMPLETE", _appRequestType.ToString(), requestID, recipients);
+                MetricsManager.SendPELBERIXCustomEvents("2647", _appRequestTelemetryLocation, "SEND", "COMPLETE", _appRequestType.ToString(), requestID, recipients);
                 MetricsManager.telemetry_rloc = _appRequestTelemetryLocation;
                 MetricsManager.telemetry_revt = "SEND";
                 MetricsManager.telemetry_rsvt = string.Empty;
@@ -925,7 +925,7 @@ public class FacebookManager : MonoBehaviour
             else
             {
 				//Means the user cancelled the SendAppRequest. Send metrics
-                MetricsManager.SendEADPCustomEvents("2647", _appRequestTelemetryLocation, "CANCEL", "COMPLETE", _appRequestType.ToString(), string.Empty, string.Empty);
+                MetricsManager.SendPELBERIXCustomEvents("2647", _appRequestTelemetryLocation, "CANCEL", "COMPLETE", _appRequestType.ToString(), string.Empty, string.Empty);
                 MetricsManager.telemetry_rloc = _appRequestTelemetryLocation;
                 MetricsManager.telemetry_revt = "CANCEL";
                 MetricsManager.telemetry_rsvt = string.Empty;
@@ -939,7 +939,7 @@ public class FacebookManager : MonoBehaviour
         else
         {
 			//Means we got a failure message back... Most likely means connection issues. Send metrics.
-			MetricsManager.SendEADPCustomEvents("2647", _appRequestTelemetryLocation, "SEND", "FAIL", _appRequestType.ToString(), string.Empty, string.Empty);
+			MetricsManager.SendPELBERIXCustomEvents("2647", _appRequestTelemetryLocation, "SEND", "FAIL", _appRequestType.ToString(), string.Empty, string.Empty);
             MetricsManager.telemetry_rloc = _appRequestTelemetryLocation;
             MetricsManager.telemetry_revt = "SEND";
             MetricsManager.telemetry_rsvt = string.Empty;
@@ -1102,7 +1102,7 @@ public class FacebookManager : MonoBehaviour
 	/// </summary>
     public void FBRequestFailed()
 	{
-        MetricsManager.SendEADPCustomEvents("2647", _appRequestTelemetryLocation, "SEND", "FAIL", _appRequestType.ToString(), string.Empty, string.Empty);
+        MetricsManager.SendPELBERIXCustomEvents("2647", _appRequestTelemetryLocation, "SEND", "FAIL", _appRequestType.ToString(), string.Empty, string.Empty);
         MetricsManager.telemetry_rloc = _appRequestTelemetryLocation;
         MetricsManager.telemetry_revt = "SEND";
         MetricsManager.telemetry_rsvt = string.Empty;
@@ -1118,7 +1118,7 @@ public class FacebookManager : MonoBehaviour
 	/// </summary>
     public void FBRequestCanceled()
 	{
-        MetricsManager.SendEADPCustomEvents("2647", _appRequestTelemetryLocation, "CANCEL", "COMPLETE", _appRequestType.ToString(), string.Empty, string.Empty);
+        MetricsManager.SendPELBERIXCustomEvents("2647", _appRequestTelemetryLocation, "CANCEL", "COMPLETE", _appRequestType.ToString(), string.Empty, string.Empty);
         MetricsManager.telemetry_rloc = _appRequestTelemetryLocation;
         MetricsManager.telemetry_revt = "CANCEL";
         MetricsManager.telemetry_rsvt = string.Empty;
@@ -1144,7 +1144,7 @@ public class FacebookManager : MonoBehaviour
             {
                 continue;
             }
-            MetricsManager.SendEADPCustomEvents("2647", _appRequestTelemetryLocation, "SEND", "COMPLETE", String.Empty + _appRequestType.ToString(), requestID, recipients[i]);
+            MetricsManager.SendPELBERIXCustomEvents("2647", _appRequestTelemetryLocation, "SEND", "COMPLETE", String.Empty + _appRequestType.ToString(), requestID, recipients[i]);
             MetricsManager.telemetry_rloc = _appRequestTelemetryLocation;
             MetricsManager.telemetry_revt = "SEND";
             MetricsManager.telemetry_rsvt = string.Empty;
@@ -1197,7 +1197,7 @@ public class FacebookManager : MonoBehaviour
         
         if (message.StartsWith("request_cancelled") || message.StartsWith("network_error"))
         {
-            MetricsManager.SendEADPCustomEvents("2647", _appRequestTelemetryLocation , "failed", "failed", String.Empty + _appRequestType, String.Empty, String.Empty);
+            MetricsManager.SendPELBERIXCustomEvents("2647", _appRequestTelemetryLocation , "failed", "failed", String.Empty + _appRequestType, String.Empty, String.Empty);
             MetricsManager.telemetry_rloc = _appRequestTelemetryLocation;
             MetricsManager.telemetry_revt = "FAILED";
             MetricsManager.telemetry_rsvt = string.Empty;
@@ -1221,7 +1221,7 @@ public class FacebookManager : MonoBehaviour
                     {
                         continue;
                     }
-                    MetricsManager.SendEADPCustomEvents("2647", _appRequestTelemetryLocation, "send", "complete", String.Empty + _appRequestType, requestIDAndRecipients[0], recipients[i]);
+                    MetricsManager.SendPELBERIXCustomEvents("2647", _appRequestTelemetryLocation, "send", "complete", String.Empty + _appRequestType, requestIDAndRecipients[0], recipients[i]);
                     MetricsManager.telemetry_rloc = _appRequestTelemetryLocation;
                     MetricsManager.telemetry_revt = "SEND";
                     MetricsManager.telemetry_rsvt = string.Empty;

@@ -179,7 +179,7 @@ public class GUIPointOfLossDialog : MonoBehaviour , ABTestable
                     adsButton.Enable(true);
                 }
 			} else {
-				MetricsManager.SendEADPCustomEvents("2654",
+				MetricsManager.SendPELBERIXCustomEvents("2654",
             		"point_of_loss", "no_video_available", string.Empty, string.Empty, string.Empty, string.Empty);
 			}
 			break;
@@ -200,7 +200,7 @@ public class GUIPointOfLossDialog : MonoBehaviour , ABTestable
                     adsButton.Enable(true);
                 }
 			} else {
-				MetricsManager.SendEADPCustomEvents("2654",
+				MetricsManager.SendPELBERIXCustomEvents("2654",
             		"point_of_loss", "no_video_available", string.Empty, string.Empty, string.Empty, string.Empty);
 			}
 
@@ -224,7 +224,7 @@ public class GUIPointOfLossDialog : MonoBehaviour , ABTestable
                         adsButton.Enable(true);
 					}
 				} else {
-					MetricsManager.SendEADPCustomEvents("2654",
+					MetricsManager.SendPELBERIXCustomEvents("2654",
             			"point_of_loss", "no_video_available", string.Empty, string.Empty, string.Empty, string.Empty);
 				}
 			}
@@ -333,7 +333,7 @@ public class GUIPointOfLossDialog : MonoBehaviour , ABTestable
                 break;
 		}
 
-		MetricsManager.SendEADPCustomEvents("2654",
+		MetricsManager.SendPELBERIXCustomEvents("2654",
                         "point_of_loss", "video_available", "click_watch", mediatorType, "complete", type.ToString());
 	}
 
@@ -423,10 +423,10 @@ public class GUIPointOfLossDialog : MonoBehaviour , ABTestable
 		} else {
 
 			if (adsButton != null) {
-				MetricsManager.SendEADPCustomEvents("2654",
+				MetricsManager.SendPELBERIXCustomEvents("2654",
             		"out_of_lives", "video_available", "buy", string.Empty, string.Empty, string.Empty);
 			} else {
-				MetricsManager.SendEADPCustomEvents("2654",
+				MetricsManager.SendPELBERIXCustomEvents("2654",
             		"out_of_lives", "no_video_available", "buy", string.Empty, string.Empty, string.Empty);
 			}
 

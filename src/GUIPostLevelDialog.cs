@@ -103,7 +103,7 @@ public class GUIPostLevelDialog : MonoBehaviour
 			}
 		}
 
-		if (Managers.masterPowersManager.currentMasterPower.masterPowerID == (int)MasterPowerType.None)
+		if (Managers.masterPowersManager.currentMasterPower.masterPowerID == MasterPowersManager.MasterPowerID.NONE)
 		{
 			closedMasterFrame.SetActive(true);
 		}

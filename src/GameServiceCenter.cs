@@ -185,9 +185,12 @@ public class GameServiceCenter : MonoBehaviour {
 	
 	public LicenseStatus GetLicenseStatus()
 	{
-
+#if UNITY_ANDROID
 		LicenseStatus licenseStatus = (LicenseStatus)nativeGameServiceImplClass.CallStatic<int>("GSGetLicenseStatus");
 		return licenseStatus;
+#else
+		return LicenseStatus.LICENSE_STATUS_UNKNOWN;
+#endif
 	}
 
 	public void SignOut()

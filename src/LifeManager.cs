@@ -216,19 +216,19 @@ public class LifeManager : ABTestable
 
                 LocalNotificationManager.LocalNotificationData data = null;
 
-                notificationManager.CancelLocalNotficationCategory(LocalNotificationManager.NotificationCategory.LivesFull);
+                notificationManager.CancelLocalNotficationCategory((int)LocalNotificationManager.NotificationCategory.LivesFull);
                 data = new LocalNotificationManager.AndroidNotificationData(
                     notificationManager.GetLocalizedNotificationText(LocalNotificationManager.NotificationCategory.LivesFull),
                     notificationManager.GetLocalizedNotificationText(LocalNotificationManager.NotificationCategory.LivesFull),
                     notificationManager.GetLocalizedNotificationText(LocalNotificationManager.NotificationCategory.LivesFull),
-                    LocalNotificationManager.NotificationCategory.LivesFull,
+                    (int)LocalNotificationManager.NotificationCategory.LivesFull,
                     secondsFromNow);
 
                 notificationManager.ScheduleLocalNotification(data, 0);
             }
             else
             {
-                notificationManager.CancelLocalNotficationCategory(LocalNotificationManager.NotificationCategory.LivesFull);
+                notificationManager.CancelLocalNotficationCategory((int)LocalNotificationManager.NotificationCategory.LivesFull);
             }
 		}
     }

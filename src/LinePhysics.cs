@@ -7,7 +7,7 @@ public class LinePhysics : PegglePhysicsComponent
 	{
 		get
 		{
-			return (PeggleSerializable.SerializableType)((!this.serializeAsBlocker) ? PeggleSerializable.SerializableType.INVALID : PeggleSerializable.SerializableType.BLOCKER);
+			return (PeggleSerializable.SerializableType)((!this.serializeAsBlocker) ? PeggleSerializable.SerializableType.NotSerializable : PeggleSerializable.SerializableType.Blocker);
 		}
 	}
 

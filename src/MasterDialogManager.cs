@@ -42,7 +42,7 @@ public class MasterDialogManager : MonoBehaviour {
 	}
 
 	private void ShowMasterDialog(int index) {
-		MetricsManager.SendEADPCustomEvents("YOUR_GAME_ID", "FUNNEL_PROGRESS", MetricsManager.telemetry_ldn, "dialog_" + (index + 1), string.Empty, string.Empty, string.Empty, false);
+		MetricsManager.SendPELBERIXCustomEvents("YOUR_GAME_ID", "FUNNEL_PROGRESS", MetricsManager.telemetry_ldn, "dialog_" + (index + 1), string.Empty, string.Empty, string.Empty, false);
 
 		MasterDialogData data = _currentDialogList[index];
 		if (data.overrideWithPrefab == null) {

@@ -154,7 +154,7 @@ public class MetaMapCoinUI : MonoBehaviour
 				Action<string> purchaseSuccessfulAction = str => {};
 				Action<string> onClosedCallback = str => {};
 
-				SharedManagers.uiHelper.ShowPurchaseDialog<string> (preShowDialogAction, purchaseStartedAction, purchaseSuccessfulAction, onClosedCallback, true);
+				SharedManagers.uiHelper.ShowPurchaseDialog (preShowDialogAction, purchaseStartedAction, purchaseSuccessfulAction, onClosedCallback, true);
 		}
 
 		public void SetCoinBalanceUpdateDisabled (bool isDisabled)

@@ -144,7 +144,7 @@ public class MetaMapManager : MonoBehaviour, ABTestable
     private void AgeGateAccepted()
     {
         int userAge = AgeGateTOSDialog.GetUserAge();
-        MetricsManager.SendEADPCustomEvents("2652", "map", metricsLegalDlg, "Accept", userAge > 0 ? userAge.ToString() : string.Empty, string.Empty, string.Empty, false);
+        MetricsManager.SendPELBERIXCustomEvents("2652", "map", metricsLegalDlg, "Accept", userAge > 0 ? userAge.ToString() : string.Empty, string.Empty, string.Empty, false);
         AgeGateTOSDialog.RecordAgeGate(ageGateSettings);
         LoadLevelForNewUsers();
     }
@@ -162,7 +162,7 @@ public class MetaMapManager : MonoBehaviour, ABTestable
 
             if (ageGateSettings == 0)
             {
-                MetricsManager.SendEADPCustomEvents("2652", "map", "None", "Accept", string.Empty, string.Empty, string.Empty, false);
+                MetricsManager.SendPELBERIXCustomEvents("2652", "map", "None", "Accept", string.Empty, string.Empty, string.Empty, false);
             }
 
             if (ageGateSettings > (int)AgeGateTOSDialog.AgeGateRequirement.None && AgeGatePrefabs.Length > 0 && ageGateSettings - 1 < AgeGatePrefabs.Length) 
@@ -188,7 +188,7 @@ public class MetaMapManager : MonoBehaviour, ABTestable
                     {
                         spawnedPopupScript.AcceptanceCallBack = AgeGateAccepted;
                     }
-                    MetricsManager.SendEADPCustomEvents("2652", "map", metricsLegalDlg, string.Empty, string.Empty, string.Empty, string.Empty, false);
+                    MetricsManager.SendPELBERIXCustomEvents("2652", "map", metricsLegalDlg, string.Empty, string.Empty, string.Empty, string.Empty, false);
                 }
                 else
                 {
@@ -253,7 +253,7 @@ public class MetaMapManager : MonoBehaviour, ABTestable
             this.InvokeWhenConditionIsTrue(() => instance.uiController.ShowLifeBankDialog("AUTO_STARTUP"), SharedManagers.catalogManager.ReadyForSale);
         }
 
-        MetricsManager.SendEADPCustomEvents("2646", "LOAD", string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, false);
+        MetricsManager.SendPELBERIXCustomEvents("2646", "LOAD", string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, false);
 
         if (_firstMapLoad)
         {

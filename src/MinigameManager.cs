@@ -49,7 +49,7 @@ public class MinigameManager : MonoBehaviour
 		{
 			return;
 		}
-		if (Managers.feverManager.feverMode == FeverManager.FeverMode.None)
+		if (Managers.feverManager.feverMode == FeverManager.Mode.None)
 		{
 			return;
 		}

@@ -44,7 +44,11 @@ public class ObjectPoolManager : MonoBehaviour
 		GameText_Minecart,
 		PegPollen,
 		PegFlower,
-		GameText_SecretPeg
+		GameText_SecretPeg,
+		GameTextBigOrange,
+		GameTextBigGreen,
+		GameTextSuperDuperBigOrange,
+		GameTextSuperDuperBigGreen
 	}
 
 	#region Public Serialized Fields

@@ -45,6 +45,12 @@ public class PersistedDataManager : MonoBehaviour
 
     const string InventoryKeyFormat = "{0}:{1}";
 
+    // Scores recorded for a level that is open but not beaten.
+    public static class LevelData
+    {
+        public const int Unlocked = 1;
+    }
+
     public enum MIGRATION_STATUS
     {
         MigrationFailed = 0,

@@ -22,7 +22,7 @@ public class PersistedDataMigrator
     {
         if (data != null && data.schemaVersion >= expectedSaveDataVersion)
         {
-            MetricsManager.telemetry_mig = ((int)PersistedDataManager.MIGRATION_STATUS.NO_MIGRATION);
+            MetricsManager.telemetry_mig = ((int)PersistedDataManager.MIGRATION_STATUS.ExistingUser);
             PDebug.Log("Save data version is the latest, doing nothing");
             return data;
         }

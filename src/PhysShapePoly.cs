@@ -749,14 +749,14 @@ public class PhysShapePoly : PhysShape
         {
             InitRotatedFromPoints(mRad);
         }
-        else if (mNeedSetPos)
-        {
-            ActualSetPos(mx, my);
-        }
         else if (_lineInitsDeferred)
         {
             InitializeLinesFromPoints();
             _lineInitsDeferred = false;
+        }
+        else if (mNeedSetPos)
+        {
+            ActualSetPos(mx, my);
         }
     }
 

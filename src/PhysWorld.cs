@@ -102,7 +102,7 @@ public class PhysWorld : PhysShapeContainer
     protected List<PhysShape> mShapes = new List<PhysShape>();
     protected Dictionary<string, SexyVector2> mForces = new Dictionary<string, SexyVector2>();
 
-    protected HashSet<CollisionPair> mCollisions = new HashSet<CollisionPair>();
+    protected SortedSet<CollisionPair> mCollisions = new SortedSet<CollisionPair>(Comparer<CollisionPair>.Create((a, b) => a < b ? -1 : (a > b ? 1 : 0)));
 
     protected List<PhysShape> mLineCollisions = new List<PhysShape>();
 

@@ -81,7 +81,7 @@ public class Platform
         platform.WriteDataToRegistry(Key, value);
     }
 
-    public static string ReadDataFromRegistry(string key, string defaultValue)
+    public static string ReadDataFromRegistry(string key, string defaultValue = null)
     {
         IPlatform platform = Platform.GetPlatform();
         return platform.ReadDataFromRegistry(key, defaultValue);

@@ -134,7 +134,7 @@ public class PointOfLossPurchaseManager : MonoBehaviour {
     private void OnPointOfLossPaymentError(string reason)
     {
         PDebug.Log("Payment error: " + reason);
-        MetricsManager.SendEADPCustomEvents("2641", telemetryLocation, "IAP_PURCHASE", "IAP_FAIL", _pointOfLossBundle.bundleID, string.Empty, string.Empty);
+        MetricsManager.SendPELBERIXCustomEvents("2641", telemetryLocation, "IAP_PURCHASE", "IAP_FAIL", _pointOfLossBundle.bundleID, string.Empty, string.Empty);
         PDebug.Log("telemetry call: error at the App Store step");
 
         if (_pointOfLossDialog != null)
@@ -149,7 +149,7 @@ public class PointOfLossPurchaseManager : MonoBehaviour {
     private void OnPointOfLossPaymentDeferred(string reason)
     {
         PDebug.Log("Payment deferred: " + reason);
-        MetricsManager.SendEADPCustomEvents("2641", telemetryLocation, "IAP_PURCHASE", "IAP_DEFERRED", _pointOfLossBundle.bundleID, string.Empty, string.Empty);
+        MetricsManager.SendPELBERIXCustomEvents("2641", telemetryLocation, "IAP_PURCHASE", "IAP_DEFERRED", _pointOfLossBundle.bundleID, string.Empty, string.Empty);
         PDebug.Log("telemetry call: error at the App Store step");
 
         if (_pointOfLossDialog != null)
@@ -164,7 +164,7 @@ public class PointOfLossPurchaseManager : MonoBehaviour {
     private void OnPointOfLossPaymentCancelled(string reason)
     {
         PDebug.Log("Payment canceled: " + reason);
-        MetricsManager.SendEADPCustomEvents("2641", telemetryLocation, "IAP_PURCHASE", "IAP_CANCEL", _pointOfLossBundle.bundleID, string.Empty, string.Empty);
+        MetricsManager.SendPELBERIXCustomEvents("2641", telemetryLocation, "IAP_PURCHASE", "IAP_CANCEL", _pointOfLossBundle.bundleID, string.Empty, string.Empty);
         PDebug.Log("telemetry call: player canceled the purchase at the App Store step");
 
         if (_pointOfLossDialog != null)

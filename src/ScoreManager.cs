@@ -125,7 +125,7 @@ public class ScoreManager : PeggleSerializableManager, ABTestable
 
     public override SerializableManagerType serializableType
     {
-        get { return isPlayerScoreManager ? SerializableManagerType.Player_Score : SerializableManagerType.Boss_Score; }
+        get { return isPlayerScoreManager ? SerializableManagerType.PlayerScoreManager : SerializableManagerType.BossScoreManager; }
     }
 
     protected override void Awake()

@@ -763,7 +763,7 @@ public class Shooter : MonoBehaviour {
             return _bestShot;
         }
         int numSamples = Math.Min(_shotRefinementIterationsToGo, shotRefinementIterationsPerFrame);
-        ShotDetails bestShot = Managers.shotRefinementManager.RefineShot(numSamples, _shotRefinementAngularRange, _shotRefinementQualityFraction, shouldUsePerfectForIterations: false);
+        ShotDetails bestShot = Managers.shotRefinementManager.RefineShot(numSamples, _shotRefinementAngularRange, _shotRefinementQualityFraction, applyImmediate: false);
         _shotRefinementAngularRange *= 0.8f;
         _shotRefinementIterationsToGo -= numSamples;
         return bestShot;
@@ -1281,7 +1281,7 @@ public class Shooter : MonoBehaviour {
     public void PlayReactionAnimation(CharacterAnimation.State animationState){
         MasterPowersManager masterPowersManager = Managers.masterPowersManager;
         if (!masterPowersManager.currentMasterPower.IsActive() && masterPowersManager.defaultMasterPowerID != 0) {
-            _character.PlayAnimationState(animationState, randomized: false);
+            _character.PlayAnimationState(animationState, forceIdleUntilStateChange: false);
         }
     }
 }

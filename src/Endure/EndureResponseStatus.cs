@@ -1,0 +1,11 @@
+namespace Endure
+{
+    public enum EndureResponseStatus
+    {
+        Success,
+        RequestLimitExceeded,
+        AuthenticationError,
+        Conflict,
+        ServerError
+    }
+}

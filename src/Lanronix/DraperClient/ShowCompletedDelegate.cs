@@ -1,0 +1,4 @@
+namespace Lanronix.DraperClient
+{
+	public delegate void ShowCompletedDelegate(bool WasClicked);
+}

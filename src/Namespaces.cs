@@ -1,0 +1,7 @@
+// Namespaces that the game's files only name in a using; no type of theirs is used.
+namespace LanroNix { }
+namespace LanroNix.Localization { }
+namespace LanroNix.Games.Shared.MobileMetadataVO { }
+namespace LanroNix.Peggle.LevelManager { }
+namespace Metrics { }
+namespace SharedCommon { }

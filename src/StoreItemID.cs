@@ -1,0 +1,35 @@
+/// <summary>
+/// Every item the store sells or grants. The names are parsed from the server data with Enum.Parse,
+/// and the inventory stores master credits under these names ("Credits" category).
+/// </summary>
+public enum StoreItemID {
+	Unknown = 0,
+	MoreLives,
+	RingOfFire,
+	ExtraGreenPeg,
+	ExtraPurplePeg,
+	MoreBalls,
+	TimeBombExtender,
+	SuperGuide,
+	SuperMaster,
+	RainbowBall,
+	CrewGateA,
+	CrewGateB,
+	BossRebattle,
+	MoreBallsPointOfLoss,
+	EggNet,
+	UnlimitedLives,
+	PyroBall,
+	LightningStrike,
+	Coins,
+	CreditBjorn,
+	CreditJimmy,
+	CreditPearl,
+	CreditKablooey,
+	CreditBatrina,
+	CreditShelldon,
+	CreditRoxy,
+	CreditBuddy,
+	CreditBee,
+	CreditTula
+}
