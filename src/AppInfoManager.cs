@@ -18,6 +18,7 @@ public class AppInfoManager : MonoBehaviour
 
     void Awake()
 	{
+		SharedManagers.serverTunablesManager.OnTunablesLoaded += CheckAppMinVersion;
 	}
 
     private void CheckAppMinVersion(ServerTunablesManager.TunablesSource source)

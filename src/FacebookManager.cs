@@ -322,6 +322,7 @@ public class FacebookManager : MonoBehaviour
         if (FB.IsLoggedIn)
         {
             PDebug.Log("<Facebook> Facebook Logged In Successfully");
+            OnLoggedIn();
             if (OnLoggedSuccess != null)
             {
                 OnLoggedSuccess(true);
