@@ -313,7 +313,7 @@ public class BossBattleManager : MonoBehaviour, ABTestable
 			isBossControllingShooter = !outcome;
 			var flipText = SharedManagers.localizationManager.GetLocalizedString(isBossControllingShooter ? playerLosesCoinFlipText : playerWinsCoinFlipText);
 			Managers.gameTextManager.ActivateGameText(flipText, Managers.boardManager.gameTextPosition, 2f,
-				isBossControllingShooter ? ObjectPoolManager.PoolType.GameTextBigOrange : ObjectPoolManager.PoolType.GameTextBigGreen);
+				isBossControllingShooter ? ObjectPoolManager.PoolType.GameText_CoinFlipLost : ObjectPoolManager.PoolType.GameText_CoinFlip);
 
 			this.InvokeAsync(2f, () =>
 			{
@@ -385,8 +385,8 @@ public class BossBattleManager : MonoBehaviour, ABTestable
 			position, 
 			displayTime, 
 			isBossControllingShooter ? 
-				ObjectPoolManager.PoolType.GameTextSuperDuperBigOrange 
-				: ObjectPoolManager.PoolType.GameTextSuperDuperBigGreen);
+				ObjectPoolManager.PoolType.GameText_FnordTurn 
+				: ObjectPoolManager.PoolType.GameText_YourTurn);
 
 		gameText.SetPositionTween(position, position + Vector3.up, 1f);
 		this.InvokeAsync(delay + halfDisplayTime,

@@ -243,7 +243,7 @@ public class MTXBundleManager : MonoBehaviour, ABTestable {
       TransactionManager tm = SharedManagers.transactionManager;
 
       MTXBundle bundle = GetSingleItemMTXBundle(itemID);
-      string title = tm.TryGetCatalogItemDescription(bundle);
+      string title = tm.TryGetCatalogItemTitle(bundle);
       string description = tm.TryGetCatalogItemDescription(bundle);
       float price = tm.TryGetCatalogItemPrice(bundle);
       string priceWithCurrencyAndFormat = tm.TryGetCatalogItemPriceWithCurrencyAndFormat(bundle);

@@ -416,6 +416,11 @@ public class MetaMapManager : MonoBehaviour, ABTestable
             }
         }
 
+        if (lastUnlockedNode == null)
+        {
+            return; // a new player has no unlocked level yet
+        }
+
         if (_focusOnLevel == null)
         {
             // get last level completed in the series

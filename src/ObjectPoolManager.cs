@@ -44,11 +44,7 @@ public class ObjectPoolManager : MonoBehaviour
 		GameText_Minecart,
 		PegPollen,
 		PegFlower,
-		GameText_SecretPeg,
-		GameTextBigOrange,
-		GameTextBigGreen,
-		GameTextSuperDuperBigOrange,
-		GameTextSuperDuperBigGreen
+		GameText_SecretPeg
 	}
 
 	#region Public Serialized Fields

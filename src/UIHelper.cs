@@ -16,10 +16,9 @@ public class UIHelper : MonoBehaviour
     public GameObject fullScreenInputBlocker;
 
     /// <summary>
-    /// Defaults to false, so no store dialog can open until something sets canShowPurchaseDialog to
-    /// true.
+    /// Defaults to true; setting canShowPurchaseDialog to false keeps the store dialog from opening.
     /// </summary>
-    private bool _canShowPurchaseDialog;
+    private bool _canShowPurchaseDialog = true;
     public bool canShowPurchaseDialog
     {
         get

@@ -59,6 +59,7 @@ namespace Facebook.Unity
 	{
 		const string UserFile = "facebook_user.json";
 		const string SessionFile = "facebook_session.json";
+		static int _requestCount;
 
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
@@ -163,7 +164,7 @@ namespace Facebook.Unity
 			} else if (recipients.Count == 0) {
 				result = new Result(new Dictionary<string, object> { { "cancelled", true } }) { Cancelled = true };
 			} else {
-				result = new Result(new Dictionary<string, object> { { "request", Guid.NewGuid().ToString("N") }, { "to", recipients } }) { To = recipients };
+				result = new Result(new Dictionary<string, object> { { "request", "request" + (++_requestCount) }, { "to", recipients } }) { To = recipients };
 			}
 			FacebookAnswers.Later(() => { if (callback != null) callback(result); });
 		}

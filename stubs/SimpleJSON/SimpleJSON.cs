@@ -126,7 +126,7 @@ namespace SimpleJSON
 
 		public override void Add(string key, JSONNode item)
 		{
-			if (key == null) key = Guid.NewGuid().ToString();
+			if (key == null) key = _order.Count.ToString();
 			if (!_dict.ContainsKey(key)) _order.Add(key);
 			_dict[key] = item ?? new JSONNull();
 		}

@@ -267,7 +267,7 @@ public class iTween : MonoBehaviour
 		if (callback is Action<object> action) { action(arg); return; }
 		if (callback is string method) {
 			GameObject target = _args.ContainsKey(key + "target") ? _args[key + "target"] as GameObject : gameObject;
-			if (target != null) target.SendMessage(method, arg);
+			if (target != null) target.SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
 		}
 	}
 

@@ -1,0 +1,39 @@
+// The device's input as commands: frames, touches on the level's touch target, presses of named objects, keys.
+using System;
+using System.Globalization;
+using TouchScript.Gestures;
+using TouchScript.Gestures.TransformGestures;
+using UnityEngine;
+
+public static class Commands {
+	public static string Run(string line) {
+		string[] p = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+		switch (p[0]) {
+			case "screen": return ScreenPrint.Text();
+			case "frames": EngineDriver.RunFrames(p.Length > 1 ? int.Parse(p[1]) : 1); return ScreenPrint.Text();
+			case "load": Application.LoadLevel(p[1]); EngineDriver.RunFrames(120); return ScreenPrint.Text();
+			case "press": Press(string.Join(" ", p, 1, p.Length - 1)); EngineDriver.RunFrames(30); return ScreenPrint.Text();
+			case "back": EngineDriver.PressKey(KeyCode.Escape); EngineDriver.RunFrames(30); return ScreenPrint.Text();
+			case "pause": EngineDriver.SendToAll("OnApplicationPause", true); EngineDriver.Step(); return "paused";
+			case "resume": EngineDriver.SendToAll("OnApplicationPause", false); EngineDriver.RunFrames(5); return ScreenPrint.Text();
+			case "state": return Managers.InstanceInitialized() ? Managers.boardManager.state.ToString() : "no level";
+			default: return "? " + "commands: screen | frames N | load SCENE | press NAME | back | pause | resume | state | quit";
+		}
+	}
+
+	// Presses the active object with that name (or path).
+	public static GameObject Press(string name) {
+		GameObject go = Find(name);
+		if (go == null) throw new ArgumentException("nothing active is called " + name);
+		EngineDriver.Press(go);
+		return go;
+	}
+
+	public static GameObject Find(string name) {
+		GameObject found = GameObject.Find(name);
+		if (found != null) return found;
+		foreach (GameObject go in EngineDriver.AllObjects())
+			if (go.activeInHierarchy && go.name == name) return go;
+		return null;
+	}
+}

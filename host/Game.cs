@@ -1,0 +1,38 @@
+// The engine's part of the start: resources, the "GlobalObjects" prefab, the scenes, then the first scene.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+public static class Game {
+	// The first scene: the real program's first scene is the expansion-file check ("obb"); GAME_START picks another.
+	public static string StartScene => Environment.GetEnvironmentVariable("GAME_START") ?? "metamap";
+
+	public static string DataDir {
+		get {
+			foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+				for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+					if (File.Exists(Path.Combine(dir.FullName, "data", "defaultTunableData.json"))) return Path.Combine(dir.FullName, "data");
+			throw new DirectoryNotFoundException("data/ not found");
+		}
+	}
+
+	// Builds and registers everything, loads the first scene and runs its first frame.
+	public static void Boot(string startScene = null) {
+		EngineDriver.Reset();
+		Prefabs.Clear();
+		Server.StartIfAsked();
+		foreach (string file in Directory.GetFiles(DataDir))
+			EngineDriver.RegisterResource(Path.GetFileNameWithoutExtension(file), new TextAsset(File.ReadAllBytes(file)));
+		Dialogs.Declare();
+		EngineDriver.RegisterResource("GlobalObjects", GlobalObjects.Build());
+		EngineDriver.RegisterScene("obb", ObbScene.Build);
+		EngineDriver.RegisterScene("metamap", MetaMapScene.Build);
+		foreach (LevelInfo level in Levels.All) {
+			string name = level.sceneName;
+			EngineDriver.RegisterScene(name, () => LevelScene.Build(name));
+		}
+		Application.LoadLevel(startScene ?? StartScene);
+		EngineDriver.Step();
+	}
+}

@@ -1,0 +1,31 @@
+// The Resources prefab "GlobalObjects": SharedManagers and LogManager on the root, each manager on a child.
+using System;
+using UnityEngine;
+
+public static class GlobalObjects {
+	static readonly Type[][] Children = {
+		new[] { typeof(LevelManager) }, new[] { typeof(ServerTunablesManager) }, new[] { typeof(ABTestManager) },
+		new[] { typeof(AppInfoManager) }, new[] { typeof(TransactionManager) }, new[] { typeof(iMFSManager) },
+		new[] { typeof(Copernicus) }, new[] { typeof(MTXBundleManager) }, new[] { typeof(AudioSourceMonitor) },
+		new[] { typeof(BoostManager) }, new[] { typeof(AdsMediatorManager) }, new[] { typeof(AdsMissionControl) },
+		new[] { typeof(IACCatalogManager) }, new[] { typeof(TransactionDecider) }, new[] { typeof(UIHelper) },
+		new[] { typeof(EventManager) }, new[] { typeof(GameServiceCenter) }, new[] { typeof(AchievementsManager) },
+		new[] { typeof(ChallengeManager) }, new[] { typeof(MessageManager), typeof(MessageLimitManager) },
+		new[] { typeof(DraperManager), typeof(BackButton) },
+	};
+
+	public static GameObject Build() {
+		GameObject root = EngineDriver.Prefab("GlobalObjects");
+		foreach (Type[] types in Children) {
+			GameObject child = new GameObject(types[0].Name);
+			child.transform.SetParent(root.transform, false);
+			foreach (Type t in types) child.AddComponent(t);
+		}
+		LevelManager levels = root.GetComponentInChildren<LevelManager>(true);
+		levels.levelNames = Levels.All;
+		levels.crewGateLevels = Levels.CrewGates;
+		Prefabs.AddAll(root, new[] { typeof(SharedManagers), typeof(LogManager) });
+		foreach (Component c in root.GetComponentsInChildren<MonoBehaviour>(true)) Prefabs.Fill(c, 0);
+		return root;
+	}
+}
