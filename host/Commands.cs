@@ -16,9 +16,19 @@ public static class Commands {
 			case "back": EngineDriver.PressKey(KeyCode.Escape); EngineDriver.RunFrames(30); return ScreenPrint.Text();
 			case "pause": EngineDriver.SendToAll("OnApplicationPause", true); EngineDriver.Step(); return "paused";
 			case "resume": EngineDriver.SendToAll("OnApplicationPause", false); EngineDriver.RunFrames(5); return ScreenPrint.Text();
+			case "set": Set(p[1], p[2]); EngineDriver.RunFrames(5); return ScreenPrint.Text();
 			case "state": return Managers.InstanceInitialized() ? Managers.boardManager.state.ToString() : "no level";
-			default: return "? " + "commands: screen | frames N | load SCENE | press NAME | back | pause | resume | state | quit";
+			default: return "? " + "commands: screen | frames N | load SCENE | press NAME | set NAME VALUE | back | pause | resume | state | quit";
 		}
+	}
+
+	// Sets a slider, toggle or text input as a finger or keyboard would.
+	public static void Set(string name, string value) {
+		GameObject go = Find(name) ?? throw new ArgumentException("nothing active is called " + name);
+		if (go.GetComponent<UIProgressBar>() is UIProgressBar bar) bar.value = float.Parse(value, CultureInfo.InvariantCulture);
+		else if (go.GetComponent<UIToggle>() is UIToggle toggle) toggle.value = bool.Parse(value);
+		else if (go.GetComponent<UIInput>() is UIInput input) input.value = value;
+		else throw new ArgumentException(name + " takes no value");
 	}
 
 	// Presses the active object with that name (or path).

@@ -1,12 +1,14 @@
 // The prefabs the game instantiates by field (dialogs, rows, icons, effects), with the component each carries.
 using System;
+using TouchScript.Gestures;
+using TouchScript.Gestures.TransformGestures;
 using UnityEngine;
 
 public static class Dialogs {
 	static void On(Type t, params string[] fields) { foreach (string f in fields) Prefabs.ByField[f] = new[] { t }; }
 
 	public static void Declare() {
-		Prefabs.ByField.Clear(); Prefabs.Parts.Clear(); Prefabs.Values.Clear(); Prefabs.Builders.Clear();
+		Prefabs.ByField.Clear(); Prefabs.Parts.Clear(); Prefabs.Values.Clear(); Prefabs.Builders.Clear(); Prefabs.Clicks.Clear(); Prefabs.Changes.Clear();
 		On(typeof(LoadingSpinner), "loadingSpinnerPrefab");
 		On(typeof(AgeGateTOSDialog), "AgeGatePrefabs");
 		On(typeof(AdsPopUpButton), "adsButtonPrefab");
@@ -66,5 +68,22 @@ public static class Dialogs {
 		On(typeof(tk2dSprite), "levelShadePrefab");
 		On(typeof(tk2dTiledSprite), "screenCrackPrefab");
 		On(typeof(ParticleSystem), "particlePrefab");
+
+		Part("MetaMapNode.lockedSprite", typeof(tk2dSprite), typeof(TapGesture), typeof(BoxCollider), typeof(TransformGesture));
+		Part("MetaMapNode.unlockedSprite", typeof(tk2dSprite), typeof(tk2dUIItem), typeof(TransformGesture));
+		Part("MetaMapBackgroundController.mapRoot");
+		Part("LoadingSpinner.loadingTextHelper", typeof(tk2dTextMesh), typeof(Camera));
+		Part("AgeGateTOSDialog.acceptBtn", typeof(UILabel));
+		Part("MetaMapIndicator.profilePicPlaceholder", typeof(tk2dUIItem), typeof(MeshRenderer));
+		Prefabs.Changes["AgeGateTOSDialog.slider"] = "OnSliderValueChanged";
+		Prefabs.Values["MetaMapManager.AgeGatePrefabs"] = new[] { AgeGate("AgeGateCOPPA", true), AgeGate("AgeGateToS", false), AgeGate("AgeGateCOPPAToS", true) };
+	}
+
+	static void Part(string field, params Type[] types) { Prefabs.Parts[field] = types; }
+
+	static GameObject AgeGate(string name, bool slider) {
+		GameObject go = Prefabs.Make(name, typeof(AgeGateTOSDialog));
+		go.GetComponent<AgeGateTOSDialog>().hasAgeSlider = slider;
+		return go;
 	}
 }

@@ -15,15 +15,14 @@ public static class MetaMapScene {
 		foreach (LevelInfo level in Levels.All) {
 			GameObject node = new GameObject("node_" + level.sceneName) { tag = "meta_map_node" };
 			node.transform.SetParent(nodes.transform, false);
-			Prefabs.Child(node, "lockedSprite", typeof(tk2dSprite), typeof(TapGesture), typeof(BoxCollider), typeof(TransformGesture));
-			Prefabs.Child(node, "unlockedSprite", typeof(tk2dSprite), typeof(tk2dUIItem), typeof(TapGesture), typeof(BoxCollider), typeof(TransformGesture));
 			node.AddComponent<MetaMapNode>().levelSceneName = level.sceneName;
 			Prefabs.Fill(node.GetComponent<MetaMapNode>(), 0);
 		}
-		GameObject manager = Prefabs.Child(root, "MetaMapManager", typeof(MetaMapUIController), typeof(MetaMapBackgroundController), typeof(Audio_MetaMapManager));
+		GameObject background = Prefabs.Child(root, "Background", typeof(BoxCollider), typeof(TransformGesture), typeof(MetaMapBackgroundController));
+		GameObject manager = Prefabs.Child(root, "MetaMapManager", typeof(MetaMapUIController), typeof(Audio_MetaMapManager), typeof(CrewGateManager));
 		MetaMapManager mmm = manager.AddComponent<MetaMapManager>();
 		mmm.uiController = manager.GetComponent<MetaMapUIController>();
-		mmm.backgroundController = manager.GetComponent<MetaMapBackgroundController>();
+		mmm.backgroundController = background.GetComponent<MetaMapBackgroundController>();
 		Prefabs.Fill(mmm, 0);
 		root.SetActive(true);
 	}

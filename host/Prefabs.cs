@@ -17,6 +17,10 @@ public static class Prefabs {
 	public static readonly Dictionary<string, Type[]> Parts = new Dictionary<string, Type[]>();
 	// Values set on a component of a built prefab or object, by "Type.field".
 	public static readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+	// Buttons whose click calls a handler of the owner that the name rule (field "xButton" -> "OnXButtonRelease"...) misses: "Type.field" -> method.
+	public static readonly Dictionary<string, string> Clicks = new Dictionary<string, string>();
+	// Sliders, toggles and inputs whose change calls a handler of the owner: "Type.field" -> method.
+	public static readonly Dictionary<string, string> Changes = new Dictionary<string, string>();
 	// Prefabs built by code, by field name.
 	public static readonly Dictionary<string, Func<GameObject>> Builders = new Dictionary<string, Func<GameObject>>();
 
@@ -53,11 +57,40 @@ public static class Prefabs {
 				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 				if (Values.TryGetValue(t.Name + "." + f.Name, out object v)) { f.SetValue(c, v); continue; }
 				object cur = f.GetValue(c);
-				if (cur is UnityEngine.Object o ? o : cur != null) continue;
-				object nv = Make(f.FieldType, t.Name, f.Name, c.gameObject, depth);
-				if (nv != null) f.SetValue(c, nv);
+				if (!(cur is UnityEngine.Object o ? o : cur != null)) {
+					cur = Make(f.FieldType, t.Name, f.Name, c.gameObject, depth);
+					if (cur != null) f.SetValue(c, cur);
+				}
+				Wire(c, t.Name, f.Name, cur);
 			}
 		}
+	}
+
+	static readonly string[] Handlers = { "ButtonRelease", "ButtonClicked", "ButtonClick", "ButtonPressed", "ButtonPress", "ButtonTapped", "Clicked", "Click", "Pressed", "Release", "Tapped", "" };
+
+	// A button field gets a UIButton whose click calls its owner's handler, as the prefab wired it.
+	static void Wire(Component owner, string type, string field, object value) {
+		GameObject go = value as GameObject ?? (value as Component)?.gameObject;
+		if (go == null || go == owner.gameObject) return;
+		if (Changes.TryGetValue(type + "." + field, out string change)) {
+			var list = (List<EventDelegate>)(value as Component)?.GetType().GetField("onChange")?.GetValue(value);
+			if (list != null && list.Count == 0) list.Add(new EventDelegate((MonoBehaviour)owner, change));
+			return;
+		}
+		string method = null;
+		if (!Clicks.TryGetValue(type + "." + field, out method)) {
+			string b = field.EndsWith("Button") ? field.Substring(0, field.Length - 6) : field.EndsWith("Btn") ? field.Substring(0, field.Length - 3) : null;
+			if (b == null || b.Length == 0) return;
+			b = char.ToUpper(b[0]) + b.Substring(1);
+			foreach (string h in Handlers) {
+				string name = "On" + b + h;
+				if (h.Length == 0 && !b.EndsWith("Button")) continue;
+				if (owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null) { method = name; break; }
+			}
+		}
+		if (method == null) return;
+		UIButton button = go.GetComponent<UIButton>() ?? go.AddComponent<UIButton>();
+		if (button.onClick.Count == 0) button.onClick.Add(new EventDelegate((MonoBehaviour)owner, method));
 	}
 
 	static object Make(Type ft, string owner, string field, GameObject go, int depth) {
@@ -73,14 +106,18 @@ public static class Prefabs {
 		}
 		if (typeof(Component).IsAssignableFrom(ft)) {
 			if (ft.IsAbstract || depth > 2) return null;
-			GameObject child = Object(field, go.transform);
-			Component comp = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
+			Parts.TryGetValue(owner + "." + field, out Type[] parts);
+			GameObject child = Object(field, go.transform, parts ?? Type.EmptyTypes);
+			Component comp = ft == typeof(Transform) ? child.transform : child.GetComponent(ft) ?? child.AddComponent(ft);
 			if (!(comp is Transform)) Fill(comp, depth + 1);
 			return comp;
 		}
 		if (typeof(UnityEngine.Object).IsAssignableFrom(ft)) {
-			if (ft.IsAbstract || ft.GetConstructor(Type.EmptyTypes) == null) return null;
-			return Activator.CreateInstance(ft);
+			if (ft.IsAbstract) return null;
+			foreach (ConstructorInfo ctor in ft.GetConstructors())
+				if (ctor.GetParameters().Length <= 1 && (ctor.GetParameters().Length == 0 || !ctor.GetParameters()[0].ParameterType.IsValueType))
+					return ctor.Invoke(ctor.GetParameters().Length == 0 ? null : new object[] { null });
+			return null;
 		}
 		if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
 		if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);

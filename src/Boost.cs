@@ -67,15 +67,12 @@ public abstract class Boost : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// A boost is recalled to a player who has it unlocked but never used it, once per level
-	/// (other than the level that introduces it).
+	/// A boost is recalled to a player who never used it, until it has been seeded for the level.
 	/// </summary>
 	public bool ShouldShowBoostReminder() {
 		PersistedDataManager persistedData = PersistedDataManager.instance;
 		string type = boostType.ToString();
-		return unlockedAtLevel != Application.loadedLevelName &&
-			SharedManagers.boostManager.IsBoostUnlocked(boostType) &&
-			persistedData.GetItemUsedCount(InventoryCategory, type) == 0 &&
+		return persistedData.GetItemUsedCount(InventoryCategory, type) == 0 &&
 			!persistedData.GetInventoryItemExtraSeeded(InventoryCategory, type, Managers.boardManager.levelDescriptiveName);
 	}
 

@@ -34,7 +34,7 @@ public class ExtraPurplePegs : Boost
                 int index = Random.Range(0, bluePegs.Count);
                 _boostedPeg = bluePegs[index];
 
-                if (_boostedPeg.greenStatus != Peg.AllowedState.Disallowed)
+                if (_boostedPeg.purpleStatus != Peg.AllowedState.Disallowed)
                 {
                     break;
                 }

@@ -36,6 +36,7 @@ public class tk2dSpriteCollection : MonoBehaviour
 	public tk2dSpriteCollectionData spriteCollection;
 }
 
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dBaseSprite : MonoBehaviour
 {
 	public Color color = Color.white;
@@ -89,6 +90,7 @@ public class tk2dTiledSprite : tk2dBaseSprite
 {
 }
 
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dTextMesh : MonoBehaviour
 {
 	public string text = "";
