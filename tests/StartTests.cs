@@ -1,0 +1,41 @@
+// The program starts: the global objects, the services they hold, the first scenes.
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class StartTests {
+	[Fact]
+	public void GlobalObjectsAreMadeOnceAndSurviveSceneLoads() {
+		Play.Start();
+		GameObject global = GameObject.Find("_GlobalObjects");
+		Assert.NotNull(global);
+		Assert.NotNull(SharedManagers.levelManager);
+		Assert.NotNull(SharedManagers.serverTunablesManager);
+		Assert.NotNull(SharedManagers.boostManager);
+		Assert.NotNull(SharedManagers.catalogManager);
+		Assert.NotNull(SharedManagers.challengeManager);
+		Play.Do("load metamap");
+		Assert.Same(global, GameObject.Find("_GlobalObjects"));
+		Assert.Single(System.Array.FindAll(EngineDriver.AllObjects(), g => g.GetComponent<SharedManagers>() != null));
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void NewPlayerPassesTheAgeGateIntoTheFirstLevel() {
+		string screen = Play.Start();
+		Assert.Contains("AgeGateTOSDialog", screen);
+		Play.Do("set slider 0.25");
+		Play.Do("press acceptBtn");
+		EngineDriver.RunFrames(120);
+		Assert.Equal("level000", Application.loadedLevelName);
+		Assert.Equal("25", Platform.ReadDataFromRegistry("AgeGateFlag", ""));
+	}
+
+	[Fact]
+	public void TooYoungPlayerCannotAccept() {
+		Play.Start();
+		Play.Do("press acceptBtn");
+		EngineDriver.RunFrames(60);
+		Assert.Equal("metamap", Application.loadedLevelName);
+	}
+}
