@@ -13,10 +13,12 @@ public static class Commands {
 			case "frames": EngineDriver.RunFrames(p.Length > 1 ? int.Parse(p[1]) : 1); return ScreenPrint.Text();
 			case "load": Application.LoadLevel(p[1]); EngineDriver.RunFrames(120); return ScreenPrint.Text();
 			case "press": Press(string.Join(" ", p, 1, p.Length - 1)); EngineDriver.RunFrames(30); return ScreenPrint.Text();
+			case "gui": EngineDriver.PressGUI(string.Join(" ", p, 1, p.Length - 1)); EngineDriver.RunFrames(30); return ScreenPrint.Text();
 			case "back": EngineDriver.PressKey(KeyCode.Escape); EngineDriver.RunFrames(30); return ScreenPrint.Text();
 			case "pause": EngineDriver.SendToAll("OnApplicationPause", true); EngineDriver.Step(); return "paused";
 			case "resume": EngineDriver.SendToAll("OnApplicationPause", false); EngineDriver.RunFrames(5); return ScreenPrint.Text();
 			case "set": Set(p[1], p[2]); EngineDriver.RunFrames(5); return ScreenPrint.Text();
+			case "bridge": var lines = new System.Text.StringBuilder(); BridgeExample.Run(l => lines.AppendLine(l)); return lines.ToString().TrimEnd();
 			case "state": return Managers.InstanceInitialized() ? Managers.boardManager.state.ToString() : "no level";
 			default: return "? " + "commands: screen | frames N | load SCENE | press NAME | set NAME VALUE | back | pause | resume | state | quit";
 		}

@@ -75,6 +75,7 @@ public static class Dialogs {
 		Part("LoadingSpinner.loadingTextHelper", typeof(tk2dTextMesh), typeof(Camera));
 		Part("AgeGateTOSDialog.acceptBtn", typeof(UILabel));
 		Part("MetaMapIndicator.profilePicPlaceholder", typeof(tk2dUIItem), typeof(MeshRenderer));
+		ServiceParts.Declare();
 		Prefabs.Changes["AgeGateTOSDialog.slider"] = "OnSliderValueChanged";
 		Prefabs.Values["MetaMapManager.AgeGatePrefabs"] = new[] { AgeGate("AgeGateCOPPA", true), AgeGate("AgeGateToS", false), AgeGate("AgeGateCOPPAToS", true) };
 	}

@@ -5,7 +5,7 @@ using System.IO;
 using UnityEngine;
 
 public static class Game {
-	// The first scene: the real program's first scene is the expansion-file check ("obb"); GAME_START picks another.
+	// The first scene: the map; GAME_START=obb starts with the expansion-file check, as the real program does, or names a level.
 	public static string StartScene => Environment.GetEnvironmentVariable("GAME_START") ?? "metamap";
 
 	public static string DataDir {

@@ -27,11 +27,28 @@ public static class LevelPrefabs {
 		{ "BossBattleManager.isBossBattleActive", false },
 	};
 
+	// Per armour state (Peg.ArmorType 0..10): the effect of a broken layer, its time, the bounce and the sprite names.
+	static T[] Each<T>(Func<int, T> f) { var a = new T[11]; for (int i = 0; i < a.Length; i++) a[i] = f(i); return a; }
+
 	public static void Declare() {
 		foreach (KeyValuePair<string, object> v in Defaults) Prefabs.Values[v.Key] = v.Value;
+		Prefabs.Values["Peg.armorExplosionEffectPoolTypes"] = Each(i => ((Peg.ArmorType)i).ToString().Contains("Web") ? ObjectPoolManager.PoolType.WebHit
+			: ((Peg.ArmorType)i).ToString().Contains("Armor") ? ObjectPoolManager.PoolType.GlassArmorShatter : ObjectPoolManager.PoolType.SludgeHit);
+		Prefabs.Values["Peg.armorExplosionTime"] = Each(i => 0.3f);
+		Prefabs.Values["Peg.armoredRestitution"] = Each(i => 0.75f);
+		Prefabs.Values["Peg.armoredRolly"] = Each(i => 0.95f);
+		foreach (string f in new[] { "bluePegArmorSpriteIDs", "blueBrickArmorSpriteIDs", "greenPegArmorSpriteIDs", "greenBrickArmorSpriteIDs",
+				"orangePegArmorSpriteIDs", "orangeBrickArmorSpriteIDs", "purplePegArmorSpriteIDs", "purpleBrickArmorSpriteIDs" })
+			Prefabs.Values["Peg." + f] = Each(i => f.Replace("ArmorSpriteIDs", "") + "_" + (Peg.ArmorType)i);
+		var multipliers = new int[26];
+		multipliers[10] = 2; multipliers[15] = 3; multipliers[19] = 5; multipliers[22] = 10;
+		Prefabs.Values["ScoreManager.multiplierThresholds"] = multipliers;
+		Prefabs.ByField["objectiveBannerPrefab"] = new[] { typeof(ObjectiveBanner), typeof(TouchScript.Gestures.TapGesture) };
+		foreach (string b in new[] { "growBallPrefab", "shotgunBallPrefab", "slimeBallPrefab" }) Prefabs.Builders[b] = Ball;
 		Prefabs.Builders["ballPrefab"] = Ball;
 		Prefabs.Parts["guideHitObject"] = new[] { typeof(tk2dSprite) };
 		Prefabs.Parts["masterCover"] = new[] { typeof(MeshRenderer) };
+		Prefabs.Parts["clippedFill"] = new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(tk2dClippedSprite) };
 		Prefabs.Parts["BackgroundScreenOverlay.sprite"] = new[] { typeof(BoxCollider), typeof(tk2dSprite) };
 		Prefabs.ByField["characterPrefab"] = new[] { typeof(CharacterAnimation), typeof(Animation) };
 		foreach (string fx in new[] { "rainbowSparklesPrefab", "rainbowTrailPrefab", "extraFeverBallFX", "glowEffectPrefab", "bjornCannonShotEffectPrefab", "petalsFXPrefab" })

@@ -101,6 +101,8 @@ public static class LevelScene {
 		Shooter s = shooter.AddComponent<Shooter>();
 		s.rotationPoint = rotation; s.firePoint = fire; s.cannonAnimator = cannon.GetComponent<tk2dSpriteAnimator>(); s.balls = balls;
 		s.freeBallMeter = Prefabs.Child(shooter, "freeBallMeter", typeof(FreeBallMeter)).GetComponent<FreeBallMeter>();
+		s.freeBallMeter.meters = new GameObject[4];
+		for (int i = 0; i < 4; i++) s.freeBallMeter.meters[i] = Prefabs.Child(s.freeBallMeter.gameObject, "meter" + i, typeof(tk2dClippedSprite));
 		Prefabs.AddAll(shooter, new[] { typeof(Shooter), typeof(ShooterCharacter), typeof(LineRenderer), typeof(GuideRenderer) });
 
 		GameObject bucket = Tagged(board, "bucket", ObjectRegistry.BucketTag);

@@ -1,4 +1,4 @@
-// What the screen shows, as text: the scene, the active dialogs, the labels' and text meshes' text, and the counters.
+// What the screen shows, as text: the scene, the active dialogs, the labels' and text meshes' text, what OnGUI drew, and the counters.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -21,6 +21,7 @@ public static class ScreenPrint {
 		}
 		sb.AppendLine("dialogs: " + (dialogs.Count > 0 ? string.Join(", ", dialogs) : "none"));
 		foreach (string t in texts) sb.AppendLine("  " + t.Replace("\n", " / "));
+		foreach (string t in EngineDriver.GUIDrawn) sb.AppendLine("  gui: " + t);
 		if (PersistedDataManager.InstanceInitialized()) {
 			PersistedDataManager pdm = PersistedDataManager.instance;
 			sb.Append("coins: " + pdm.GetCoinBalance());

@@ -103,7 +103,7 @@ public class MasterPowersManager : MonoBehaviour {
 
 		bool changed = power != _currentMasterPower;
 		_currentMasterPower = power;
-		Managers.objectRegistry.primaryShooter.character.SetupCharacter(power, destroyPreviousCharacter);
+		Managers.objectRegistry.primaryShooter.GetComponent<ShooterCharacter>().SetupCharacter(power, destroyPreviousCharacter);
 
 		if (changed) {
 			if (Managers.boardManager.state == BoardManager.State.ReadyToShoot) {

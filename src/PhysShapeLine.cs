@@ -137,7 +137,8 @@ public class PhysShapeLine : PhysShape
         float approach = -n.Dot(iDir);
         SexyVector2 line = new SexyVector2(mx2 - mx1, my2 - my1);
         float lenSq = line.MagnitudeSquared();
-        if (lenSq > 0.0f && dist >= 0.0f && approach > 0.0f)
+        // Moving into the line by more than rounding: a circle sliding along it is not.
+        if (lenSq > 0.0f && dist >= 0.0f && approach > 1e-5f * iDir.Magnitude())
         {
             float s = Math.Max(0.0f, (dist - in_r) / approach);
             SexyVector2 contact = iOrig + iDir * s;

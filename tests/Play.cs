@@ -23,6 +23,7 @@ public static class Play {
 
 	// Boots into a scene (default: the map) with a new save folder, or the given one to play on from an earlier run.
 	public static string Start(string scene = "metamap", string dataDir = null, int frames = 60) {
+		EngineDriver.Reset(); // the last run's objects go while the statics they reach are still theirs
 		RestoreStatics();
 		Errors.Clear();
 		DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));

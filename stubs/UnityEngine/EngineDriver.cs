@@ -22,12 +22,15 @@ namespace UnityEngine {
 
 		// The URLs Application.OpenURL was asked to open, in order.
 		public static readonly List<string> OpenedURLs = new List<string>();
+		// What the scripts' OnGUI drew in the last frame: labels' text, and buttons' text as "[text]".
+		public static readonly List<string> GUIDrawn = new List<string>();
+		internal static string _guiPress;
 
 		// Destroys every object (DontDestroyOnLoad ones too), clears the registries and sets the clock and Random back.
 		public static void Reset() {
 			foreach (GameObject go in _objects.ToArray()) if (!go._destroyed && go.transform._parent == null) DestroyNow(go);
 			_objects.Clear(); _behaviours.Clear(); _coroutines.Clear(); _invokes.Clear(); _destroys.Clear();
-			_resources.Clear(); _sceneNames.Clear(); _scenes.Clear(); _pendingLoads.Clear(); OpenedURLs.Clear();
+			_resources.Clear(); _sceneNames.Clear(); _scenes.Clear(); _pendingLoads.Clear(); OpenedURLs.Clear(); GUIDrawn.Clear(); _guiPress = null;
 			_suspendLifecycle = 0; _fixedAccumulator = 0; Input._pressed.Clear(); Input._down.Clear();
 			SceneManagement.SceneManager._active = new SceneManagement.Scene { name = "", buildIndex = -1 };
 			Time.Reset(); Random.InitState(Random.Seed());
@@ -59,6 +62,9 @@ namespace UnityEngine {
 			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		}
 
+		// A tap on the GUI button with that text: its GUI.Button returns true in the next frame's OnGUI.
+		public static void PressGUI(string text) => _guiPress = text;
+
 		// Holds a key (e.g. KeyCode.Escape, the back button) down during the next frame.
 		public static void PressKey(KeyCode key) => Input._pressed.Add(key);
 
@@ -68,7 +74,7 @@ namespace UnityEngine {
 				if (!mb._destroyed && mb._go.activeInHierarchy) Messages.Send(mb, message, arg);
 		}
 
-		// One frame: Start, FixedUpdate, Update, Invoke and coroutines, LateUpdate, then the destroys and scene loads of the frame.
+		// One frame: Start, FixedUpdate, Update, Invoke and coroutines, LateUpdate, OnGUI, then the destroys and scene loads of the frame.
 		public static void Step() {
 			Time.Advance();
 			Input._down.Clear(); Input._down.UnionWith(Input._pressed); Input._pressed.Clear();
@@ -86,6 +92,9 @@ namespace UnityEngine {
 			RunInvokes();
 			ResumeCoroutines();
 			foreach (MonoBehaviour mb in _behaviours.ToArray()) if (mb._started && Running(mb)) mb._lateUpdate?.Invoke();
+			GUIDrawn.Clear();
+			foreach (MonoBehaviour mb in _behaviours.ToArray()) if (mb._started && Running(mb)) mb._onGUI?.Invoke();
+			_guiPress = null;
 			RunDestroys();
 			RunLoads();
 			_coroutines.RemoveAll(c => c._done);

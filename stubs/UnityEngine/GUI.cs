@@ -1,4 +1,4 @@
-// Stands in for the engine's immediate-mode GUI: nothing is drawn and no button is ever pressed.
+// Stands in for the engine's immediate-mode GUI: nothing is rendered; what is drawn is recorded as text (EngineDriver.GUIDrawn) and a button returns true when the host pressed its text (EngineDriver.PressGUI).
 namespace UnityEngine {
 	public class GUIStyle {
 		public int fontSize;
@@ -11,9 +11,9 @@ namespace UnityEngine {
 
 	public static class GUI {
 		public static GUISkin skin { get; set; } = new GUISkin();
-		public static void Label(Rect position, string text) { }
-		public static void Label(Rect position, string text, GUIStyle style) { }
-		public static bool Button(Rect position, string text) => false;
-		public static bool Button(Rect position, string text, GUIStyle style) => false;
+		public static void Label(Rect position, string text) => EngineDriver.GUIDrawn.Add(text);
+		public static void Label(Rect position, string text, GUIStyle style) => Label(position, text);
+		public static bool Button(Rect position, string text) { EngineDriver.GUIDrawn.Add("[" + text + "]"); return text == EngineDriver._guiPress; }
+		public static bool Button(Rect position, string text, GUIStyle style) => Button(position, text);
 	}
 }

@@ -7,10 +7,10 @@ using System.Reflection;
 namespace UnityEngine {
 	public class MonoBehaviour : Behaviour {
 		[NonSerialized] internal bool _started;
-		[NonSerialized] internal Action _update, _lateUpdate, _fixedUpdate;
+		[NonSerialized] internal Action _update, _lateUpdate, _fixedUpdate, _onGUI;
 
 		internal override void Awakened() {
-			_update = Messages.Bind(this, "Update"); _lateUpdate = Messages.Bind(this, "LateUpdate"); _fixedUpdate = Messages.Bind(this, "FixedUpdate");
+			_update = Messages.Bind(this, "Update"); _lateUpdate = Messages.Bind(this, "LateUpdate"); _fixedUpdate = Messages.Bind(this, "FixedUpdate"); _onGUI = Messages.Bind(this, "OnGUI");
 			EngineDriver._behaviours.Add(this);
 			Messages.Send(this, "Awake", null);
 		}

@@ -1,7 +1,8 @@
-// Stands in for the engine's WWW: a real HTTP request (System.Net.Http); outside hosts go to GAME_SERVER_URL or fail fast.
+// Stands in for the engine's WWW: a real HTTP request (System.Net.Http); outside hosts go to GAME_SERVER_URL or fail fast; file:// and jar:file://zip!/entry are read at once.
 using System;
 using System.Collections;
 using System.IO;
+using System.IO.Compression;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -16,7 +17,7 @@ namespace UnityEngine {
 		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, byte[] postData, Hashtable headers) {
 			_frame = Time.frameCount;
-			_task = Task.Run(() => Fetch(url, postData, headers));
+			_task = url.StartsWith("file:") || url.StartsWith("jar:") ? Fetch(url, postData, headers) : Task.Run(() => Fetch(url, postData, headers));
 		}
 
 		// Done when the answer is in, and at the latest in the frame after the request (waiting for it, bounded by a short timeout).
@@ -29,6 +30,14 @@ namespace UnityEngine {
 
 		async Task Fetch(string address, byte[] postData, Hashtable headers) {
 			try {
+				int entry = address.IndexOf("!/");
+				if (address.StartsWith("jar:") && entry > 0) {
+					using (ZipArchive zip = ZipFile.OpenRead(new Uri(address.Substring(4, entry - 4)).LocalPath))
+					using (Stream s = (zip.GetEntry(address.Substring(entry + 2)) ?? throw new FileNotFoundException(address)).Open()) {
+						var copy = new MemoryStream(); s.CopyTo(copy); _bytes = copy.ToArray();
+					}
+					return;
+				}
 				if (!Uri.TryCreate(address, UriKind.Absolute, out Uri uri) || uri.IsFile) { _bytes = File.ReadAllBytes(uri != null ? uri.LocalPath : address); return; }
 				var request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, uri);
 				if (!uri.IsLoopback && uri.Host != "localhost") {
