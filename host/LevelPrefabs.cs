@@ -24,7 +24,9 @@ public static class LevelPrefabs {
 		{ "SerializationManager.maxStateSnapshots", 4 }, { "BackgroundScreenOverlay.slideInTime", 0.5f },
 		{ "ScoreManager.freeBallThresholds", new[] { 25000, 75000, 125000 } }, { "CoinFlip.spinTime", 1.5f },
 		{ "StyleShotObjective.shotTypes", new[] { StyleShotsManager.StyleShot.LongShot } },
-		{ "BossBattleManager.isBossBattleActive", false },
+		{ "GuideRenderer.guideRectWidth", 0.1f }, { "GuideRenderer.guideRectHeight", 0.25f }, { "GuideRenderer.guideRectSeparation", 0.25f },
+		{ "FreeBallMeter.textColors", new Color32[] { Color.white, Color.white, Color.white, Color.white } },
+		{ "FreeBallMeter.meterFlashColors", new Color32[] { Color.white, Color.white, Color.white, Color.white } },
 	};
 
 	// Per armour state (Peg.ArmorType 0..10): the effect of a broken layer, its time, the bounce and the sprite names.

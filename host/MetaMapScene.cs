@@ -15,8 +15,22 @@ public static class MetaMapScene {
 		foreach (LevelInfo level in Levels.All) {
 			GameObject node = new GameObject("node_" + level.sceneName) { tag = "meta_map_node" };
 			node.transform.SetParent(nodes.transform, false);
-			node.AddComponent<MetaMapNode>().levelSceneName = level.sceneName;
-			Prefabs.Fill(node.GetComponent<MetaMapNode>(), 0);
+			MetaMapNode mapNode = node.AddComponent<MetaMapNode>();
+			mapNode.levelSceneName = mapNode.text = level.sceneName;
+			Prefabs.Fill(mapNode, 0);
+			if (level.isBossLevel) mapNode.nodeType = MetaMapNodeType.BossBattle;
+			foreach (GameObject star in mapNode.starSprites) star.SetActive(false);
+		}
+		// A crew gate before its level, and the stage backgrounds: the first stage's and one after each gate.
+		Prefabs.Child(nodes, "Stage_level000", typeof(tk2dSprite), typeof(MetaMapStageBackground)).tag = "meta_map_background";
+		foreach (CrewGateDefinition def in Levels.CrewGates) {
+			GameObject gate = Prefabs.Child(nodes, "gate_" + def.unlockedLevelName, typeof(BoxCollider), typeof(TransformGesture), typeof(tk2dUIItem), typeof(MetaMapCrewGate));
+			gate.tag = "meta_map_crew_gate";
+			MetaMapCrewGate g = gate.GetComponent<MetaMapCrewGate>();
+			g.requiredLevelName = def.requiredLevelName; g.unlockedLevelName = def.unlockedLevelName; g.isCrewGateFree = def.isCrewGateFree;
+			GameObject stage = Prefabs.Child(nodes, "Stage_" + def.unlockedLevelName, typeof(tk2dSprite), typeof(MetaMapStageBackground));
+			stage.tag = "meta_map_background";
+			stage.GetComponent<MetaMapStageBackground>().firstLevelSceneName = def.unlockedLevelName;
 		}
 		GameObject background = Prefabs.Child(root, "Background", typeof(BoxCollider), typeof(TransformGesture), typeof(MetaMapBackgroundController));
 		GameObject manager = Prefabs.Child(root, "MetaMapManager", typeof(MetaMapUIController), typeof(Audio_MetaMapManager), typeof(CrewGateManager));

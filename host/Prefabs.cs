@@ -21,6 +21,8 @@ public static class Prefabs {
 	public static readonly Dictionary<string, string> Clicks = new Dictionary<string, string>();
 	// Sliders, toggles and inputs whose change calls a handler of the owner: "Type.field" -> method.
 	public static readonly Dictionary<string, string> Changes = new Dictionary<string, string>();
+	// Array and list fields ("Type.field") the prefab fills with that many elements, each made as a single field is.
+	public static readonly Dictionary<string, int> Counts = new Dictionary<string, int>();
 	// Prefabs built by code, by field name.
 	public static readonly Dictionary<string, Func<GameObject>> Builders = new Dictionary<string, Func<GameObject>>();
 
@@ -118,6 +120,17 @@ public static class Prefabs {
 				if (ctor.GetParameters().Length <= 1 && (ctor.GetParameters().Length == 0 || !ctor.GetParameters()[0].ParameterType.IsValueType))
 					return ctor.Invoke(ctor.GetParameters().Length == 0 ? null : new object[] { null });
 			return null;
+		}
+		bool list = ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>);
+		if ((ft.IsArray || list) && Counts.TryGetValue(owner + "." + field, out int count)) {
+			Type e = list ? ft.GetGenericArguments()[0] : ft.GetElementType();
+			IList items = list ? (IList)Activator.CreateInstance(ft) : Array.CreateInstance(e, count);
+			for (int i = 0; i < count; i++) {
+				object item = Make(e, owner, field, go, depth);
+				if (((item as Component)?.gameObject ?? item as GameObject) is GameObject g && g.transform.parent == go.transform) g.name = field + i;
+				if (list) items.Add(item); else items[i] = item;
+			}
+			return items;
 		}
 		if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
 		if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);

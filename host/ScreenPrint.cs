@@ -10,16 +10,19 @@ public static class ScreenPrint {
 		sb.AppendLine("scene: " + Application.loadedLevelName + "  frame: " + Time.frameCount);
 		var dialogs = new List<string>();
 		var texts = new List<string>();
+		var nodes = new List<string>();
 		foreach (GameObject go in EngineDriver.AllObjects()) {
 			if (!go.activeInHierarchy) continue;
 			foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>()) {
 				string type = mb.GetType().Name;
 				if (type.EndsWith("Dialog") || type == "ObjectiveBanner" || type == "CoinStoreFront") dialogs.Add(type + " (" + go.name + ")");
 				if (mb is UILabel label && label.enabled && !string.IsNullOrEmpty(label.text)) texts.Add(go.name + ": " + label.text);
+				if (mb is MetaMapNode node) nodes.Add(node.levelSceneName + (node.unlockedSprite.activeSelf ? " " + new string('*', Array.FindAll(node.starSprites, s => s.activeSelf).Length) : " locked").TrimEnd());
 				if (mb is tk2dTextMesh mesh && !string.IsNullOrEmpty(mesh.text)) texts.Add(go.name + ": " + mesh.text);
 			}
 		}
 		sb.AppendLine("dialogs: " + (dialogs.Count > 0 ? string.Join(", ", dialogs) : "none"));
+		if (nodes.Count > 0) sb.AppendLine("map: " + string.Join(", ", nodes));
 		foreach (string t in texts) sb.AppendLine("  " + t.Replace("\n", " / "));
 		foreach (string t in EngineDriver.GUIDrawn) sb.AppendLine("  gui: " + t);
 		if (PersistedDataManager.InstanceInitialized()) {

@@ -59,12 +59,13 @@ public class UICamera : MonoBehaviour
 	public static RaycastHit lastHit;
 }
 
-// Plays from its start to its end scale over duration seconds each time it is enabled.
+// Plays from its start to its end scale over duration seconds each time it is enabled, then calls onFinished.
 public class TweenScale : MonoBehaviour
 {
 	public Vector3 from = Vector3.one;
 	public Vector3 to = Vector3.one;
 	public float duration = 1f;
+	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	float _elapsed;
 
@@ -75,7 +76,7 @@ public class TweenScale : MonoBehaviour
 		_elapsed += Time.deltaTime;
 		float f = duration > 0f ? Mathf.Clamp01(_elapsed / duration) : 1f;
 		transform.localScale = from + (to - from) * f;
-		if (f >= 1f) enabled = false;
+		if (f >= 1f) { enabled = false; EventDelegate.Execute(onFinished); }
 	}
 }
 

@@ -1,7 +1,12 @@
-// Stands in for the native SDK's network component: the network is connected, over wifi.
+// Stands in for the native SDK's network component: the network is connected, over wifi, unless a test sets Status.
 public class NimbleBridge_Network
 {
     private const int StatusConnected = 3;
+
+    /// <summary>
+    /// The device's network status (a test may set it).
+    /// </summary>
+    public static int Status = StatusConnected;
 
     private NimbleBridge_Network()
     {
@@ -17,7 +22,7 @@ public class NimbleBridge_Network
     /// </summary>
     public int GetNetworkStatus()
     {
-        return StatusConnected;
+        return Status;
     }
 
     public bool IsNetworkWifi()

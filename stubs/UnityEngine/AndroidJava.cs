@@ -50,7 +50,6 @@ namespace UnityEngine {
 					int category = Convert.ToInt32(args[6]);
 					var n = new Notification { id = category != 0 ? category : _nextNotificationId++, delaySeconds = Convert.ToInt32(args[1]),
 						title = (string)args[2], subtitle = (string)args[3], ticker = (string)args[4], category = (string)args[5] };
-					ScheduledNotifications.RemoveAll(x => x.id == n.id);
 					ScheduledNotifications.Add(n);
 					return n.id;
 				}
