@@ -93,6 +93,7 @@ public static class Dialogs {
 		Prefabs.Clicks["GUIUsageSharingDialog.noButton"] = "OnCloseRelease";
 		Buttons["GUIQuitConfirmationDialog"] = new[] { "quitButton:OnQuitButtonRelease", "playButton:OnPlayButtonRelease" };
 		Buttons["ReturningPlayerDialog"] = new[] { "okButton:OnButtonPress" };
+		Prefabs.Values["ReturningPlayerDialog.endOfGameNextMasterID"] = "MasterNameRoxy";
 		// Lives and purchases: the life bank, boosts, the coin store and its rows and results.
 		Prefabs.Clicks["GUILifeBankDialog.coinBuyButton"] = Prefabs.Clicks["GUILifeBankDialog.moneyBuyButton"] = "OnMoreLivesButtonRelease";
 		Prefabs.Clicks["GUILifeBankDialog.askButton"] = "OnAskFriendsButtonRelease";

@@ -46,10 +46,12 @@ public static class LevelPrefabs {
 		multipliers[10] = 2; multipliers[15] = 3; multipliers[19] = 5; multipliers[22] = 10;
 		Prefabs.Values["ScoreManager.multiplierThresholds"] = multipliers;
 		Prefabs.ByField["objectiveBannerPrefab"] = new[] { typeof(ObjectiveBanner), typeof(TouchScript.Gestures.TapGesture) };
+		Prefabs.ByField["touchTargetBucketPrefab"] = new[] { typeof(TouchScript.Gestures.TapGesture), typeof(TouchScript.Gestures.TransformGestures.TransformGesture),
+			typeof(TouchScript.Gestures.ReleaseGesture), typeof(MasterPowerInShotTouchTargetController) };
 		foreach (string b in new[] { "growBallPrefab", "shotgunBallPrefab", "slimeBallPrefab" }) Prefabs.Builders[b] = Ball;
 		Prefabs.Builders["ballPrefab"] = Ball;
 		Prefabs.Parts["guideHitObject"] = new[] { typeof(tk2dSprite) };
-		Prefabs.Parts["masterCover"] = new[] { typeof(MeshRenderer) };
+		foreach (string f in new[] { "masterCover", "freeBallMeterCover" }) Prefabs.Parts[f] = new[] { typeof(MeshRenderer) };
 		Prefabs.Parts["clippedFill"] = new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(tk2dClippedSprite) };
 		Prefabs.Parts["BackgroundScreenOverlay.sprite"] = new[] { typeof(BoxCollider), typeof(tk2dSprite) };
 		Prefabs.ByField["characterPrefab"] = new[] { typeof(CharacterAnimation), typeof(Animation) };

@@ -56,7 +56,7 @@ public static class Play {
 			foreach (Assembly a in new[] { typeof(SharedManagers).Assembly, typeof(Game).Assembly })
 				foreach (Type copy in context.LoadFromAssemblyPath(a.Location).GetTypes()) {
 					Type t = a.GetType(copy.FullName);
-					if (t == null || t.Namespace != null && t.Namespace.StartsWith("UnityEngine") || t.IsGenericTypeDefinition) continue;
+					if (t == null || t == typeof(Play) || t.Namespace != null && t.Namespace.StartsWith("UnityEngine") || t.IsGenericTypeDefinition) continue;
 					try { RuntimeHelpers.RunClassConstructor(copy.TypeHandle); } catch (Exception) { continue; }
 					foreach (FieldInfo f in copy.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 						FieldInfo mine = t.GetField(f.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);

@@ -1,0 +1,97 @@
+// A finger on a level's touch screen: aiming by a press and a pan on the touch target (TouchTargetController turns the
+// pan into Shooter.Rotate), a tap (fires, or goes to the master power's in-shot touch target during a shot), dragging
+// the draggable bucket, and running frames until the shot is over.
+using System;
+using TouchScript.Gestures;
+using TouchScript.Gestures.TransformGestures;
+using UnityEngine;
+
+public static class LevelInput {
+	const float Reach = 4f;
+
+	static Vector2 Screen(Vector3 world) => Camera.main.WorldToScreenPoint(world);
+
+	// The cannon's angle in degrees from straight down, positive to the right.
+	public static float Angle {
+		get { float z = Managers.objectRegistry.activeShooter.rotationPoint.transform.localRotation.eulerAngles.z % 360f; return z > 180f ? z - 360f : z; }
+	}
+
+	// Turns the cannon to the angle: a press on the touch target, then a pan around the shooter in steps of at most 30 degrees.
+	public static void Aim(float degrees) {
+		Shooter shooter = Managers.objectRegistry.activeShooter;
+		TouchTargetController target = Managers.objectRegistry.touchTarget;
+		Vector3 pivot = shooter.transform.position;
+		float from = Angle;
+		Vector3 At(float a) => pivot + Reach * new Vector3(Mathf.Sin(a * Mathf.Deg2Rad), -Mathf.Cos(a * Mathf.Deg2Rad), 0f);
+		Vector2 start = Screen(At(from));
+		target.GetComponent<PressGesture>().RaiseForHost(Gesture.GestureState.Ended, start);
+		TransformGesture pan = target.GetComponent<TransformGesture>();
+		pan.RaiseForHost(Gesture.GestureState.Began, start);
+		Vector2 last = start;
+		int steps = Mathf.Max(1, Mathf.CeilToInt(Mathf.Abs(degrees - from) / 30f));
+		for (int i = 1; i <= steps; i++) {
+			Vector2 next = Screen(At(Mathf.Lerp(from, degrees, (float)i / steps)));
+			pan.RaiseForHost(Gesture.GestureState.Changed, next, last);
+			last = next;
+			EngineDriver.Step();
+		}
+		pan.RaiseForHost(Gesture.GestureState.Ended, last);
+		target.GetComponent<ReleaseGesture>().RaiseForHost(Gesture.GestureState.Ended, last);
+		EngineDriver.Step();
+	}
+
+	// Aims the cannon straight at a world point.
+	public static void AimAt(float x, float y) {
+		Vector3 pivot = Managers.objectRegistry.activeShooter.rotationPoint.transform.position;
+		Aim((float)Math.Atan2(x - pivot.x, pivot.y - y) * Mathf.Rad2Deg);
+	}
+
+	// A tap at a world point (the screen's middle without one): on the in-shot touch target while it is live, else
+	// on the level's touch target, where it fires.
+	public static void Tap(Vector3? world = null) {
+		Vector2 at = world.HasValue ? Screen(world.Value) : new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
+		Component target = InShotTarget() ?? (Component)Managers.objectRegistry.touchTarget;
+		target.GetComponent<TapGesture>().RaiseForHost(Gesture.GestureState.Ended, at);
+		EngineDriver.Step();
+	}
+
+	// Drags along the in-shot touch target (the draggable bucket) by the given world x distance, then lets go.
+	public static void Drag(float dx) {
+		MasterPowerInShotTouchTargetController target = InShotTarget() ?? throw new InvalidOperationException("nothing to drag now");
+		Vector3 from = Managers.objectRegistry.bucket.transform.position;
+		TransformGesture pan = target.GetComponent<TransformGesture>();
+		pan.RaiseForHost(Gesture.GestureState.Began, Screen(from));
+		pan.RaiseForHost(Gesture.GestureState.Changed, Screen(from + new Vector3(dx, 0f, 0f)), Screen(from));
+		EngineDriver.Step();
+		target.GetComponent<ReleaseGesture>().RaiseForHost(Gesture.GestureState.Ended, Screen(from + new Vector3(dx, 0f, 0f)));
+		EngineDriver.Step();
+	}
+
+	static MasterPowerInShotTouchTargetController InShotTarget() {
+		foreach (GameObject go in EngineDriver.AllObjects())
+			if (go.activeInHierarchy && go.GetComponent<MasterPowerInShotTouchTargetController>() is MasterPowerInShotTouchTargetController c && c.enabled) return c;
+		return null;
+	}
+
+	// Runs frames until the shot is over: the cannon is ready again, the level is finished, or a dialog opens.
+	public static int Wait(int maxFrames = 6000) {
+		BoardManager board = Managers.boardManager;
+		int dialogs = Dialogs();
+		int frames = 0;
+		for (; frames < 120 && board.canShoot; frames++) EngineDriver.Step();
+		for (; frames < maxFrames; frames++) {
+			if (!Managers.InstanceInitialized() || board == null || board.canShoot || board.state == BoardManager.State.LevelFinished || Dialogs() > dialogs) break;
+			EngineDriver.Step();
+		}
+		return frames;
+	}
+
+	static int Dialogs() {
+		int n = 0;
+		foreach (GameObject go in EngineDriver.AllObjects())
+			if (go.activeInHierarchy)
+				foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+					if (mb.GetType().Name.EndsWith("Dialog") && mb.enabled) n++;
+		return n;
+	}
+}

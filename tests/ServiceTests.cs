@@ -1,0 +1,283 @@
+// The services the global objects hold: tunables, saving and cloud save, A/B tests, network, Facebook and its messages,
+// notifications, metrics, ads and the native alert, each from the start as a player meets them.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Facebook.Unity;
+using UnityEngine;
+using Xunit;
+
+public class ServiceTests {
+	static string Folder() {
+		string dir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Path.Combine(dir, "server"));
+		return dir;
+	}
+
+	static string InFolder(string dir, string name) => Path.Combine(dir, name);
+
+	// A player on this device who passed the age gate and the first level; registry: more "key":"value" pairs.
+	static string Returning(int lives = 5, string save = "", string registry = "") {
+		string dir = Folder();
+		File.WriteAllText(InFolder(dir, "persistedData.json"), "{\"schemaVersion\":5,\"maxLevelPlayed\":1,\"lifeCount\":" + lives
+			+ ",\"nextLifeTime\":\"" + DateTime.UtcNow.AddHours(1).ToString("o") + "\",\"levels\":[\"level000|False|1000|3|0|False\"]" + save + "}");
+		File.WriteAllText(InFolder(dir, "device_registry.json"), "{\"AgeGateFlag\":\"30\"" + registry + "}");
+		return dir;
+	}
+
+	// The Facebook user of the sign-in stand-in: player 100 with a friend who plays (200) and one who does not (300).
+	static void FacebookUser(string dir, string token = "token100", params string[] requests) {
+		File.WriteAllBytes(InFolder(dir, "picture.png"), new byte[0]);
+		string picture = "\"picture\":{\"data\":{\"url\":\"file://" + InFolder(dir, "picture.png") + "\",\"is_silhouette\":false}}";
+		File.WriteAllText(InFolder(dir, "facebook_user.json"), "{\"id\":\"100\",\"name\":\"Pat\",\"first_name\":\"Pat\",\"token\":\"" + token + "\"," + picture
+			+ ",\"friends\":[{\"id\":\"200\",\"name\":\"Fran\",\"installed\":true," + picture + "},{\"id\":\"300\",\"name\":\"Nia\",\"installed\":false," + picture + "}]"
+			+ ",\"apprequests\":[" + string.Join(",", requests) + "]}");
+	}
+
+	static string Request(string id, string type, double daysAgo) =>
+		"{\"id\":\"" + id + "\",\"data\":\"" + type + "\",\"created_time\":\"" + DateTime.UtcNow.AddDays(-daysAgo).ToString("o") + "\",\"from\":{\"id\":\"200\",\"name\":\"Fran\"}}";
+
+	static void ServerTunables(string dir, string values) {
+		File.WriteAllText(InFolder(dir, "server/tunableDataVersion.txt"), "2");
+		File.WriteAllText(InFolder(dir, "server/tunableData.json"), "{\"version\":\"2\"," + values + "}");
+	}
+
+	static void LogIn() {
+		Play.Do("press messagesFacebookButton");
+		Play.Do("press fbButton");
+		EngineDriver.RunFrames(60);
+	}
+
+	static void Settings() {
+		Play.Get<MetaMapHUD>().OnSettingsButtonRelease();
+		EngineDriver.RunFrames(5);
+	}
+
+	// Starts with the local server stand-in on a free port, as the host does when GAME_SERVER=1.
+	sealed class Server : IDisposable {
+		public string Start(string dir) {
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			Environment.SetEnvironmentVariable("GAME_SERVER_PORT", ((IPEndPoint)probe.LocalEndpoint).Port.ToString());
+			probe.Stop();
+			Environment.SetEnvironmentVariable("GAME_SERVER", "1");
+			return Play.Start(dataDir: dir);
+		}
+
+		public void Dispose() {
+			LocalGameServer.Stop();
+			foreach (string name in new[] { "GAME_SERVER", "GAME_SERVER_PORT", "GAME_SERVER_URL" }) Environment.SetEnvironmentVariable(name, null);
+		}
+	}
+
+	[Fact]
+	public void TunablesComeFromTheShippedDefaultsThenFromANewerServerVersion() {
+		Play.Start();
+		Assert.Equal("1", SharedManagers.serverTunablesManager.latestVersion);
+		Assert.Equal(5, ServerTunablesManager.QueryInt("maxLives", 0));
+		string dir = Folder();
+		ServerTunables(dir, "\"maxLives\":7");
+		using (var server = new Server()) server.Start(dir);
+		Assert.Equal(7, ServerTunablesManager.QueryInt("maxLives", 0));
+		Assert.Equal("2", File.ReadAllText(InFolder(dir, "latestTunableDataVersion.txt")));
+		Play.Start(dataDir: dir);
+		Assert.Equal(7, ServerTunablesManager.QueryInt("maxLives", 0));
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void ProgressIsSavedAndReadBackOnTheNextStart() {
+		string dir = Returning();
+		Play.Start(dataDir: dir);
+		PersistedDataManager.instance.RecordLevelData("level000", 4321, 2);
+		PersistedDataManager.instance.SaveImmediate();
+		Assert.Contains("level000|False|4321|3", File.ReadAllText(InFolder(dir, "persistedData.json")));
+		Play.Start(dataDir: dir);
+		Assert.Equal(4321, PersistedDataManager.instance.GetLevelMaxScore("level000"));
+		Assert.Equal(3, PersistedDataManager.instance.GetLevelMaxStars("level000"));
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void AnOldXmlSaveIsMigratedAndDeleted() {
+		string dir = Folder();
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+		var old = new PersistedData { schemaVersion = 4, coinBalance = 321, playerID = "Unknown" };
+		Assert.True(new XMLDataPersistor { data = old }.Save());
+		Play.Start(dataDir: dir);
+		Assert.Equal(321, PersistedDataManager.instance.GetCoinBalance());
+		Assert.False(File.Exists(InFolder(dir, "persistedData.xml")));
+		Assert.Contains("\"coinBalance\":321", File.ReadAllText(InFolder(dir, "persistedData.json")));
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void CloudSaveMergesTheAccountsProgressIntoAnotherInstall() {
+		using (var server = new Server()) {
+			string first = Returning();
+			server.Start(first);
+			PersistedDataManager.instance.RecordLevelData("level003", 5000, 3);
+			PersistedDataManager.instance.SaveImmediate();
+			Assert.True(EngineDriver.RunUntil(() => File.ReadAllText(InFolder(first, "server/saves.json")).Contains("level003"), 60));
+			EngineDriver.RunFrames(5);
+			string second = Folder();
+			File.Copy(InFolder(first, "server/saves.json"), InFolder(second, "server/saves.json"));
+			server.Start(second);
+			Assert.Equal(5000, PersistedDataManager.instance.GetLevelMaxScore("level003"));
+			Assert.Equal(1000, PersistedDataManager.instance.GetLevelMaxScore("level000"));
+			Assert.Empty(Play.Errors);
+		}
+	}
+
+	[Fact]
+	public void ASaveWithAnExpiredFacebookTokenLogsThePlayerOut() {
+		using (var server = new Server()) {
+			string dir = Returning(save: ",\"playerFBID\":\"100\",\"playerFBToken\":\"old\"");
+			FacebookUser(dir, token: "");
+			File.WriteAllText(InFolder(dir, "facebook_session.json"), "{}");
+			server.Start(dir);
+			Assert.True(FB.IsLoggedIn);
+			PersistedDataManager.instance.SaveImmediate();
+			EngineDriver.RunFrames(10);
+			Assert.False(FB.IsLoggedIn);
+			Assert.Null(SharedManagers.facebookManager.GetFBID());
+		}
+	}
+
+	[Fact]
+	public void ASecondSaveWithinTheServersIntervalIsRefused() {
+		using (var server = new Server()) {
+			server.Start(Returning());
+			var statuses = new List<Endure.EndureResponseStatus>();
+			var persistor = Endure.Persistor<PublicPersistedData>.Create(Endure.UnityHttpStringPoster.GetInstance(), Play.DataDir,
+				PersistedDataManager.GetServerURL(), (last, attempted, onServer) => onServer, data => { });
+			Endure.Account account = Endure.Account.CreateNoAuth("another");
+			persistor.save(account, new PublicPersistedData(), statuses.Add);
+			Assert.True(EngineDriver.RunUntil(() => statuses.Count == 1, 60));
+			persistor.save(account, new PublicPersistedData(), statuses.Add);
+			Assert.Equal(new[] { Endure.EndureResponseStatus.Success, Endure.EndureResponseStatus.RequestLimitExceeded }, statuses);
+		}
+	}
+
+	[Fact]
+	public void ABTestVariablesReachTheTestables() {
+		string dir = Returning();
+		File.WriteAllText(InFolder(dir, "swrve_resources.json"), "{\"global_level_tunables\":{\"life_max_count_adjustment\":\"2\",\"ab_test_id\":\"life test_1\"}}");
+		Play.Start(dataDir: dir);
+		Assert.Equal(7, LifeManager.CalculateMaxLives());
+		Assert.Equal("lifetest1", MetricsManager.telemetry_abti);
+	}
+
+	[Fact]
+	public void WithADeadNetworkFacebookLogInIsNotTried() {
+		string dir = Returning();
+		FacebookUser(dir);
+		Play.Start(dataDir: dir);
+		NimbleBridge_Network.Status = 2;
+		LogIn();
+		Assert.False(FB.IsLoggedIn);
+		Assert.False(File.Exists(InFolder(dir, "facebook_session.json")));
+	}
+
+	[Fact]
+	public void FacebookLogInShowsFriendsOnTheMapAndLogOutClearsThem() {
+		using (var server = new Server()) {
+			string dir = Returning();
+			FacebookUser(dir);
+			File.WriteAllText(InFolder(dir, "server/saves.json"), "{\"PublicPersistedData\":{\"200\":{\"rev\":1,\"dto\":{\"schemaVersion\":1,\"maxLevelPlayed\":3,\"playerFBID\":\"200\"}}}}");
+			server.Start(dir);
+			LogIn();
+			Assert.Equal("100", SharedManagers.facebookManager.GetFBID());
+			Assert.Equal(new[] { "200" }, SharedManagers.iMFSManager.GetSortedFriendIDs());
+			Assert.NotNull(Commands.Find("node_level002").GetComponentInChildren<MetaMapFriendIndicator>());
+			Assert.True(EngineDriver.RunUntil(() => File.ReadAllText(InFolder(dir, "server/saves.json")).Contains("\"100\":"), 60));
+			Settings();
+			Play.Do("press facebookButton");
+			Play.Do("press yesButton");
+			Play.Do("press disconnectButton");
+			Assert.Null(SharedManagers.facebookManager.GetFBID());
+			Assert.Null(SharedManagers.iMFSManager.GetSortedFriendIDs());
+			Assert.Null(Commands.Find("node_level002").GetComponentInChildren<MetaMapFriendIndicator>());
+			Assert.Empty(Play.Errors);
+		}
+	}
+
+	[Fact]
+	public void AcceptingAGiftAddsALifeAndAcceptingARequestSendsOne() {
+		string dir = Returning(lives: 3);
+		FacebookUser(dir, "token100", Request("r1", "GrantLife", 1), Request("r2", "GrantLife", 30), Request("r3", "RequestLife", 0));
+		Play.Start(dataDir: dir);
+		LogIn();
+		Assert.DoesNotContain("\"r2\"", File.ReadAllText(InFolder(dir, "facebook_user.json")));
+		Play.Do("press messagesButton");
+		EngineDriver.RunFrames(60);
+		Play.Do("press selectAllButton");
+		string screen = Play.Do("press acceptButton");
+		Assert.Equal(4, LifeManager.instance.GetLifeCount());
+		Assert.Contains("Sent!", screen);
+		Assert.DoesNotContain("\"r", File.ReadAllText(InFolder(dir, "facebook_user.json")).Split("apprequests")[1]);
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void AfterTheDailyAcceptLimitGiftsOfThatTypeAreHidden() {
+		string dir = Returning(lives: 3, registry: ",\"MessageLimitAccepted\":\"" + DateTime.Today.ToString("yyyy-MM-dd") + "|GrantLife:25\"");
+		FacebookUser(dir, "token100", Request("r1", "GrantLife", 1));
+		Play.Start(dataDir: dir);
+		LogIn();
+		Play.Do("press messagesButton");
+		EngineDriver.RunFrames(60);
+		Assert.Empty(MessageManager.instance.GetFilteredMessages());
+		Assert.Equal(1, MessageManager.instance.GetIncomingMessageCount());
+		Assert.Null(Play.Get<MessageCenterRow>());
+	}
+
+	[Fact]
+	public void PausingSchedulesLivesNotificationsOnlyWhenThePreferenceIsOn() {
+		Play.Start(dataDir: Returning(lives: 0));
+		Play.Do("pause");
+		Assert.DoesNotContain(AndroidJavaClass.ScheduledNotifications, n => n.category == "6");
+		Play.Do("resume");
+		Play.Do("set livesNotificationCheckbox true");
+		Play.Do("pause");
+		Assert.Equal(3, AndroidJavaClass.ScheduledNotifications.FindAll(n => n.category == "6").Count);
+		Play.Do("resume");
+		Assert.DoesNotContain(AndroidJavaClass.ScheduledNotifications, n => n.category == "6");
+	}
+
+	[Fact]
+	public void MetricsEventsAreRecordedUntilUsageSharingIsTurnedOff() {
+		string dir = Returning();
+		Play.Start(dataDir: dir);
+		string log = InFolder(dir, "tracking.log");
+		Assert.Contains("\"eventType\":\"2646\"", File.ReadAllText(log));
+		Settings();
+		Play.Do("press usageSharingButton");
+		Play.Do("press yesButton");
+		long length = new FileInfo(log).Length;
+		Play.Do("load metamap");
+		Play.Start(dataDir: dir);
+		Assert.Equal(length, new FileInfo(log).Length);
+	}
+
+	[Fact]
+	public void WithNoAdAvailableTheLifeBankOffersNoVideoAndThePromoBlocksNothing() {
+		string dir = Returning(lives: 0);
+		string screen = Play.Start(dataDir: dir);
+		Assert.Contains("GUILifeBankDialog", screen);
+		Assert.Null(Play.Get<AdsPopUpButton>());
+		Assert.Contains("no_video_available", File.ReadAllText(InFolder(dir, "tracking.log")));
+		Assert.False(DraperManager.instance.nativeAdInputBlocker.activeSelf);
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void AMinimumVersionAboveTheInstalledOneOpensTheUpdateLink() {
+		string dir = Returning();
+		ServerTunables(dir, "\"appMinVersion_android\":\"99.0\",\"appUpdateURL_row\":\"https://store.example/game\"");
+		using (var server = new Server()) server.Start(dir);
+		Assert.Equal(new[] { "https://store.example/game" }, EngineDriver.OpenedURLs);
+	}
+}
