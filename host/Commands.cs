@@ -21,13 +21,11 @@ public static class Commands {
 			case "bridge": var lines = new System.Text.StringBuilder(); BridgeExample.Run(l => lines.AppendLine(l)); return lines.ToString().TrimEnd();
 			case "aim": if (p.Length > 2) LevelInput.AimAt(F(p[1]), F(p[2])); else LevelInput.Aim(F(p[1])); return "angle: " + LevelInput.Angle.ToString("0.0", CultureInfo.InvariantCulture);
 			case "tap": LevelInput.Tap(p.Length > 2 ? new Vector3(F(p[1]), F(p[2]), 0f) : (Vector3?)null); EngineDriver.RunFrames(5); return ScreenPrint.Text();
+			case "hold": LevelInput.Hold(Find(p[1]) ?? throw new ArgumentException("nothing active is called " + p[1]), p.Length > 2 ? int.Parse(p[2]) : 60); return ScreenPrint.Text();
 			case "drag": LevelInput.Drag(F(p[1])); return ScreenPrint.Text();
 			case "wait": int waited = LevelInput.Wait(p.Length > 1 ? int.Parse(p[1]) : 6000); return "after " + waited + " frames\n" + ScreenPrint.Text();
-			case "dbg": return Dbg.Run();
-			case "g": return Dbg.G(p[1], F(p[2]), F(p[3]));
-			case "rot": return Dbg.Rot(F(p[1]));
 			case "state": return Managers.InstanceInitialized() ? Managers.boardManager.state.ToString() : "no level";
-			default: return "? " + "commands: screen | frames N | load SCENE | press NAME | set NAME VALUE | aim DEG | aim X Y | tap [X Y] | drag DX | wait [N] | back | pause | resume | state | quit";
+			default: return "? " + "commands: screen | frames N | load SCENE | press NAME | set NAME VALUE | aim DEG | aim X Y | tap [X Y] | drag DX | hold NAME [FRAMES] | wait [N] | back | pause | resume | state | quit";
 		}
 	}
 

@@ -98,6 +98,9 @@ public static class Dialogs {
 		Prefabs.Clicks["GUILifeBankDialog.coinBuyButton"] = Prefabs.Clicks["GUILifeBankDialog.moneyBuyButton"] = "OnMoreLivesButtonRelease";
 		Prefabs.Clicks["GUILifeBankDialog.askButton"] = "OnAskFriendsButtonRelease";
 		Prefabs.Changes["GUILifeBankDialog.livesNotificationCheckbox"] = "OnNotifcationCheckboxToggle";
+		Prefabs.Values["GUIIntroDialog.selectableBoostTypes"] = new[] { Boost.BoostType.ExtraGreenPegs, Boost.BoostType.SuperGuide, Boost.BoostType.RingOfFire };
+		Prefabs.Counts["GUIIntroDialog.introDialogBoosts"] = 3;
+		for (int i = 0; i < 3; i++) Prefabs.Clicks["GUIIntroDialog.introDialogBoosts[" + i + "].unlockedButton"] = "OnBoostButton" + (i + 1) + "Toggle";
 		Prefabs.Clicks["GUIBoostConfirmationDialog.coinBuyButton"] = Prefabs.Clicks["GUIBoostConfirmationDialog.moneyBuyButton"] = "OnBuyButtonRelease";
 		Prefabs.Values["CoinStoreFront.productIdentifiers"] = new[] { "Coins_Tier1", "Coins_Tier2", "Coins_Tier3", "Coins_Tier4", "Coins_Tier5" };
 		Prefabs.Clicks["CoinStoreFront.closeButton"] = "OnCloseButtonClosed";
@@ -114,14 +117,15 @@ public static class Dialogs {
 		Buttons["EventTutorialDialog"] = Buttons["ChallengeTutorialDialog"] = new[] { "closeButton:OnCloseButtonClicked" };
 		Buttons["EventIntroDialog"] = new[] { "closeButton:OnClose" };
 		Buttons["EventRewardDialog"] = Buttons["EventMaxRewardDialog"] = Buttons["EventSummaryDialog"] = new[] { "okButton:OnDismiss" };
-		Prefabs.Values["ChallengeManager.enabledAtLevel"] = "level001";
+		Prefabs.Values["ChallengeManager.enabledAtLevel"] = "level002";
 		var sets = new System.Collections.Generic.List<ChallengeSet>();
 		foreach (ChallengeManager.ChallengeType t in Enum.GetValues(typeof(ChallengeManager.ChallengeType)))
 			if (ChallengeManager.IsRandomChallengeType(t)) sets.Add(new ChallengeSet { challengeType = t, possibleAmounts = new System.Collections.Generic.List<int> { 3, 5 }, unlockedAtLevel = "" });
 		Prefabs.Values["ChallengeManager.challengeDefinitions"] = sets;
 		Prefabs.Values["ChallengeManager.masterLevelMapping"] = new System.Collections.Generic.List<MasterLevelMapping> {
 			new MasterLevelMapping { levelName = "level000", masterChoices = new System.Collections.Generic.List<MasterPowersManager.MasterPowerID> { MasterPowersManager.MasterPowerID.BJORN } },
-			new MasterLevelMapping { levelName = "level002", masterChoices = new System.Collections.Generic.List<MasterPowersManager.MasterPowerID> { MasterPowersManager.MasterPowerID.JIMMY } } };
+			new MasterLevelMapping { levelName = "level001", masterChoices = new System.Collections.Generic.List<MasterPowersManager.MasterPowerID> { MasterPowersManager.MasterPowerID.JIMMY } },
+			new MasterLevelMapping { levelName = "level003", masterChoices = new System.Collections.Generic.List<MasterPowersManager.MasterPowerID> { MasterPowersManager.MasterPowerID.BLUE_YOURSELF } } };
 		Prefabs.Counts["DailyChallengeDialog.rows"] = 6;
 		Part("ChallengeRow.actionButton", typeof(UILabel));
 		Part("ChallengeRow.facebookButton", typeof(UILabel));

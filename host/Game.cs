@@ -32,6 +32,7 @@ public static class Game {
 			string name = level.sceneName;
 			EngineDriver.RegisterScene(name, () => LevelScene.Build(name));
 		}
+		LevelScene.RegisterOthers();
 		Application.LoadLevel(startScene ?? StartScene);
 		EngineDriver.Step();
 	}

@@ -16,24 +16,28 @@ public static class LevelInput {
 		get { float z = Managers.objectRegistry.activeShooter.rotationPoint.transform.localRotation.eulerAngles.z % 360f; return z > 180f ? z - 360f : z; }
 	}
 
-	// Turns the cannon to the angle: a press on the touch target, then a pan around the shooter in steps of at most 30 degrees.
+	// Turns the cannon to the angle as a finger does: a press on the touch target, then a pan around the shooter, one
+	// move a frame, each as far as the turn the last move gave per degree of finger asks for (the game slows slow pans).
 	public static void Aim(float degrees) {
 		Shooter shooter = Managers.objectRegistry.activeShooter;
 		TouchTargetController target = Managers.objectRegistry.touchTarget;
 		Vector3 pivot = shooter.transform.position;
-		float from = Angle;
 		Vector3 At(float a) => pivot + Reach * new Vector3(Mathf.Sin(a * Mathf.Deg2Rad), -Mathf.Cos(a * Mathf.Deg2Rad), 0f);
-		Vector2 start = Screen(At(from));
-		target.GetComponent<PressGesture>().RaiseForHost(Gesture.GestureState.Ended, start);
+		float finger = Angle, ratio = 1f;
+		Vector2 last = Screen(At(finger));
+		target.GetComponent<PressGesture>().RaiseForHost(Gesture.GestureState.Ended, last);
 		TransformGesture pan = target.GetComponent<TransformGesture>();
-		pan.RaiseForHost(Gesture.GestureState.Began, start);
-		Vector2 last = start;
-		int steps = Mathf.Max(1, Mathf.CeilToInt(Mathf.Abs(degrees - from) / 30f));
-		for (int i = 1; i <= steps; i++) {
-			Vector2 next = Screen(At(Mathf.Lerp(from, degrees, (float)i / steps)));
+		pan.RaiseForHost(Gesture.GestureState.Began, last);
+		for (int i = 0; i < 300 && Mathf.Abs(degrees - Angle) > 0.05f; i++) {
+			float before = Angle, move = Mathf.Clamp((degrees - before) / ratio, -30f, 30f);
+			finger += move;
+			Vector2 next = Screen(At(finger));
 			pan.RaiseForHost(Gesture.GestureState.Changed, next, last);
 			last = next;
 			EngineDriver.Step();
+			float turned = Angle - before;
+			if (Mathf.Abs(turned) > 1e-4f && Mathf.Abs(move) > 1e-4f) ratio = Mathf.Clamp(turned / move, 0.01f, 10f);
+			else if (Mathf.Abs(turned) <= 1e-4f) break;
 		}
 		pan.RaiseForHost(Gesture.GestureState.Ended, last);
 		target.GetComponent<ReleaseGesture>().RaiseForHost(Gesture.GestureState.Ended, last);
@@ -67,20 +71,31 @@ public static class LevelInput {
 		EngineDriver.Step();
 	}
 
+	// Holds a button down for that many frames (the fast-forward button), then lets go.
+	public static void Hold(GameObject button, int frames) {
+		button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		EngineDriver.RunFrames(frames);
+		button.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		EngineDriver.Step();
+	}
+
 	static MasterPowerInShotTouchTargetController InShotTarget() {
 		foreach (GameObject go in EngineDriver.AllObjects())
 			if (go.activeInHierarchy && go.GetComponent<MasterPowerInShotTouchTargetController>() is MasterPowerInShotTouchTargetController c && c.enabled) return c;
 		return null;
 	}
 
-	// Runs frames until the shot is over: the cannon is ready again, the level is finished, or a dialog opens.
+	// Runs frames until the shot is over: the cannon is ready for the player again (the boss's turns run on), the level is
+	// finished, or a dialog opens (at once when the board waits for the player in a dialog).
 	public static int Wait(int maxFrames = 6000) {
 		BoardManager board = Managers.boardManager;
 		int dialogs = Dialogs();
 		int frames = 0;
+		if (dialogs > 0 && board.state != BoardManager.State.ShotInProgress) return 0;
 		for (; frames < 120 && board.canShoot; frames++) EngineDriver.Step();
 		for (; frames < maxFrames; frames++) {
-			if (!Managers.InstanceInitialized() || board == null || board.canShoot || board.state == BoardManager.State.LevelFinished || Dialogs() > dialogs) break;
+			if (!Managers.InstanceInitialized() || board == null || board.state == BoardManager.State.LevelFinished || Dialogs() > dialogs) break;
+			if (board.canShoot && !Managers.bossBattleManager.isBossControllingShooter) break;
 			EngineDriver.Step();
 		}
 		return frames;

@@ -4,8 +4,9 @@
 // BoardManager.stageRemixParams.isStageRemixLevel=true).
 // KIND: a kind of LevelPrefabs.Kinds (peg, brick, wall, bumper) or any component type of the game (Warp, FirePit,
 // PegPathCircle, ...), given a sprite, animator and renderer.
-// OPTION: name=N, parent=NAME (placed under that object), z=Z, rot=DEG, scale=S or SX,SY, r=R (sphere collider radius),
-// size=W,H (box collider), p0=X,Y p1=X,Y (wall ends), tag=T, inactive, +Type (another component), field=VALUE (on the
+// OPTION: name=N, parent=NAME (placed under that object; a peg under a PegPath is on that path), z=Z, rot=DEG,
+// scale=S or SX,SY, r=R (sphere collider radius), size=W,H (box collider; a peg with one is a brick), p0=X,Y p1=X,Y
+// (wall ends), tag=T (pegs get "peg", bricks "brick"), inactive, +Type (another component), field=VALUE (on the
 // kind's component), Type.field=VALUE (on that component of the object).
 // VALUE: a number, true/false, an enum name, X,Y[,Z] for vectors, A|B|C for arrays and lists, @NAME for an object
 // of the layout (or of the scene) or a component of it.
@@ -75,17 +76,14 @@ public static class LevelLayout {
 		foreach (string o in opts.ToArray())
 			if (o.StartsWith("+")) { types.Add(GameType(o.Substring(1))); opts.Remove(o); }
 		if (typeof(PegglePhysicsComponent).IsAssignableFrom(main)) types.AddRange(LevelPrefabs.Visual);
-		if (main == typeof(LinePhysics)) {
-			Vector2 a = V(Opt(opts, "p0") ?? "0,-1"), b = V(Opt(opts, "p1") ?? "0,1");
-			Prefabs.Child(go, "p0").transform.localPosition = a;
-			Prefabs.Child(go, "p1").transform.localPosition = b;
-			Prefabs.Child(go, "border_left", typeof(tk2dSprite));
-		}
+		if (main == typeof(LinePhysics)) LevelScene.Wall(go, V(Opt(opts, "p0") ?? "0,-1"), V(Opt(opts, "p1") ?? "0,1"));
 		bool inactive = opts.Remove("inactive");
 		Prefabs.AddAll(go, types.ToArray());
 		if (r != null) go.GetComponent<SphereCollider>().radius = F(r);
 		if (size != null) { float[] v = Floats(size); go.GetComponent<BoxCollider>().size = new Vector3(v[0], v[1], 1f); }
 		if (inactive) go.SetActive(false);
+		if (main == typeof(Peg) && go.transform.parent.GetComponent<PegPath>() is PegPath path) go.GetComponent<Peg>().path = path;
+		if (main == typeof(Peg) && go.tag == "Untagged") go.tag = go.GetComponent<BoxCollider>() != null ? ObjectRegistry.BrickTag : ObjectRegistry.PegTag;
 		Component mainComp = go.GetComponent(main);
 		foreach (string o in opts) {
 			string[] kv = o.Split(new[] { '=' }, 2);

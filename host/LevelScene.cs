@@ -1,6 +1,7 @@
-// A level scene: LevelMonitor, then "/Scene Root" with the Managers object first and "Level Objects" after it (the
-// board's frame, HUD and every tagged object ObjectRegistry looks up), and the board's contents read from the level's
-// layout file in levels/. The whole root wakes at once, so the managers wake before the pegs that register with them.
+// A level scene: LevelMonitor, then "/Scene Root" (tagged root) with the Managers object first, "Level Objects" (the
+// board's contents, read from the level's layout file in levels/) and "Level Prefabs" (the board's frame, the shooter,
+// the bucket, the HUD and every tagged object ObjectRegistry looks up). The whole root wakes at once, the managers
+// first, so the pegs and other physics objects find them when they register.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,15 +21,16 @@ public static class LevelScene {
 		typeof(PointOfLossPurchaseManager), typeof(SoundManager),
 	};
 
-	// The masters' powers, by id (children of the Managers object).
-	static readonly Dictionary<MasterPowersManager.MasterPowerID, Type> Masters = new Dictionary<MasterPowersManager.MasterPowerID, Type> {
-		{ MasterPowersManager.MasterPowerID.NONE, typeof(EmptyMaster) }, { MasterPowersManager.MasterPowerID.BJORN, typeof(SuperGuide) },
-		{ MasterPowersManager.MasterPowerID.EVIL_BJORN, typeof(SuperGuide) }, { MasterPowersManager.MasterPowerID.GOOD_FNORD, typeof(SuperGuide) },
-		{ MasterPowersManager.MasterPowerID.JIMMY, typeof(Multiball) }, { MasterPowersManager.MasterPowerID.BLUE_YOURSELF, typeof(BlueYourself) },
-		{ MasterPowersManager.MasterPowerID.SONIC_SCREAM, typeof(SonicScream) }, { MasterPowersManager.MasterPowerID.SUPER_SLIME, typeof(SuperSlime) },
-		{ MasterPowersManager.MasterPowerID.GROWING_BALL, typeof(GrowingBall) }, { MasterPowersManager.MasterPowerID.DRAGGABLE_BUCKET, typeof(DraggableBucket) },
-		{ MasterPowersManager.MasterPowerID.SHOTGUN, typeof(Shotgun) }, { MasterPowersManager.MasterPowerID.TAP_TO_EXPLODE, typeof(TapToExplode) },
-		{ MasterPowersManager.MasterPowerID.SPAWN_SHOOTERS, typeof(SpawnShooters) },
+	// The masters (children of the Managers object): id, power, name (for "MasterName" + name) and the level whose unlock
+	// unlocks the master for the player (none: the bosses' and the boosts' own).
+	static readonly (MasterPowersManager.MasterPowerID id, Type power, string name, string unlock)[] Masters = {
+		(MasterPowersManager.MasterPowerID.NONE, typeof(EmptyMaster), "Warren", null), (MasterPowersManager.MasterPowerID.BJORN, typeof(SuperGuide), "Bjorn", "level000"),
+		(MasterPowersManager.MasterPowerID.EVIL_BJORN, typeof(AssemblyCSharp.EvilSuperGuide), "Bjorn", null),
+		(MasterPowersManager.MasterPowerID.GOOD_FNORD, typeof(GoodEvilSuperGuide), "Fnord", null), (MasterPowersManager.MasterPowerID.JIMMY, typeof(Multiball), "Jimmy", "level001"),
+		(MasterPowersManager.MasterPowerID.BLUE_YOURSELF, typeof(BlueYourself), "Blue", "level002"), (MasterPowersManager.MasterPowerID.SONIC_SCREAM, typeof(SonicScream), "Bat", "level002"),
+		(MasterPowersManager.MasterPowerID.SUPER_SLIME, typeof(SuperSlime), "Shelldon", "level003"), (MasterPowersManager.MasterPowerID.GROWING_BALL, typeof(GrowingBall), "Roxy", "level003"),
+		(MasterPowersManager.MasterPowerID.DRAGGABLE_BUCKET, typeof(DraggableBucket), "Buddy", "level004"), (MasterPowersManager.MasterPowerID.SHOTGUN, typeof(Shotgun), "Phoebee", "level004"),
+		(MasterPowersManager.MasterPowerID.TAP_TO_EXPLODE, typeof(TapToExplode), "Tula", "level004"), (MasterPowersManager.MasterPowerID.SPAWN_SHOOTERS, typeof(SpawnShooters), "Shirley", "level004"),
 	};
 
 	// The tagged objects ObjectRegistry looks up and the parts the game finds by path, under "Level Prefabs".
@@ -49,9 +51,22 @@ public static class LevelScene {
 		("MinigamePrompt", "minigame_prompt", new[] { typeof(MinigamePrompt) }), ("BallReturnedPrompt", "ball_returned_prompt", new[] { typeof(BallReturnedPrompt) }),
 		("FeverUICamera", "fever_ui_camera", new[] { typeof(Camera) }), ("SpawnedShooters", "spawnedShooterPreviews", new[] { typeof(SpawnedShooterRoot) }),
 		("TouchTarget", "touchTarget", new[] { typeof(BoxCollider), typeof(PressGesture), typeof(TransformGesture), typeof(TapGesture), typeof(ReleaseGesture), typeof(TouchTargetController) }),
-		("Wheel", "wheel", new[] { typeof(PressGesture), typeof(ReleaseGesture), typeof(TransformGesture), typeof(WheelController) }),
+		("Wheel", "wheel", new[] { typeof(PressGesture), typeof(ReleaseGesture), typeof(TransformGesture), typeof(tk2dSprite), typeof(tk2dSpriteAnimator), typeof(WheelController) }),
 		("BackgroundScreenOverlay", null, new[] { typeof(BackgroundScreenOverlay) }),
+		("SettingsButton", "settings_button", new[] { typeof(tk2dUIItem), typeof(SettingsButton), typeof(BackButton) }),
+		("BottomHUD/FastForward", null, new[] { typeof(tk2dUIItem), typeof(FastForwardButton) }),
+		("BottomHUD/boost_RingOfFire", "hud_boost_button", new[] { typeof(BoostButton) }), ("BottomHUD/boost_SuperGuide", "hud_boost_button", new[] { typeof(BoostButton) }),
+		("BottomHUD/boost_RockIt", "hud_boost_button", new[] { typeof(BoostButton) }), ("BottomHUD/boost_RainbowBall", "hud_boost_button", new[] { typeof(BoostButton) }),
+		("BottomHUD", null, new[] { typeof(BoostButtonLayout) }),
 	};
+
+	// The scenes with a layout file that the map does not list (the daily event puzzles), after the map's levels.
+	public static void RegisterOthers() {
+		foreach (string file in Directory.GetFiles(Levels.Dir, "*.txt")) {
+			string name = Path.GetFileNameWithoutExtension(file);
+			if (name != "levels" && !Levels.All.Exists(l => l.sceneName == name)) EngineDriver.RegisterScene(name, () => Build(name));
+		}
+	}
 
 	public static string LayoutPath(string name) => Path.Combine(Levels.Dir, name + ".txt");
 
@@ -70,8 +85,12 @@ public static class LevelScene {
 		managers.GetComponents<ScoreManager>()[1].isPlayerScoreManager = false;
 		Prefabs.Child(managers, "Objectives", typeof(ObjectivesManager), typeof(RedPegObjective), typeof(StyleShotObjective), typeof(EggHatcherObjective), typeof(DropTheThingObjective));
 		GameObject masters = Prefabs.Child(managers, "Masters");
-		foreach (KeyValuePair<MasterPowersManager.MasterPowerID, Type> m in Masters)
-			((MasterPower)Prefabs.Child(masters, m.Key.ToString(), m.Value).GetComponent(m.Value)).masterPowerID = m.Key;
+		foreach ((MasterPowersManager.MasterPowerID id, Type type, string masterName, string unlock) in Masters) {
+			var power = (MasterPower)Prefabs.Child(masters, id.ToString(), type).GetComponent(type);
+			power.masterPowerID = id;
+			power.masterName = masterName;
+			power.unlockedAtLevel = unlock ?? "";
+		}
 		GameObject inShot = Prefabs.Child(managers, "inShotTouchTarget", typeof(TapGesture), typeof(TransformGesture), typeof(ReleaseGesture), typeof(MasterPowerInShotTouchTargetController));
 		inShot.SetActive(false);
 		managers.GetComponent<MasterPowersManager>().inShotTouchTarget = inShot.GetComponent<MasterPowerInShotTouchTargetController>();
@@ -86,6 +105,22 @@ public static class LevelScene {
 			Prefabs.AddAll(go, parts);
 			if (tag != null) go.tag = tag;
 		}
+
+		BonusBuckets(sceneRoot.GetComponentInChildren<BonusBuckets>(true));
+		foreach (BoostButton boost in sceneRoot.GetComponentsInChildren<BoostButton>(true)) {
+			boost.boostType = (Boost.BoostType)Enum.Parse(typeof(Boost.BoostType), boost.name.Substring("boost_".Length));
+			boost.available = true;
+			boost.isBossBattleBoost = boost.boostType == Boost.BoostType.RainbowBall;
+			boost.transform.localPosition = new Vector3((int)boost.boostType * 0.5f - 4f, -10.8f, 0f);
+		}
+		StageRemixParameters remix = managers.GetComponent<BoardManager>().stageRemixParams = new StageRemixParameters();
+		remix.stageRemixSpinDialogPrefab = Prefabs.PrefabFor("StageRemixParameters", "stageRemixSpinDialogPrefab");
+		remix.altStageRemixSpinDialogPrefab = Prefabs.PrefabFor("StageRemixParameters", "altStageRemixSpinDialogPrefab");
+		WheelController wheel = sceneRoot.GetComponentInChildren<WheelController>(true);
+		wheel.animator = wheel.GetComponent<tk2dSpriteAnimator>();
+		wheel.animator.Play(Clip("Wheel", 8));
+
+		sceneRoot.GetComponentInChildren<BackButton>(true).onClick.Add(new EventDelegate(managers.GetComponent<BoardManager>(), "OnBackButtonClicked"));
 
 		foreach (Component c in managers.GetComponents<MonoBehaviour>()) Prefabs.Fill(c, 0);
 		LevelLayout.Read(LayoutPath(name), sceneRoot, level.transform);
@@ -102,9 +137,9 @@ public static class LevelScene {
 	// The board's frame: walls, ceiling and floor, the shooter at the top and the bucket at the bottom.
 	static void Board(GameObject prefabs) {
 		GameObject board = At(prefabs, "Border");
-		Wall(Tagged(board, "left_wall", ObjectRegistry.LeftWallTag, typeof(LinePhysics)), -6.2f, 0f, 0f, 13f).isWall = true;
-		Wall(Tagged(board, "right_wall", ObjectRegistry.RightWallTag, typeof(LinePhysics)), 6.2f, 0f, 0f, 13f).isWall = true;
-		Wall(Tagged(board, "ceiling", ObjectRegistry.CeilingTag, typeof(LinePhysics)), 0f, 11f, 7f, 0f);
+		Wall(Tagged(board, "left_wall", ObjectRegistry.LeftWallTag, typeof(LinePhysics)), new Vector3(-6.2f, -13f), new Vector3(-6.2f, 13f)).isWall = true;
+		Wall(Tagged(board, "right_wall", ObjectRegistry.RightWallTag, typeof(LinePhysics)), new Vector3(6.2f, -13f), new Vector3(6.2f, 13f)).isWall = true;
+		Wall(Tagged(board, "ceiling", ObjectRegistry.CeilingTag, typeof(LinePhysics)), new Vector3(-7f, 11f), new Vector3(7f, 11f));
 		Tagged(board, "floor", ObjectRegistry.FloorTag, typeof(Floor)).transform.localPosition = new Vector3(0f, -11.5f, 0f);
 
 		GameObject shooter = Tagged(prefabs, "Shooter", ObjectRegistry.ShooterTag);
@@ -113,15 +148,18 @@ public static class LevelScene {
 		GameObject fire = Prefabs.Child(rotation, "firePoint");
 		fire.transform.localPosition = new Vector3(0f, -1.2f, 0f);
 		GameObject cannon = Prefabs.Child(rotation, "cannon", typeof(tk2dSprite), typeof(tk2dSpriteAnimator));
-		cannon.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(new tk2dSpriteAnimationClip { name = "Shoot", fps = 30f, frames = new[] { new tk2dSpriteAnimationFrame() } });
+		cannon.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(Clip("Shoot", 1));
+		GameObject front = Prefabs.Child(rotation, "cannonFront", typeof(tk2dSprite), typeof(tk2dSpriteAnimator));
+		front.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(Clip("ShootFront", 1));
 		var balls = new GameObject[20];
 		for (int i = 0; i < balls.Length; i++) balls[i] = Prefabs.Child(At(shooter, "top_ui/balls"), "ball" + i);
 		Shooter s = shooter.AddComponent<Shooter>();
-		s.rotationPoint = rotation; s.firePoint = fire; s.cannonAnimator = cannon.GetComponent<tk2dSpriteAnimator>(); s.balls = balls;
+		s.rotationPoint = rotation; s.firePoint = fire; s.cannonAnimator = cannon.GetComponent<tk2dSpriteAnimator>(); s.cannonAnimatorFront = front.GetComponent<tk2dSpriteAnimator>(); s.balls = balls;
 		s.freeBallMeter = Prefabs.Child(shooter, "freeBallMeter", typeof(FreeBallMeter)).GetComponent<FreeBallMeter>();
 		s.freeBallMeter.meters = new GameObject[4];
 		for (int i = 0; i < 4; i++) s.freeBallMeter.meters[i] = Prefabs.Child(s.freeBallMeter.gameObject, "meter" + i, typeof(tk2dClippedSprite));
 		Prefabs.AddAll(shooter, new[] { typeof(Shooter), typeof(ShooterCharacter), typeof(LineRenderer), typeof(GuideRenderer) });
+		s.freeBallText.gameObject.SetActive(false);
 
 		GameObject bucket = Tagged(prefabs, "Bucket", ObjectRegistry.BucketTag);
 		bucket.transform.localPosition = new Vector3(0f, -10.4f, 0f);
@@ -133,10 +171,41 @@ public static class LevelScene {
 		b.bucket_sprite_front = bucket.transform.Find("bucket_sprite_front").gameObject;
 	}
 
-	static LinePhysics Wall(GameObject go, float x, float y, float dx, float dy) {
-		go.transform.localPosition = new Vector3(x, y, 0f);
-		Prefabs.Child(go, "p0").transform.localPosition = new Vector3(-dx, -dy, 0f);
-		Prefabs.Child(go, "p1").transform.localPosition = new Vector3(dx, dy, 0f);
+	// The fever's five buckets along the bottom: six bumpers between them, the buckets' backs (each with its blast sign)
+	// and texts, and the line below which a ball has fallen into one.
+	static void BonusBuckets(BonusBuckets buckets) {
+		GameObject go = buckets.gameObject;
+		go.transform.localPosition = new Vector3(0f, -9.8f, 0f);
+		buckets.bumpers = new BonusBucketBumper[6];
+		buckets.backs = new GameObject[5];
+		buckets.bucketTextMeshes = new tk2dTextMesh[5];
+		for (int i = 0; i < 6; i++) {
+			GameObject bumper = Prefabs.Child(go, "bumper" + i, typeof(SphereCollider), typeof(tk2dSprite), typeof(tk2dSpriteAnimator), typeof(BonusBucketBumper));
+			bumper.transform.localPosition = new Vector3(-6.2f + i * 12.4f / 5f, 0f, 0f);
+			bumper.GetComponent<SphereCollider>().radius = 0.25f;
+			bumper.GetComponent<tk2dSpriteAnimator>().Play(Clip("Flash", 2));
+			buckets.bumpers[i] = bumper.GetComponent<BonusBucketBumper>();
+			if (i == 5) break;
+			buckets.backs[i] = Prefabs.Child(go, "back" + i, typeof(tk2dSprite));
+			buckets.backs[i].transform.localPosition = new Vector3(-4.96f + i * 12.4f / 5f, -0.5f, 0f);
+			Prefabs.Child(buckets.backs[i], "blast", typeof(tk2dSprite));
+			buckets.bucketTextMeshes[i] = Prefabs.Child(buckets.backs[i], "points", typeof(tk2dTextMesh)).GetComponent<tk2dTextMesh>();
+		}
+		buckets.verticalCutoff = Prefabs.Child(go, "verticalCutoff");
+		buckets.verticalCutoff.transform.localPosition = new Vector3(0f, -0.8f, 0f);
+	}
+
+	// A blank clip of that many frames at 30 frames a second.
+	static tk2dSpriteAnimationClip Clip(string name, int frames) {
+		var clip = new tk2dSpriteAnimationClip { name = name, fps = 30f, frames = new tk2dSpriteAnimationFrame[frames] };
+		for (int i = 0; i < frames; i++) clip.frames[i] = new tk2dSpriteAnimationFrame();
+		return clip;
+	}
+
+	// A wall's ends (p0, p1, at these local positions) and its sprite, which LinePhysics finds by name.
+	public static LinePhysics Wall(GameObject go, Vector3 p0, Vector3 p1) {
+		Prefabs.Child(go, "p0").transform.localPosition = p0;
+		Prefabs.Child(go, "p1").transform.localPosition = p1;
 		Prefabs.Child(go, "border_left", typeof(tk2dSprite));
 		return go.GetComponent<LinePhysics>();
 	}

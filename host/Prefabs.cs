@@ -128,6 +128,17 @@ public static class Prefabs {
 			for (int i = 0; i < count; i++) {
 				object item = Make(e, owner, field, go, depth);
 				if (((item as Component)?.gameObject ?? item as GameObject) is GameObject g && g.transform.parent == go.transform) g.name = field + i;
+				else if (item != null && !(item is UnityEngine.Object)) {
+					// A plain element's objects sit under a child of its own; "Owner.field[i].x" in Clicks wires its buttons.
+					GameObject holder = Child(go, field + i);
+					Component ownerComp = Array.Find(go.GetComponents<MonoBehaviour>(), m => m.GetType().Name == owner);
+					foreach (FieldInfo pf in e.GetFields(BindingFlags.Instance | BindingFlags.Public))
+						if (typeof(UnityEngine.Object).IsAssignableFrom(pf.FieldType) && pf.GetValue(item) == null) {
+							object v = Make(pf.FieldType, e.Name, pf.Name, holder, depth + 1);
+							pf.SetValue(item, v);
+							if (ownerComp != null) Wire(ownerComp, owner, field + "[" + i + "]." + pf.Name, v);
+						}
+				}
 				if (list) items.Add(item); else items[i] = item;
 			}
 			return items;

@@ -64,7 +64,8 @@ public static class Play {
 						object v = f.GetValue(null);
 						if (v == null || v is string || v.GetType().IsPrimitive) _statics.Add(new KeyValuePair<FieldInfo, object>(mine, v));
 						else if (v.GetType().IsEnum) _statics.Add(new KeyValuePair<FieldInfo, object>(mine, Enum.ToObject(mine.FieldType, Convert.ToInt64(v))));
-						else if (v is System.Collections.IEnumerable && mine.FieldType.GetConstructor(Type.EmptyTypes) != null)
+						// A collection starts empty again; one its type initializer fills (a constant table) is kept.
+						else if (v is System.Collections.IEnumerable e && !e.GetEnumerator().MoveNext() && mine.FieldType.GetConstructor(Type.EmptyTypes) != null)
 							_statics.Add(new KeyValuePair<FieldInfo, object>(mine, mine.FieldType));
 					}
 				}
