@@ -72,6 +72,8 @@ public static class LevelScene {
 
 	public static void Build(string name) {
 		LevelPrefabs.Declare();
+		MasterPrefabs.Declare();
+		BoostPrefabs.Declare();
 		Common.Camera();
 		Common.SoundEngine(null);
 		GameObject monitor = new GameObject("LevelMonitor") { tag = ObjectRegistry.LevelMonitorTag };

@@ -1,0 +1,8 @@
+// What the boosts' prefabs and objects in a level hold (see Prefabs): declared after the level's own.
+using System;
+using UnityEngine;
+
+public static class BoostPrefabs {
+	public static void Declare() {
+	}
+}
