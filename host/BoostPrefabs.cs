@@ -1,8 +1,34 @@
-// What the boosts' prefabs and objects in a level hold (see Prefabs): declared after the level's own.
+// What the boosts' prefabs and objects in a level hold (see Prefabs): declared after the level's own. The boosts sit on the
+// global objects, built at the start: their values are put on the "GlobalObjects" prefab and its live copy at each level build.
 using System;
 using UnityEngine;
 
 public static class BoostPrefabs {
 	public static void Declare() {
+		Prefabs.Values["SuperGuideBoost.numberOfTurns"] = 3;
+		Prefabs.Values["TimeBombExtender.turnsToAdd"] = 3;
+		Prefabs.Values["BossBattleRetry.RainbowBallAmount"] = 3;
+		Prefabs.ByField["RockIt.tapTextPrefab"] = new[] { typeof(tk2dTextMesh) };
+		Prefabs.ByField["RockIt.explosionEffectPrefab"] = new[] { typeof(ParticleSystem) };
+		Prefabs.Builders["EggNet.netPrefab"] = Net;
+		foreach (string f in new[] { "RockIt.tapTextPrefab", "RockIt.explosionEffectPrefab", "EggNet.netPrefab" })
+			Prefabs.Values[f] = Prefabs.PrefabFor(f.Split('.')[0], f.Split('.')[1]);
+		// The level's intro dialog offers the first three of these that can be used in the level.
+		Prefabs.Values["GUIIntroDialog.selectableBoostTypes"] = new[] { Boost.BoostType.ExtraGreenPegs, Boost.BoostType.ExtraPurplePegs,
+			Boost.BoostType.SuperGuide, Boost.BoostType.SuperMaster, Boost.BoostType.ExtraBalls };
+		foreach (GameObject root in new[] { Resources.Load("GlobalObjects") as GameObject, GameObject.Find("_GlobalObjects") })
+			if (root != null) foreach (Boost boost in root.GetComponentsInChildren<Boost>(true)) Prefabs.Fill(boost, 0);
+	}
+
+	// The egg net: three lines across the board below the pegs, and its turns counter.
+	static GameObject Net() {
+		GameObject net = Prefabs.Make("netPrefab");
+		for (int i = 0; i < 3; i++) {
+			GameObject line = Prefabs.Child(net, "line" + i, typeof(LinePhysics));
+			line.transform.localPosition = new Vector3(-4f + 4f * i, 0f, 0f);
+			LevelScene.Wall(line, new Vector3(-2f, 0f), new Vector3(2f, 0f));
+		}
+		Prefabs.Child(net, "netCounter", typeof(tk2dTextMesh));
+		return net;
 	}
 }

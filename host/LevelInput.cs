@@ -50,11 +50,11 @@ public static class LevelInput {
 		Aim((float)Math.Atan2(x - pivot.x, pivot.y - y) * Mathf.Rad2Deg);
 	}
 
-	// A tap at a world point (the screen's middle without one): on the in-shot touch target while it is live, else
-	// on the level's touch target, where it fires.
+	// A tap at a world point (the screen's middle without one): on the in-shot touch target while a shot is in progress,
+	// else on the level's touch target, where it fires (the draggable bucket's target is live while aiming too).
 	public static void Tap(Vector3? world = null) {
 		Vector2 at = world.HasValue ? Screen(world.Value) : new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
-		Component target = InShotTarget() ?? (Component)Managers.objectRegistry.touchTarget;
+		Component target = (Managers.boardManager.state == BoardManager.State.ShotInProgress ? InShotTarget() : null) ?? (Component)Managers.objectRegistry.touchTarget;
 		target.GetComponent<TapGesture>().RaiseForHost(Gesture.GestureState.Ended, at);
 		EngineDriver.Step();
 	}

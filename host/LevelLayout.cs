@@ -4,7 +4,7 @@
 // BoardManager.stageRemixParams.isStageRemixLevel=true).
 // KIND: a kind of LevelPrefabs.Kinds (peg, brick, wall, bumper) or any component type of the game (Warp, FirePit,
 // PegPathCircle, ...), given a sprite, animator and renderer.
-// OPTION: name=N, parent=NAME (placed under that object; a peg under a PegPath is on that path), z=Z, rot=DEG,
+// OPTION: name=N, parent=NAME (placed under that object of the layout or the scene; a peg under a PegPath is on that path), z=Z, rot=DEG,
 // scale=S or SX,SY, r=R (sphere collider radius), size=W,H (box collider; a peg with one is a brick), p0=X,Y p1=X,Y
 // (wall ends), tag=T (pegs get "peg", bricks "brick"), inactive, +Type (another component), field=VALUE (on the
 // kind's component), Type.field=VALUE (on that component of the object).
@@ -57,7 +57,7 @@ public static class LevelLayout {
 		string name = Opt(opts, "name") ?? kind + index;
 		string parent = Opt(opts, "parent");
 		var go = new GameObject(name);
-		go.transform.SetParent(parent != null ? named[parent].transform : board, false);
+		go.transform.SetParent(parent != null ? (named.TryGetValue(parent, out GameObject pg) ? pg : Find(sceneRoot.transform, parent)).transform : board, false);
 		go.transform.localPosition = new Vector3(F(p[1]), F(p[2]), Opt(opts, "z") is string z ? F(z) : 0f);
 		if (Opt(opts, "rot") is string rot) go.transform.localRotation = Quaternion.Euler(0f, 0f, F(rot));
 		if (Opt(opts, "scale") is string sc) { float[] v = Floats(sc); go.transform.localScale = new Vector3(v[0], v.Length > 1 ? v[1] : v[0], 1f); }

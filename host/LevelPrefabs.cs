@@ -91,7 +91,7 @@ public static class LevelPrefabs {
 		Prefabs.Parts["clippedFill"] = new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(tk2dClippedSprite) };
 		Prefabs.Parts["BackgroundScreenOverlay.sprite"] = new[] { typeof(BoxCollider), typeof(tk2dSprite) };
 		Prefabs.ByField["characterPrefab"] = new[] { typeof(CharacterAnimation), typeof(Animation), typeof(CustomBoneAnimation.BoneAnimation) };
-		foreach (string fx in new[] { "rainbowSparklesPrefab", "rainbowTrailPrefab", "extraFeverBallFX", "glowEffectPrefab", "bjornCannonShotEffectPrefab", "petalsFXPrefab" })
+		foreach (string fx in new[] { "trailEffectPrefab", "rainbowSparklesPrefab", "rainbowTrailPrefab", "extraFeverBallFX", "glowEffectPrefab", "bjornCannonShotEffectPrefab", "petalsFXPrefab" })
 			Prefabs.ByField[fx] = new[] { typeof(ParticleSystem) };
 	}
 

@@ -139,8 +139,12 @@ public static class LevelScene {
 	// The board's frame: walls, ceiling and floor, the shooter at the top and the bucket at the bottom.
 	static void Board(GameObject prefabs) {
 		GameObject board = At(prefabs, "Border");
-		Wall(Tagged(board, "left_wall", ObjectRegistry.LeftWallTag, typeof(LinePhysics)), new Vector3(-6.2f, -13f), new Vector3(-6.2f, 13f)).isWall = true;
-		Wall(Tagged(board, "right_wall", ObjectRegistry.RightWallTag, typeof(LinePhysics)), new Vector3(6.2f, -13f), new Vector3(6.2f, 13f)).isWall = true;
+		// The side walls stand at their x: the board keeps the ball between the walls' positions.
+		foreach ((string name, string tag, float x) in new[] { ("left_wall", ObjectRegistry.LeftWallTag, -6.2f), ("right_wall", ObjectRegistry.RightWallTag, 6.2f) }) {
+			LinePhysics wall = Wall(Tagged(board, name, tag, typeof(LinePhysics)), new Vector3(0f, -13f), new Vector3(0f, 13f));
+			wall.transform.localPosition = new Vector3(x, 0f, 0f);
+			wall.isWall = true;
+		}
 		Wall(Tagged(board, "ceiling", ObjectRegistry.CeilingTag, typeof(LinePhysics)), new Vector3(-7f, 11f), new Vector3(7f, 11f));
 		Tagged(board, "floor", ObjectRegistry.FloorTag, typeof(Floor)).transform.localPosition = new Vector3(0f, -11.5f, 0f);
 

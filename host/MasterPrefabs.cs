@@ -1,8 +1,62 @@
 // What the masters' prefabs and objects in a level hold (see Prefabs): declared after the level's own.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class MasterPrefabs {
 	public static void Declare() {
+		// The powers' tuning that their prefabs hold, where a zero would stop the power (a slimed or grown ball standing still).
+		Prefabs.Values["SonicScream.useCustomGuide"] = true; // the scream is aimed along its own guide
+		Prefabs.Values["SuperSlime.slimeRadius"] = 0.5f;
+		Prefabs.Values["SuperSlime.simulationRadius"] = 0.4f;
+		Prefabs.Values["SuperSlime.velocityMultiplierPerHit"] = 1f;
+		Prefabs.Values["SuperSlime.slimeWobbleTime"] = 0.3f;
+		Prefabs.Values["GrowingBall.numberOfHitsByBall"] = 2;
+		Prefabs.Values["GrowingBall.minimumSameObjectCollisionDelay"] = 0.3f;
+		Prefabs.Values["GrowingBall.explosionDelay"] = 2f;
+		Prefabs.Values["GrowingBall.growAnimationTime"] = 0.2f;
+		Prefabs.Values["GrowingBall.debugExplosionTime"] = Prefabs.Values["GrowingBall.debugExplosionDestructionDelay"] = 0.3f;
+		var sizes = new List<BallParameters>();
+		for (int i = 0; i < 3; i++)
+			sizes.Add(new BallParameters { restitution = 0.8f - 0.1f * i, pegCrumbleDelay = 0.2f, ballVelocityFactor = 1f, explosionRadius = 1f + 0.5f * i, explosionHits = 2 });
+		Prefabs.Values["GrowingBall.ballParametersPerSize"] = sizes;
+		Prefabs.Values["Summoner.spawnCount"] = 3;
+
+		// The prefabs the powers spawn.
+		Prefabs.ByField["debugExplosionPrefab"] = new[] { typeof(DebugExplosion) };
+		Prefabs.ByField["sodaSprayPrefab"] = new[] { typeof(SodaSpray) };
+		Prefabs.ByField["bucketPhoenixPrefab"] = new[] { typeof(BucketPhoenix) };
+		Prefabs.Builders["Summoner.spawnPrefab"] = () => {
+			GameObject baddie = Prefabs.Make("spawnPrefab", typeof(SphereCollider), typeof(MeshRenderer), typeof(MeshFilter), typeof(tk2dSprite), typeof(tk2dSpriteAnimator));
+			foreach (string clip in new[] { "idle", "jump", "land", "explode" }) baddie.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(Clip(clip));
+			baddie.GetComponent<SphereCollider>().radius = 0.3f;
+			Prefabs.AddAll(baddie, new[] { typeof(BaddieTimebomb) });
+			return baddie;
+		};
+		Prefabs.Counts["FreeBallMeter.meters"] = 4;
+		Prefabs.Parts["FreeBallMeter.meters"] = new[] { typeof(tk2dClippedSprite) };
+		Prefabs.Builders["SpawnShooters.shooterPrefab"] = SpawnedShooter;
 	}
+
+	// A shooter the spawn-shooters power places at a spot: it catches a ball that comes near and fires it again.
+	static GameObject SpawnedShooter() {
+		GameObject prefab = Prefabs.Make("shooterPrefab", typeof(SphereCollider));
+		prefab.GetComponent<SphereCollider>().radius = 0.5f;
+		GameObject rotation = Prefabs.Child(prefab, "rotationPoint");
+		GameObject fire = Prefabs.Child(rotation, "firePoint");
+		fire.transform.localPosition = new Vector3(0f, -1.2f, 0f);
+		GameObject cannon = Prefabs.Child(rotation, "cannon", typeof(tk2dSprite), typeof(tk2dSpriteAnimator));
+		cannon.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(Clip("Shoot"));
+		Shooter shooter = prefab.AddComponent<Shooter>();
+		shooter.canCatchBall = true;
+		shooter.spawnBallAtStart = false;
+		shooter.rotationPoint = rotation;
+		shooter.firePoint = fire;
+		shooter.cannonAnimator = cannon.GetComponent<tk2dSpriteAnimator>();
+		Prefabs.Fill(shooter, 0);
+		return prefab;
+	}
+
+	// A blank one-frame clip.
+	static tk2dSpriteAnimationClip Clip(string name) => new tk2dSpriteAnimationClip { name = name, fps = 30f, frames = new[] { new tk2dSpriteAnimationFrame() } };
 }

@@ -15,7 +15,7 @@ public static class Prefabs {
 	public static readonly Dictionary<string, Type[]> ByField = new Dictionary<string, Type[]>();
 	// Plain object fields ("Type.field" or "field") whose object must carry components the game gets from it.
 	public static readonly Dictionary<string, Type[]> Parts = new Dictionary<string, Type[]>();
-	// Values set on a component of a built prefab or object, by "Type.field".
+	// Values set on a component of a built prefab or object, by "Type.field" (the component's own type first, for inherited fields).
 	public static readonly Dictionary<string, object> Values = new Dictionary<string, object>();
 	// Buttons whose click calls a handler of the owner that the name rule (field "xButton" -> "OnXButtonRelease"...) misses: "Type.field" -> method.
 	public static readonly Dictionary<string, string> Clicks = new Dictionary<string, string>();
@@ -57,7 +57,7 @@ public static class Prefabs {
 			foreach (FieldInfo f in t.GetFields(Fields)) {
 				if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
-				if (Values.TryGetValue(t.Name + "." + f.Name, out object v)) { f.SetValue(c, v); continue; }
+				if (Values.TryGetValue(c.GetType().Name + "." + f.Name, out object v) || Values.TryGetValue(t.Name + "." + f.Name, out v)) { f.SetValue(c, v); continue; }
 				object cur = f.GetValue(c);
 				if (!(cur is UnityEngine.Object o ? o : cur != null)) {
 					cur = Make(f.FieldType, t.Name, f.Name, c.gameObject, depth);

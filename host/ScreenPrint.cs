@@ -34,6 +34,14 @@ public static class ScreenPrint {
 		if (Managers.InstanceInitialized() && Managers.boardManager != null) {
 			BoardManager bm = Managers.boardManager;
 			sb.AppendLine("state: " + bm.state + "  score: " + Managers.scoreManager.score + "  balls: " + bm.ballCount);
+			// What the board shows beside its labels: the cannon's angle, the master, the star meter, the fever and the balls in flight.
+			Shooter shooter = Managers.objectRegistry.activeShooter;
+			float angle = shooter.rotationPoint.transform.localRotation.eulerAngles.z % 360f;
+			sb.Append(FormattableString.Invariant($"angle: {(angle > 180f ? angle - 360f : angle):0.0}  master: {Managers.masterPowersManager.currentMasterPower?.GetLocalizedName()}"));
+			sb.Append("  lit: " + Managers.pegManager.allPegsAndBricks.FindAll(p => p.IsTouched()).Count + "/" + Managers.pegManager.allPegsAndBricks.Count);
+			sb.Append("  stars: " + Managers.objectRegistry.starMeter.activeThresholds + "  fever: " + Managers.feverManager.state + (Managers.feverManager.IsFeverModeActive() ? " " + Managers.feverManager.feverMode : ""));
+			foreach (Ball ball in bm.GetBallList()) sb.Append(FormattableString.Invariant($"  ball at {ball.transform.position.x:0.00},{ball.transform.position.y:0.00}"));
+			sb.AppendLine();
 		}
 		return sb.ToString().TrimEnd();
 	}

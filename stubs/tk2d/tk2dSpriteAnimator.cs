@@ -19,7 +19,7 @@ public class tk2dSpriteAnimationClip
 	public WrapMode wrapMode = WrapMode.Once;
 }
 
-public class tk2dSpriteAnimation
+public class tk2dSpriteAnimation : UnityEngine.Object // an asset: copies of an animator share it
 {
 	public List<tk2dSpriteAnimationClip> clips = new List<tk2dSpriteAnimationClip>();
 }
