@@ -13,6 +13,7 @@ public static class BoostPrefabs {
 		Prefabs.Builders["EggNet.netPrefab"] = Net;
 		foreach (string f in new[] { "RockIt.tapTextPrefab", "RockIt.explosionEffectPrefab", "EggNet.netPrefab" })
 			Prefabs.Values[f] = Prefabs.PrefabFor(f.Split('.')[0], f.Split('.')[1]);
+		Prefabs.Clicks["BossBattlePurchaseConfirmationDialog.coinBuyButton"] = "YesButtonClicked";
 		// The level's intro dialog offers the first three of these that can be used in the level.
 		Prefabs.Values["GUIIntroDialog.selectableBoostTypes"] = new[] { Boost.BoostType.ExtraGreenPegs, Boost.BoostType.ExtraPurplePegs,
 			Boost.BoostType.SuperGuide, Boost.BoostType.SuperMaster, Boost.BoostType.ExtraBalls };

@@ -116,6 +116,7 @@ public static class Dialogs {
 		Prefabs.Clicks["MetaMapEventIcon.playButton"] = "OnClick";
 		Buttons["EventTutorialDialog"] = Buttons["ChallengeTutorialDialog"] = new[] { "closeButton:OnCloseButtonClicked" };
 		Buttons["EventIntroDialog"] = new[] { "closeButton:OnClose" };
+		Prefabs.Clicks["GUIPostLevelDialog.retryButtonCentered"] = "OnRetryButtonRelease";
 		Buttons["EventRewardDialog"] = Buttons["EventMaxRewardDialog"] = Buttons["EventSummaryDialog"] = new[] { "okButton:OnDismiss" };
 		Prefabs.Values["ChallengeManager.enabledAtLevel"] = "level002";
 		var sets = new System.Collections.Generic.List<ChallengeSet>();

@@ -79,6 +79,7 @@ public static class LevelLayout {
 		if (main == typeof(LinePhysics)) LevelScene.Wall(go, V(Opt(opts, "p0") ?? "0,-1"), V(Opt(opts, "p1") ?? "0,1"));
 		bool inactive = opts.Remove("inactive");
 		Prefabs.AddAll(go, types.ToArray());
+		LevelPrefabs.Setup(go);
 		if (r != null) go.GetComponent<SphereCollider>().radius = F(r);
 		if (size != null) { float[] v = Floats(size); go.GetComponent<BoxCollider>().size = new Vector3(v[0], v[1], 1f); }
 		if (inactive) go.SetActive(false);

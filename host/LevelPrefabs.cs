@@ -16,6 +16,18 @@ public static class LevelPrefabs {
 		{ "bumper", new[] { typeof(Bumper), typeof(SphereCollider) } },
 	};
 
+	// The animation clips that board objects look up by name, by the object's component.
+	static readonly Dictionary<Type, string[]> Clips = new Dictionary<Type, string[]> {
+		{ typeof(BaddieTimebomb), new[] { "idle", "jump", "land", "explode" } }, { typeof(Baddie), new[] { "idle", "jump", "land" } },
+	};
+
+	// What a placed board object takes from its prefab besides its fields: its animator's clips.
+	public static void Setup(GameObject go) {
+		foreach (KeyValuePair<Type, string[]> c in Clips)
+			if (go.GetComponent(c.Key) != null)
+				foreach (string clip in c.Value) go.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(LevelScene.Clip(clip, 6));
+	}
+
 	// Values the scene's prefabs hold, for fields whose zero would stop the game's own rules.
 	static readonly Dictionary<string, object> Defaults = new Dictionary<string, object> {
 		{ "Peg.restitution", 0.75f }, { "Peg.rolly", 0.95f }, { "Ball.restitution", 0.85f }, { "LinePhysics.restitution", 0.8f },
@@ -51,6 +63,9 @@ public static class LevelPrefabs {
 		Prefabs.ByField["objectiveBannerPrefab"] = new[] { typeof(ObjectiveBanner), typeof(TouchScript.Gestures.TapGesture) };
 		Prefabs.ByField["touchTargetBucketPrefab"] = new[] { typeof(TouchScript.Gestures.TapGesture), typeof(TouchScript.Gestures.TransformGestures.TransformGesture),
 			typeof(TouchScript.Gestures.ReleaseGesture), typeof(MasterPowerInShotTouchTargetController) };
+		Prefabs.ByField["PegGrid.pegPrefab"] = new[] { typeof(Peg), typeof(SphereCollider), typeof(MeshRenderer), typeof(MeshFilter), typeof(tk2dSprite), typeof(tk2dSpriteAnimator) };
+		Prefabs.Parts["TimeBomb.explosionEffect"] = new[] { typeof(ParticleSystem) };
+		Prefabs.Counts["Spider.starSprites"] = 3;
 		Prefabs.Counts["FirePit.spriteIDs"] = Prefabs.Counts["FirePit.fxPrefabs"] = 3;
 		Prefabs.Counts["ExplodingBarrel.stateProgression"] = Prefabs.Counts["EggHatcher.stateProgression"] = 4;
 		Prefabs.Counts["GUIIntroDialog.filledStars"] = 3;

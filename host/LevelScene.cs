@@ -202,7 +202,7 @@ public static class LevelScene {
 	}
 
 	// A blank clip of that many frames at 30 frames a second.
-	static tk2dSpriteAnimationClip Clip(string name, int frames) {
+	public static tk2dSpriteAnimationClip Clip(string name, int frames) {
 		var clip = new tk2dSpriteAnimationClip { name = name, fps = 30f, frames = new tk2dSpriteAnimationFrame[frames] };
 		for (int i = 0; i < frames; i++) clip.frames[i] = new tk2dSpriteAnimationFrame();
 		return clip;

@@ -21,6 +21,7 @@ public static class MasterPrefabs {
 			sizes.Add(new BallParameters { restitution = 0.8f - 0.1f * i, pegCrumbleDelay = 0.2f, ballVelocityFactor = 1f, explosionRadius = 1f + 0.5f * i, explosionHits = 2 });
 		Prefabs.Values["GrowingBall.ballParametersPerSize"] = sizes;
 		Prefabs.Values["Summoner.spawnCount"] = 3;
+		Prefabs.Values["Bucket.draggableRange"] = 5f; // how far from the middle the draggable bucket goes
 
 		// The prefabs the powers spawn.
 		Prefabs.ByField["debugExplosionPrefab"] = new[] { typeof(DebugExplosion) };
@@ -31,11 +32,60 @@ public static class MasterPrefabs {
 			foreach (string clip in new[] { "idle", "jump", "land", "explode" }) baddie.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(Clip(clip));
 			baddie.GetComponent<SphereCollider>().radius = 0.3f;
 			Prefabs.AddAll(baddie, new[] { typeof(BaddieTimebomb) });
+			BaddieTimebomb bomb = baddie.GetComponent<BaddieTimebomb>();
+			bomb.turnsUntilExplosion = 3;
+			bomb.suppressExplosion = true; // a summoned baddie goes away when its turns run out: it is the player's, no loss
 			return baddie;
 		};
 		Prefabs.Counts["FreeBallMeter.meters"] = 4;
 		Prefabs.Parts["FreeBallMeter.meters"] = new[] { typeof(tk2dClippedSprite) };
 		Prefabs.Builders["SpawnShooters.shooterPrefab"] = SpawnedShooter;
+
+		// The fever's minigames: the bubble organ's keys, and the berry pop's scene for Blue.
+		Prefabs.Values["MasterPower.promptString"] = "Play the bubble organ!";
+		Prefabs.Values["BlueYourself.promptString"] = "Squish the berries!";
+		Prefabs.Builders["bubbleOrganPrefab"] = BubbleOrgan;
+		Prefabs.ByField["bubblePrefab"] = new[] { typeof(MeshRenderer), typeof(tk2dSprite), typeof(BubbleOrganBubble) };
+		EngineDriver.RegisterScene("blueberry_pop", BlueberryPop);
+	}
+
+	// The organ slides up over the bonus buckets: a key per bucket, each blowing a bubble from its spawn point.
+	static GameObject BubbleOrgan() {
+		GameObject prefab = Prefabs.Make("bubbleOrganPrefab", typeof(BubbleOrgan));
+		BubbleOrgan organ = prefab.GetComponent<BubbleOrgan>();
+		organ.slideInTime = 0.5f;
+		organ.velocityMin = 2f;
+		organ.velocityMax = 4f;
+		organ.buttons = new tk2dUIItem[5];
+		for (int i = 0; i < organ.buttons.Length; i++) {
+			GameObject key = Prefabs.Child(prefab, "organKey" + i, typeof(MeshRenderer), typeof(tk2dSprite), typeof(tk2dUIItem));
+			key.transform.localPosition = new Vector3(-4.96f + i * 2.48f, -9f, 0f);
+			Prefabs.Child(key, "SpawnPoint").transform.localPosition = new Vector3(0f, 0.5f, 0f);
+			organ.buttons[i] = key.GetComponent<tk2dUIItem>();
+		}
+		return prefab;
+	}
+
+	// The berry pop, loaded over the level: berries fly up from the bonus buckets towards the cannon and fall back; a tap
+	// squishes one, and the game ends once three have fallen off the board.
+	static void BlueberryPop() {
+		var go = new GameObject("BlueberryPop");
+		go.SetActive(false);
+		Prefabs.AddAll(go, new[] { typeof(BlueberryGameManager) });
+		BlueberryGameManager game = go.GetComponent<BlueberryGameManager>();
+		game.minigameDuration = 10f;
+		game.averageTimeToBlueberrySpawnMin = 0.5f;
+		game.averageTimeToBlueberrySpawnMax = 1f;
+		game.fadeTime = 0.3f;
+		game.minBlueberryScale = game.maxBlueberryScale = 1f;
+		game.minShootSpeed = 10f;
+		game.maxShootSpeed = 12f;
+		game.targetRadius = 2f;
+		GameObject berry = Prefabs.Make("blueberryPrefab", typeof(SphereCollider), typeof(MeshRenderer), typeof(tk2dSprite), typeof(tk2dSpriteAnimator),
+			typeof(tk2dUIItem), typeof(Rigidbody), typeof(Blueberry));
+		berry.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(Clip("squished"));
+		game.blueberryPrefab = berry;
+		go.SetActive(true);
 	}
 
 	// A shooter the spawn-shooters power places at a spot: it catches a ball that comes near and fires it again.
@@ -47,12 +97,15 @@ public static class MasterPrefabs {
 		fire.transform.localPosition = new Vector3(0f, -1.2f, 0f);
 		GameObject cannon = Prefabs.Child(rotation, "cannon", typeof(tk2dSprite), typeof(tk2dSpriteAnimator));
 		cannon.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(Clip("Shoot"));
+		GameObject front = Prefabs.Child(rotation, "cannonFront", typeof(tk2dSprite), typeof(tk2dSpriteAnimator));
+		front.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(Clip("ShootFront"));
 		Shooter shooter = prefab.AddComponent<Shooter>();
 		shooter.canCatchBall = true;
 		shooter.spawnBallAtStart = false;
 		shooter.rotationPoint = rotation;
 		shooter.firePoint = fire;
 		shooter.cannonAnimator = cannon.GetComponent<tk2dSpriteAnimator>();
+		shooter.cannonAnimatorFront = front.GetComponent<tk2dSpriteAnimator>();
 		Prefabs.Fill(shooter, 0);
 		return prefab;
 	}

@@ -135,7 +135,10 @@ public class FirePit : PegglePhysicsComponent, ABTestable
 			else if (origObject is ExplodingBarrel)
 			{
 				ExplodingBarrel barrel = origObject as ExplodingBarrel;
-				barrel.Explode();
+				if (!barrel.Exploded)
+				{
+					barrel.Explode();
+				}
 			}
 		}
 	}

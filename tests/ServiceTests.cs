@@ -120,7 +120,7 @@ public class ServiceTests {
 			server.Start(first);
 			PersistedDataManager.instance.RecordLevelData("level003", 5000, 3);
 			PersistedDataManager.instance.SaveImmediate();
-			Assert.True(EngineDriver.RunUntil(() => File.ReadAllText(InFolder(first, "server/saves.json")).Contains("level003"), 60));
+			Assert.True(EngineDriver.RunUntil(() => ReadWhenWritten(InFolder(first, "server/saves.json")).Contains("level003"), 3000));
 			EngineDriver.RunFrames(5);
 			string second = Folder();
 			File.Copy(InFolder(first, "server/saves.json"), InFolder(second, "server/saves.json"));
@@ -155,7 +155,7 @@ public class ServiceTests {
 				PersistedDataManager.GetServerURL(), (last, attempted, onServer) => onServer, data => { });
 			Endure.Account account = Endure.Account.CreateNoAuth("another");
 			persistor.save(account, new PublicPersistedData(), statuses.Add);
-			Assert.True(EngineDriver.RunUntil(() => statuses.Count == 1, 60));
+			Assert.True(EngineDriver.RunUntil(() => statuses.Count == 1, 3000));
 			persistor.save(account, new PublicPersistedData(), statuses.Add);
 			Assert.Equal(new[] { Endure.EndureResponseStatus.Success, Endure.EndureResponseStatus.RequestLimitExceeded }, statuses);
 		}
@@ -192,7 +192,7 @@ public class ServiceTests {
 			Assert.Equal("100", SharedManagers.facebookManager.GetFBID());
 			Assert.Equal(new[] { "200" }, SharedManagers.iMFSManager.GetSortedFriendIDs());
 			Assert.NotNull(Commands.Find("node_level002").GetComponentInChildren<MetaMapFriendIndicator>());
-			Assert.True(EngineDriver.RunUntil(() => File.ReadAllText(InFolder(dir, "server/saves.json")).Contains("\"100\":"), 60));
+			Assert.True(EngineDriver.RunUntil(() => ReadWhenWritten(InFolder(dir, "server/saves.json")).Contains("\"100\":"), 3000));
 			Settings();
 			Play.Do("press facebookButton");
 			Play.Do("press yesButton");
@@ -279,5 +279,10 @@ public class ServiceTests {
 		ServerTunables(dir, "\"appMinVersion_android\":\"99.0\",\"appUpdateURL_row\":\"https://store.example/game\"");
 		using (var server = new Server()) server.Start(dir);
 		Assert.Equal(new[] { "https://store.example/game" }, EngineDriver.OpenedURLs);
+	}
+
+	// The server stand-in writes on its own thread: a file not yet (or being) written reads as empty.
+	static string ReadWhenWritten(string path) {
+		try { return File.ReadAllText(path); } catch (IOException) { return ""; }
 	}
 }

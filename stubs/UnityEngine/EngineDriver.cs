@@ -85,6 +85,7 @@ namespace UnityEngine {
 				Time._inFixedStep = true;
 				try {
 					foreach (MonoBehaviour mb in _behaviours.ToArray()) if (mb._started && Running(mb)) mb._fixedUpdate?.Invoke();
+					Rigidbody.FixedStep(Time.fixedDeltaTime);
 				} finally { Time._inFixedStep = false; }
 			}
 			RunStarts();

@@ -1,4 +1,4 @@
-// Stands in for the engine's colliders and Rigidbody: shapes the game's own physics reads; no engine physics runs.
+// Stands in for the engine's colliders and Rigidbody: shapes the game's own physics reads; a Rigidbody only falls and moves by its velocity.
 namespace UnityEngine {
 	public class Collider : Component {
 		public bool enabled = true;
@@ -35,7 +35,21 @@ namespace UnityEngine {
 	}
 
 	public class Rigidbody : Component {
+		static readonly System.Collections.Generic.List<Rigidbody> _inPlay = new System.Collections.Generic.List<Rigidbody>();
 		public bool isKinematic;
+		public bool useGravity = true;
 		public Vector3 velocity, angularVelocity;
+
+		internal override void Activated() { if (!_inPlay.Contains(this)) _inPlay.Add(this); }
+
+		// A fixed step of the bodies in play: gravity speeds them up and their velocity moves them (they collide with nothing).
+		internal static void FixedStep(float dt) {
+			_inPlay.RemoveAll(r => r._destroyed || r._go == null || !r._go.activeInHierarchy);
+			foreach (Rigidbody r in _inPlay.ToArray()) {
+				if (r.isKinematic) continue;
+				if (r.useGravity) r.velocity += new Vector3(0f, -9.81f, 0f) * dt;
+				r.transform.position += r.velocity * dt;
+			}
+		}
 	}
 }
