@@ -15,8 +15,9 @@ public static class Commands {
 			case "press": Press(string.Join(" ", p, 1, p.Length - 1)); EngineDriver.RunFrames(30); return ScreenPrint.Text();
 			case "gui": EngineDriver.PressGUI(string.Join(" ", p, 1, p.Length - 1)); EngineDriver.RunFrames(30); return ScreenPrint.Text();
 			case "back": EngineDriver.PressKey(KeyCode.Escape); EngineDriver.RunFrames(30); return ScreenPrint.Text();
-			case "pause": EngineDriver.SendToAll("OnApplicationPause", true); EngineDriver.Step(); return "paused";
-			case "resume": EngineDriver.SendToAll("OnApplicationPause", false); EngineDriver.RunFrames(5); return ScreenPrint.Text();
+			// The device sends the app to the background (focus goes, then the app pauses) and brings it back.
+			case "pause": EngineDriver.SendToAll("OnApplicationFocus", false); EngineDriver.SendToAll("OnApplicationPause", true); EngineDriver.Step(); return "paused";
+			case "resume": EngineDriver.SendToAll("OnApplicationPause", false); EngineDriver.SendToAll("OnApplicationFocus", true); EngineDriver.RunFrames(5); return ScreenPrint.Text();
 			case "set": Set(p[1], p[2]); EngineDriver.RunFrames(5); return ScreenPrint.Text();
 			case "bridge": var lines = new System.Text.StringBuilder(); BridgeExample.Run(l => lines.AppendLine(l)); return lines.ToString().TrimEnd();
 			case "aim": if (p.Length > 2) LevelInput.AimAt(F(p[1]), F(p[2])); else LevelInput.Aim(F(p[1])); return "angle: " + LevelInput.Angle.ToString("0.0", CultureInfo.InvariantCulture);

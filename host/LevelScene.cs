@@ -158,7 +158,7 @@ public static class LevelScene {
 		GameObject front = Prefabs.Child(rotation, "cannonFront", typeof(tk2dSprite), typeof(tk2dSpriteAnimator));
 		front.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(Clip("ShootFront", 1));
 		var balls = new GameObject[20];
-		for (int i = 0; i < balls.Length; i++) balls[i] = Prefabs.Child(At(shooter, "top_ui/balls"), "ball" + i);
+		for (int i = 0; i < balls.Length; i++) balls[i] = Prefabs.Child(At(shooter, "top_ui/balls"), "ball" + i, typeof(tk2dSprite));
 		Shooter s = shooter.AddComponent<Shooter>();
 		s.rotationPoint = rotation; s.firePoint = fire; s.cannonAnimator = cannon.GetComponent<tk2dSpriteAnimator>(); s.cannonAnimatorFront = front.GetComponent<tk2dSpriteAnimator>(); s.balls = balls;
 		s.freeBallMeter = Prefabs.Child(shooter, "freeBallMeter", typeof(FreeBallMeter)).GetComponent<FreeBallMeter>();

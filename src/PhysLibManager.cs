@@ -63,6 +63,11 @@ public class PhysLibManager : MonoBehaviour
         }
 
         _world.UpdateWorld(dt);
+        if (_world == null)
+        {
+            // A hit that ended the level (a burnt last ball setting off a time bomb) tore the world down.
+            return;
+        }
 
         List<PhysShape> shapes = _world.GetActiveShapes();
         for (int i = 0; i < shapes.Count; ++i)

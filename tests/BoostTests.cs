@@ -1,0 +1,241 @@
+// The boosts: granted, used before a level (the intro dialog) or during it (the HUD buttons) and acting on the board;
+// bought with coins or refused for too few; the point of loss offering more balls, bomb turns or the egg net.
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BoostTests {
+	static int Owned(Boost.BoostType type) => BoostManager.GetBoostInventoryCount(type);
+	static int Pegs(Peg.Type type) => Managers.pegManager.allPegsAndBricks.Count(p => p.type == type && !p.IsRemoved);
+	static int Untouched() => Managers.pegManager.allPegsAndBricks.Count(p => !p.IsRemoved && !p.IsTouched());
+	static Ball NextBall => Managers.objectRegistry.primaryShooter.nextBall.GetComponent<Ball>();
+
+	// Boots into the level with the grants ("RingOfFire 2", "coins 100") and leaves its intro dialog by the buttons pressed.
+	static string Enter(string level, string[] grants, params string[] presses) {
+		Play.Start(level);
+		return Begin(grants, presses);
+	}
+
+	static string Begin(string[] grants, string[] presses) {
+		foreach (string grant in grants) Play.Do("grant " + grant);
+		foreach (string press in presses) Play.Do("press " + press);
+		Play.Do("press playButton");
+		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 600));
+		return Play.Do("frames 30");
+	}
+
+	static string Shoot(float angle) {
+		Play.Do("aim " + angle);
+		Play.Do("tap");
+		return Play.Do("wait");
+	}
+
+	[Fact]
+	public void AGrantAddsToTheCountAndRaisesTheEvent() {
+		Play.Start("boost001");
+		Boost.BoostType changed = Boost.BoostType.Unknown;
+		SharedManagers.boostManager.OnBoostInventoryChanged += t => changed = t;
+		string screen = Play.Do("grant ExtraPurplePegs 2");
+		Assert.Equal(2, Owned(Boost.BoostType.ExtraPurplePegs));
+		Assert.Equal(Boost.BoostType.ExtraPurplePegs, changed);
+		Assert.Contains("counterText: 2", screen);
+	}
+
+	[Fact]
+	public void IntroDialogBoostsActBeforeTheFirstShot() {
+		// Jimmy is the master; the super guide boost gives Bjorn's guide for its own turns.
+		Enter("boost001", new[] { "ExtraGreenPegs", "ExtraPurplePegs", "SuperGuide" },
+			"introDialogBoosts0/unlockedButton", "introDialogBoosts1/unlockedButton", "introDialogBoosts2/unlockedButton");
+		Assert.Equal(2, Pegs(Peg.Type.Green));
+		Assert.Equal(2, Pegs(Peg.Type.Purple));
+		foreach (Boost.BoostType used in new[] { Boost.BoostType.ExtraGreenPegs, Boost.BoostType.ExtraPurplePegs, Boost.BoostType.SuperGuide })
+			Assert.Equal(0, Owned(used));
+		MasterPower guide = Managers.masterPowersManager.GetMasterPower(MasterPowersManager.MasterPowerID.BJORN);
+		for (int turn = 3; turn > 0; turn--) {
+			Assert.Equal(turn, guide.GetNumberOfTurnsLeftActive());
+			Shoot(60);
+		}
+		Assert.False(guide.IsActive());
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void ExtraPurplePegNeverLandsOnADisallowedPeg() {
+		Enter("boost004", new[] { "ExtraPurplePegs" }, "introDialogBoosts0/unlockedButton");
+		Assert.Equal(Peg.Type.Purple, GameObject.Find("allowed").GetComponent<Peg>().type);
+		Assert.Equal(2, Pegs(Peg.Type.Purple));
+	}
+
+	[Fact]
+	public void SuperMasterAndExtraBallsFromTheIntroDialog() {
+		// A first point of loss out of balls lets the player take extra balls into later levels.
+		Play.Start("boost003");
+		PersistedDataManager.instance.EnableExtraBallBoost();
+		Play.Do("load boost003");
+		Begin(new[] { "SuperMaster", "ExtraBalls" }, new[] { "introDialogBoosts1/unlockedButton", "introDialogBoosts2/unlockedButton" });
+		Assert.Equal(13, Managers.boardManager.ballCount);
+		// Jimmy's multiball on the green peg below the cannon: three balls more instead of two.
+		Play.Do("aim 0");
+		Play.Do("tap");
+		int most = 0;
+		for (int i = 0; i < 600; i++) { EngineDriver.Step(); most = Math.Max(most, Managers.boardManager.GetBallList().Count); }
+		Assert.Equal(4, most);
+	}
+
+	[Fact]
+	public void RingOfFireBurnsPegsNearTheBallAndIsGivenBackBeforeTheShot() {
+		Enter("boost001", new string[0]);
+		Shoot(8);
+		int plain = Untouched();
+		Enter("boost001", new[] { "RingOfFire 2" });
+		Play.Do("press boost_RingOfFire");
+		Assert.True(NextBall.ringOfFireEnabled);
+		Assert.Equal(1, Owned(Boost.BoostType.RingOfFire));
+		Play.Do("press boost_RingOfFire");
+		Assert.False(NextBall.ringOfFireEnabled);
+		Assert.Equal(2, Owned(Boost.BoostType.RingOfFire));
+		Play.Do("press boost_RingOfFire");
+		Shoot(8);
+		Assert.True(Untouched() < plain, Untouched() + " pegs left, " + plain + " without the ring");
+		Assert.Equal(1, Owned(Boost.BoostType.RingOfFire));
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void LightningStrikeLightsThePegsInItsBlast() {
+		Enter("boost001", new[] { "RockIt" });
+		Assert.Contains("Tap to strike!", Play.Do("press boost_RockIt"));
+		string screen = Play.Do("tap 0 -1");
+		screen = Play.Do("frames 60");
+		// the three orange pegs of the row at y -1 within two units of the tap, and no ball used
+		Assert.Contains("1 orange peg left", screen);
+		Assert.Equal(13, Untouched());
+		Assert.Equal(10, Managers.boardManager.ballCount);
+		Assert.Equal(0, Owned(Boost.BoostType.RockIt));
+	}
+
+	[Fact]
+	public void OwnedPyroBallIsPlayedFromTheLevelStart() {
+		Enter("boost001", new string[0]);
+		Shoot(8);
+		int plain = Untouched();
+		Enter("boost001", new[] { "PyroBall 2" });
+		Assert.Equal(1, Owned(Boost.BoostType.PyroBall));
+		Assert.True(NextBall.ringOfFireEnabled);
+		Shoot(8);
+		Assert.True(Untouched() < plain, Untouched() + " pegs left, " + plain + " without the pyro ball");
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void RainbowBallInABossBattleAndTheRebattleBoughtWithCoins() {
+		Enter("level003", new[] { "RainbowBall", "coins 100" });
+		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot && !Managers.bossBattleManager.isBossControllingShooter, 3000));
+		Play.Do("press boost_RainbowBall");
+		Assert.True(NextBall.ringOfFireEnabled);
+		Assert.Equal(0, Owned(Boost.BoostType.RainbowBall));
+		string screen = Shoot(0);
+		Assert.True(Managers.pegManager.allPegsAndBricks.Count < 10, Managers.pegManager.allPegsAndBricks.Count + " of 21 pegs left");
+		while (!screen.Contains("GUIBossBattleResultDialog")) screen = Shoot(0);
+		Assert.Contains("confirmButtonText: Rebattle", screen);
+		Play.Do("press confirmButton");
+		screen = Play.Do("press coinBuyButton");
+		Assert.Equal(50, PersistedDataManager.instance.GetCoinBalance());
+		Assert.Equal(3, Owned(Boost.BoostType.RainbowBall));
+		Assert.Contains("GUIIntroDialog", Play.Do("frames 120"));
+	}
+
+	[Fact]
+	public void ABoostIsBoughtWithCoinsDuringALevelAndRefusedWithTooFew() {
+		Enter("boost001", new string[0]);
+		Assert.Contains("coinAmount: 60", Play.Do("press boost_RingOfFire"));
+		string screen = Play.Do("press coinBuyButton");
+		Assert.Contains("resultText: Purchase failed.", screen);
+		Assert.Contains("CoinStoreFront", screen);
+		Assert.Equal(0, Owned(Boost.BoostType.RingOfFire));
+		Assert.Equal(10, PersistedDataManager.instance.GetCoinBalance());
+
+		Enter("boost001", new[] { "coins 100" });
+		Play.Do("press boost_RingOfFire");
+		screen = Play.Do("press coinBuyButton");
+		Assert.DoesNotContain("GUIBoostConfirmationDialog", screen);
+		Assert.Equal(50, PersistedDataManager.instance.GetCoinBalance());
+		Assert.Equal(2, Owned(Boost.BoostType.RingOfFire));
+		Assert.True(NextBall.ringOfFireEnabled);
+	}
+
+	[Fact]
+	public void OutOfBallsTheOfferAddsBallsAndPlayGoesOn() {
+		Enter("pol001", new[] { "ExtraBallsPointOfLoss" });
+		string screen = Shoot(30);
+		Assert.Contains("headerText: Out of Balls!", screen);
+		screen = Play.Do("press addBallsButton");
+		Assert.DoesNotContain("GUIPointOfLossDialog", screen);
+		Assert.Equal(3, Managers.boardManager.ballCount);
+		Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+		Assert.Equal(0, Owned(Boost.BoostType.ExtraBallsPointOfLoss));
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void ATimeBombAboutToGoOffTheOfferAddsTurns() {
+		Enter("pol002", new[] { "TimeBombExtender" });
+		Assert.Contains("headerText: A time bomb exploded!", Shoot(0));
+		string screen = Play.Do("press addBallsButton");
+		Assert.Contains("timerText: 1", screen);
+		Assert.Equal(1, Managers.timeBombManager.timeBombs[0].GetTurnsRemaining());
+		Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+	}
+
+	[Fact]
+	public void ADroppedEggTheOfferDeploysTheNetAndPutsTheEggBack() {
+		Enter("pol003", new[] { "EggNet" });
+		GameObject egg = GameObject.Find("egg");
+		Assert.Contains("headerText: An egg dropped!", Shoot(0));
+		Assert.False(egg.activeSelf);
+		string screen = Play.Do("press addBallsButton");
+		Assert.Contains("netCounter: 3", screen);
+		Assert.True(egg.activeSelf);
+		Assert.True(egg.transform.position.y > Managers.boardManager.floorY + 2f);
+		Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+	}
+
+	// A player past the age gate who finished the first level, starting the program again with what setup recorded.
+	static void Returning(Action<PersistedDataManager> setup) {
+		Play.Start();
+		Play.VerifiedAge();
+		PersistedDataManager.instance.RecordLevelData("level000", 1000, 3);
+		PersistedDataManager.instance.UnlockLevel("level001");
+		setup(PersistedDataManager.instance);
+		PersistedDataManager.instance.SaveImmediate(false);
+		Play.Start(dataDir: Play.DataDir);
+	}
+
+	[Fact]
+	public void DeferredPurchasesPayOutCoinsAndLives() {
+		Returning(pdm => pdm.RecordLifeData(0, DateTime.UtcNow.AddMinutes(20)));
+		// store purchases approved later are granted by their SKU when the game takes them up again
+		SharedManagers.transactionManager.GrantItemBySKU("870101");
+		Assert.Equal(110, PersistedDataManager.instance.GetCoinBalance());
+		Assert.Equal(0, Owned(Boost.BoostType.CoinsDeferred));
+		SharedManagers.transactionManager.GrantItemBySKU("869112");
+		Assert.Equal(1, Owned(Boost.BoostType.ExtraLivesDeferred));
+		Assert.Contains("GUILifeBankDialog", Play.Do("press node_level001/unlockedSprite"));
+		Play.Do("press coinBuyButton");
+		Assert.Equal(LifeManager.CalculateMaxLives(), LifeManager.instance.GetLifeCount());
+		Assert.Equal(0, Owned(Boost.BoostType.ExtraLivesDeferred));
+		Assert.Equal(110, PersistedDataManager.instance.GetCoinBalance());
+	}
+
+	[Fact]
+	public void UnlimitedLivesAreUsedOnGrantAndALossCostsNoLife() {
+		Enter("pol001", new[] { "UnlimitedLives" });
+		Assert.True(PersistedDataManager.instance.GetUnlimitedLivesActive());
+		Assert.Equal(0, Owned(Boost.BoostType.UnlimitedLives));
+		int lives = LifeManager.instance.GetLifeCount();
+		Assert.Contains("GUIPointOfLossDialog", Shoot(30));
+		Assert.Contains("GUIPostLevelDialog", Play.Do("press endGameButton"));
+		Assert.Equal(lives, LifeManager.instance.GetLifeCount());
+	}
+}
