@@ -1,5 +1,5 @@
-// What the boosts' prefabs and objects in a level hold (see Prefabs): declared after the level's own. The boosts sit on the
-// global objects, built at the start: their values are put on the "GlobalObjects" prefab and its live copy at each level build.
+// What the boosts' prefabs and objects hold (see Prefabs): declared before the "GlobalObjects" prefab, where the boosts sit,
+// is built, and again after a level's own declarations.
 using System;
 using UnityEngine;
 
@@ -17,8 +17,6 @@ public static class BoostPrefabs {
 		// The level's intro dialog offers the first three of these that can be used in the level.
 		Prefabs.Values["GUIIntroDialog.selectableBoostTypes"] = new[] { Boost.BoostType.ExtraGreenPegs, Boost.BoostType.ExtraPurplePegs,
 			Boost.BoostType.SuperGuide, Boost.BoostType.SuperMaster, Boost.BoostType.ExtraBalls };
-		foreach (GameObject root in new[] { Resources.Load("GlobalObjects") as GameObject, GameObject.Find("_GlobalObjects") })
-			if (root != null) foreach (Boost boost in root.GetComponentsInChildren<Boost>(true)) Prefabs.Fill(boost, 0);
 	}
 
 	// The egg net: three lines across the board below the pegs, and its turns counter.

@@ -98,7 +98,6 @@ public static class Dialogs {
 		Prefabs.Clicks["GUILifeBankDialog.coinBuyButton"] = Prefabs.Clicks["GUILifeBankDialog.moneyBuyButton"] = "OnMoreLivesButtonRelease";
 		Prefabs.Clicks["GUILifeBankDialog.askButton"] = "OnAskFriendsButtonRelease";
 		Prefabs.Changes["GUILifeBankDialog.livesNotificationCheckbox"] = "OnNotifcationCheckboxToggle";
-		Prefabs.Values["GUIIntroDialog.selectableBoostTypes"] = new[] { Boost.BoostType.ExtraGreenPegs, Boost.BoostType.SuperGuide, Boost.BoostType.RingOfFire };
 		Prefabs.Counts["GUIIntroDialog.introDialogBoosts"] = 3;
 		for (int i = 0; i < 3; i++) Prefabs.Clicks["GUIIntroDialog.introDialogBoosts[" + i + "].unlockedButton"] = "OnBoostButton" + (i + 1) + "Toggle";
 		Prefabs.Clicks["GUIBoostConfirmationDialog.coinBuyButton"] = Prefabs.Clicks["GUIBoostConfirmationDialog.moneyBuyButton"] = "OnBuyButtonRelease";

@@ -25,6 +25,7 @@ public static class Game {
 		foreach (string file in Directory.GetFiles(DataDir))
 			EngineDriver.RegisterResource(Path.GetFileNameWithoutExtension(file), new TextAsset(File.ReadAllBytes(file)));
 		Dialogs.Declare();
+		BoostPrefabs.Declare();
 		EngineDriver.RegisterResource("GlobalObjects", GlobalObjects.Build());
 		EngineDriver.RegisterScene("obb", ObbScene.Build);
 		EngineDriver.RegisterScene("metamap", MetaMapScene.Build);

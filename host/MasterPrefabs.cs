@@ -45,6 +45,7 @@ public static class MasterPrefabs {
 		Prefabs.Values["MasterPower.promptString"] = "Play the bubble organ!";
 		Prefabs.Values["BlueYourself.promptString"] = "Squish the berries!";
 		Prefabs.Builders["bubbleOrganPrefab"] = BubbleOrgan;
+		Prefabs.Values["Blueberry.manager"] = Prefabs.Values["BlueberryGameManager.effectManager"] = null; // set by the game
 		Prefabs.ByField["bubblePrefab"] = new[] { typeof(MeshRenderer), typeof(tk2dSprite), typeof(BubbleOrganBubble) };
 		EngineDriver.RegisterScene("blueberry_pop", BlueberryPop);
 	}
