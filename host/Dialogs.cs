@@ -137,6 +137,7 @@ public static class Dialogs {
 			icons.Add(new RewardIcon { reward = r, spriteNames = new[] { r.ToString() }, singleItemLocalizationId = "Reward" + r, multipleItemLocalizationId = "Reward" + r + "Count", showQuantity = true });
 		Prefabs.Values["AdsSpinnerDialog.rewardIcons"] = icons.ToArray();
 		Prefabs.Values["AchievementsManager.genericAchievements"] = new[] { new AchievementMapping { type = AchievementsManager.AchievementType.LifetimeOrangePegCount, count = 100, googlePlayIdentifier = "orange_pegs_100" } };
+		Part("HeartUIHelper.starBar", typeof(StarBar));
 		ServiceParts.Declare();
 		Prefabs.Changes["AgeGateTOSDialog.slider"] = "OnSliderValueChanged";
 		Prefabs.Values["MetaMapManager.AgeGatePrefabs"] = new[] { AgeGate("AgeGateCOPPA", true), AgeGate("AgeGateToS", false), AgeGate("AgeGateCOPPAToS", true) };

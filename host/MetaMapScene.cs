@@ -21,6 +21,7 @@ public static class MetaMapScene {
 			if (level.isBossLevel) mapNode.nodeType = MetaMapNodeType.BossBattle;
 			foreach (GameObject star in mapNode.starSprites) star.SetActive(false);
 		}
+		Prefabs.Child(nodes, "FinalStageFX", typeof(FinalStageFX));
 		// A crew gate before its level, and the stage backgrounds: the first stage's and one after each gate.
 		Prefabs.Child(nodes, "Stage_level000", typeof(tk2dSprite), typeof(MetaMapStageBackground)).tag = "meta_map_background";
 		foreach (CrewGateDefinition def in Levels.CrewGates) {

@@ -202,6 +202,8 @@ public class MetaTests {
 		string screen = Returning(pdm => { foreach (LevelInfo level in Levels.All) pdm.RecordLevelData(level.sceneName, 500, 1); });
 		Assert.Contains("ReturningPlayerDialog", screen);
 		Assert.Contains("Welcome back! Roxy is waiting for you.", screen);
+		Assert.Contains("progressText: " + Save.GetTotalStars() + "/" + SharedManagers.levelManager.GetMaxPossibleStars(), screen);
+		Assert.True(Play.Get<FinalStageFX>()._celebrationMode);
 		Assert.Contains("dialogs: none", Play.Do("press okButton"));
 		Assert.True(Save.HasCompletedAllAvailableContent());
 	}
