@@ -25,9 +25,8 @@ public static class Commands {
 			case "hold": LevelInput.Hold(Find(p[1]) ?? throw new ArgumentException("nothing active is called " + p[1]), p.Length > 2 ? int.Parse(p[2]) : 60); return ScreenPrint.Text();
 			case "drag": LevelInput.Drag(F(p[1])); return ScreenPrint.Text();
 			case "wait": int waited = LevelInput.Wait(p.Length > 1 ? int.Parse(p[1]) : 6000); return "after " + waited + " frames\n" + ScreenPrint.Text();
-			case "grant": if (p[1] == "coins") SharedManagers.transactionDecider.coinManager.Deposit(long.Parse(p[2])); else SharedManagers.boostManager.GrantBoosts((Boost.BoostType)Enum.Parse(typeof(Boost.BoostType), p[1]), p.Length > 2 ? int.Parse(p[2]) : 1); EngineDriver.RunFrames(5); return ScreenPrint.Text(); // the rewards' grants (ads, challenges, store)
 			case "state": return Managers.InstanceInitialized() ? Managers.boardManager.state.ToString() : "no level";
-			default: return "? " + "commands: screen | frames N | load SCENE | press NAME | set NAME VALUE | aim DEG | aim X Y | tap [X Y] | drag DX | hold NAME [FRAMES] | wait [N] | back | pause | resume | state | quit";
+			default: return "commands: screen | frames N | load SCENE | press NAME | gui TEXT | set NAME VALUE | aim DEG | aim X Y | tap [X Y] | drag DX | hold NAME [FRAMES] | wait [N] | back | pause | resume | state | bridge | quit";
 		}
 	}
 

@@ -48,6 +48,34 @@ public static class MasterPrefabs {
 		Prefabs.Values["Blueberry.manager"] = Prefabs.Values["BlueberryGameManager.effectManager"] = null; // set by the game
 		Prefabs.ByField["bubblePrefab"] = new[] { typeof(MeshRenderer), typeof(tk2dSprite), typeof(BubbleOrganBubble) };
 		EngineDriver.RegisterScene("blueberry_pop", BlueberryPop);
+
+		// The dialogs before a first level's first shot, which a layout cannot list: the master's word, the swipe-to-aim and
+		// tap-to-fire tutorials (each closed by its button), then the instructions.
+		Prefabs.ByField["instructionsDialogPrefab"] = new[] { typeof(InstructionsDialog) };
+		Prefabs.Values.Remove("MasterDialogManager.dialogList");
+		Prefabs.Values.Remove("InstructionsDialogManager.dialogList");
+		if (Application.loadedLevelName == "master_intro") {
+			Prefabs.Values["MasterDialogManager.dialogList"] = new List<MasterDialogData> {
+				new MasterDialogData { masterSpritePrefab = Prefabs.Make("masterSpritePrefab", typeof(MeshRenderer), typeof(tk2dSprite)) },
+				new MasterDialogData { overrideWithPrefab = Tutorial("swipeToAimPrefab", typeof(SwipeToAimTutorial), "FUESwipeToAim") },
+				new MasterDialogData { overrideWithPrefab = Tutorial("tapToFirePrefab", typeof(TapToFireTutorial), "FUETapToFire") },
+			};
+			Prefabs.Values["InstructionsDialogManager.dialogList"] = new List<InstructionsDialogData> { new InstructionsDialogData { instructionsText = "Clear the orange pegs!" } };
+		}
+	}
+
+	// A tutorial shown as a master dialog, with its text: its close button moves the cannon back and closes it.
+	static GameObject Tutorial(string name, Type tutorial, string textID) {
+		GameObject prefab = Prefabs.Make(name, tutorial, typeof(GUIFUEDialogHandler));
+		Prefabs.Child(prefab, "tutorialText", typeof(UILabel)).GetComponent<UILabel>().text = SharedManagers.localizationManager.GetLocalizedString(textID);
+		if (prefab.GetComponent<TapToFireTutorial>() is TapToFireTutorial tap) {
+			tap.tapTime = tap.shootTime = 0.5f;
+			tap.shootDistance = 2f;
+		}
+		UIButton close = Prefabs.Child(prefab, "closeButton", typeof(UIButton)).GetComponent<UIButton>();
+		close.onClick.Add(new EventDelegate((MonoBehaviour)prefab.GetComponent(tutorial), "OnAdvance"));
+		close.onClick.Add(new EventDelegate(prefab.GetComponent<GUIFUEDialogHandler>(), "OnCloseRelease"));
+		return prefab;
 	}
 
 	// The organ slides up over the bonus buckets: a key per bucket, each blowing a bubble from its spawn point.

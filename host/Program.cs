@@ -3,8 +3,6 @@ using System;
 using UnityEngine;
 
 public static class Program {
-	const string Help = "commands: screen | frames N | wait | aim DEG | aim X Y | tap | press NAME | back | pause | resume | load SCENE | state | quit";
-
 	public static void Main(string[] args) {
 		Game.Boot();
 		EngineDriver.RunFrames(60);

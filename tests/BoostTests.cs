@@ -18,11 +18,19 @@ public class BoostTests {
 	}
 
 	static string Begin(string[] grants, string[] presses) {
-		foreach (string grant in grants) Play.Do("grant " + grant);
+		foreach (string grant in grants) Grant(grant);
 		foreach (string press in presses) Play.Do("press " + press);
 		Play.Do("press playButton");
 		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 600));
 		return Play.Do("frames 30");
+	}
+
+	// What the game's rewards (ads, challenges, the store) grant: boosts through the boost manager, coins to the balance.
+	static string Grant(string grant) {
+		string[] p = grant.Split(' ');
+		if (p[0] == "coins") SharedManagers.transactionDecider.coinManager.Deposit(long.Parse(p[1]));
+		else SharedManagers.boostManager.GrantBoosts(Enum.Parse<Boost.BoostType>(p[0]), p.Length > 1 ? int.Parse(p[1]) : 1);
+		return Play.Do("frames 5");
 	}
 
 	static string Shoot(float angle) {
@@ -36,7 +44,7 @@ public class BoostTests {
 		Play.Start("boost001");
 		Boost.BoostType changed = Boost.BoostType.Unknown;
 		SharedManagers.boostManager.OnBoostInventoryChanged += t => changed = t;
-		string screen = Play.Do("grant ExtraPurplePegs 2");
+		string screen = Grant("ExtraPurplePegs 2");
 		Assert.Equal(2, Owned(Boost.BoostType.ExtraPurplePegs));
 		Assert.Equal(Boost.BoostType.ExtraPurplePegs, changed);
 		Assert.Contains("counterText: 2", screen);
