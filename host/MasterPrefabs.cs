@@ -49,6 +49,18 @@ public static class MasterPrefabs {
 		Prefabs.ByField["bubblePrefab"] = new[] { typeof(MeshRenderer), typeof(tk2dSprite), typeof(BubbleOrganBubble) };
 		EngineDriver.RegisterScene("blueberry_pop", BlueberryPop);
 
+		Prefabs.Clicks["GUIIntroDialog.previousMasterButton"] = "OnPrevMasterButtonClick";
+
+		// Master credits (when the tunables allow them): each master's store item, the intro dialog's reminder banner and
+		// the description's button that uses a credit or buys one.
+		foreach ((Type power, StoreItemID credit) in new[] { (typeof(SuperGuide), StoreItemID.CreditBjorn), (typeof(Multiball), StoreItemID.CreditJimmy),
+				(typeof(BlueYourself), StoreItemID.CreditKablooey), (typeof(SonicScream), StoreItemID.CreditBatrina), (typeof(SuperSlime), StoreItemID.CreditShelldon),
+				(typeof(GrowingBall), StoreItemID.CreditRoxy), (typeof(DraggableBucket), StoreItemID.CreditBuddy), (typeof(Shotgun), StoreItemID.CreditBee),
+				(typeof(TapToExplode), StoreItemID.CreditTula) })
+			Prefabs.Values[power.Name + ".creditsStoreItemID"] = credit;
+		Prefabs.ByField["masterBannerPrefab"] = new[] { typeof(ConsumableMasterBanner) };
+		Prefabs.Clicks["ConsumableMasterDescription.singleTextButton"] = Prefabs.Clicks["ConsumableMasterDescription.coinButton"] = "BuyOrUseCredit";
+
 		// The dialogs before a first level's first shot, which a layout cannot list: the master's word, the swipe-to-aim and
 		// tap-to-fire tutorials (each closed by its button), then the instructions.
 		Prefabs.ByField["instructionsDialogPrefab"] = new[] { typeof(InstructionsDialog) };
@@ -67,7 +79,7 @@ public static class MasterPrefabs {
 	// A tutorial shown as a master dialog, with its text: its close button moves the cannon back and closes it.
 	static GameObject Tutorial(string name, Type tutorial, string textID) {
 		GameObject prefab = Prefabs.Make(name, tutorial, typeof(GUIFUEDialogHandler));
-		Prefabs.Child(prefab, "tutorialText", typeof(UILabel)).GetComponent<UILabel>().text = SharedManagers.localizationManager.GetLocalizedString(textID);
+		Prefabs.Child(prefab, "tutorialText", typeof(MeshRenderer), typeof(tk2dTextMesh), typeof(tk2DTextAutoLocalizer)).GetComponent<tk2dTextMesh>().text = textID;
 		if (prefab.GetComponent<TapToFireTutorial>() is TapToFireTutorial tap) {
 			tap.tapTime = tap.shootTime = 0.5f;
 			tap.shootDistance = 2f;
