@@ -29,6 +29,7 @@ public static class GlobalObjects {
 		levels.crewGateLevels = Levels.CrewGates;
 		Prefabs.AddAll(root, new[] { typeof(SharedManagers), typeof(LogManager) });
 		foreach (Component c in root.GetComponentsInChildren<MonoBehaviour>(true)) Prefabs.Fill(c, 0);
+		root.GetComponentInChildren<BackButton>(true).onClick.Add(new EventDelegate(root.GetComponentInChildren<DraperManager>(true), "HandleBackButton"));
 		root.GetComponentInChildren<EventManager>(true).eventIconPrefabMap = new[] { new EventIconPrefabMapping { iconName = "daily",
 			eventIconPrefab = Prefabs.PrefabFor("EventManager", "eventIconPrefab"), eventTutorialPrefab = Prefabs.PrefabFor("EventManager", "eventTutorialPrefab") } };
 		return root;

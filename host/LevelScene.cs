@@ -107,6 +107,7 @@ public static class LevelScene {
 			Prefabs.AddAll(go, parts);
 			if (tag != null) go.tag = tag;
 		}
+		At(prefabs, "FeverUICamera").GetComponent<Camera>().enabled = false; // as in the scene: the board waits for it to be off
 
 		BonusBuckets(sceneRoot.GetComponentInChildren<BonusBuckets>(true));
 		foreach (BoostButton boost in sceneRoot.GetComponentsInChildren<BoostButton>(true)) {
