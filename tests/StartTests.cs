@@ -29,6 +29,8 @@ public class StartTests {
 		EngineDriver.RunFrames(120);
 		Assert.Equal("level000", Application.loadedLevelName);
 		Assert.Equal("25", Platform.ReadDataFromRegistry("AgeGateFlag", ""));
+		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 1200));
+		Assert.Empty(Play.Errors);
 	}
 
 	[Fact]
