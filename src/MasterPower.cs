@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// A master's power. Hitting a green peg activates the current master's power for numberOfTurnsActive
 /// turns: the power is set up for a shot at shot setup while it has turns left, and each shot it was
-/// active for uses one turn at shot end (MasterPowersManager.OnShotEnd). Subclasses override the
+/// active for uses one turn at shot end (MasterPowersManager.OnShotEnd), except turns given by
+/// SetTurnsLeft, which their giver (the super guide boost) uses up itself. Subclasses override the
 /// virtual hooks and often skip the base calls, so the turn bookkeeping lives in the non-virtual members.
 /// </summary>
 public class MasterPower : MonoBehaviour {
@@ -35,6 +36,7 @@ public class MasterPower : MonoBehaviour {
 	protected bool _wasActiveAtStartOfShot;
 	protected bool _wasNewlyActivatedDuringThisShot;
 	protected bool _isSuperPower;
+	private bool _turnsKeptByCaller;
 
 	#region Activation
 
@@ -49,17 +51,23 @@ public class MasterPower : MonoBehaviour {
 
 	public void ActivateForAdditionalTurns(int turns) {
 		_turnsLeftWithMasterPower += turns;
+		_turnsKeptByCaller = false;
 	}
 
 	public void SetTurnsLeft(int turns) {
+		bool wasActive = IsActive();
 		_turnsLeftWithMasterPower = Mathf.Max(0, turns);
+		_turnsKeptByCaller = true;
+		if (wasActive && !IsActive()) {
+			Managers.masterPowersManager.NotifyPowerDeactivated(this);
+		}
 	}
 
 	/// <summary>
 	/// Uses the turn of a shot the power was active for; called once at the end of each shot.
 	/// </summary>
 	public void UseTurn() {
-		if (_activeDuringThisShot && _turnsLeftWithMasterPower > 0) {
+		if (_activeDuringThisShot && !_turnsKeptByCaller && _turnsLeftWithMasterPower > 0) {
 			_turnsLeftWithMasterPower--;
 		}
 	}

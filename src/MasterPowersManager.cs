@@ -150,6 +150,15 @@ public class MasterPowersManager : MonoBehaviour {
 		}
 	}
 
+	public void NotifyPowerDeactivated(MasterPower power) {
+		if (power == _currentMasterPower) {
+			power.DeactivatePower();
+			if (OnMasterPowerDeactivate != null) {
+				OnMasterPowerDeactivate();
+			}
+		}
+	}
+
 	public void OnShotSetup() {
 		_currentMasterPower.OnShotSetup();
 	}
@@ -171,10 +180,7 @@ public class MasterPowersManager : MonoBehaviour {
 		power.OnShotEnd();
 
 		if (wasActive && !power.IsActive()) {
-			power.DeactivatePower();
-			if (OnMasterPowerDeactivate != null) {
-				OnMasterPowerDeactivate();
-			}
+			NotifyPowerDeactivated(power);
 		}
 	}
 

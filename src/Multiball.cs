@@ -111,6 +111,7 @@ public class Multiball : MasterPower
             //Update sprite to visual indicator
             tk2dSprite spwnBallSprite = spawnBall.GetComponent<tk2dSprite>();
             spwnBallSprite.SetSprite(multiballSpriteID);
+            spawnBall.AddToBoardManager();
         }
 
         Managers.boardManager.shotCompleteLock.Release(this);

@@ -69,6 +69,21 @@ public class BoostTests {
 	}
 
 	[Fact]
+	public void SuperGuideLastsItsTurnsWhenBjornIsTheMaster() {
+		Enter("master_bjorn", new[] { "SuperGuide" });
+		Play.Do("press boost_SuperGuide");
+		MasterPower guide = Managers.masterPowersManager.currentMasterPower;
+		int deactivations = 0;
+		Managers.masterPowersManager.OnMasterPowerDeactivate += () => deactivations++;
+		for (int turn = 3; turn > 0; turn--) {
+			Assert.Equal(turn, guide.GetNumberOfTurnsLeftActive());
+			Shoot(60);
+		}
+		Assert.False(guide.IsActive());
+		Assert.Equal(1, deactivations);
+	}
+
+	[Fact]
 	public void ExtraPurplePegNeverLandsOnADisallowedPeg() {
 		Enter("boost004", new[] { "ExtraPurplePegs" }, "introDialogBoosts0/unlockedButton");
 		Assert.Equal(Peg.Type.Purple, GameObject.Find("allowed").GetComponent<Peg>().type);
@@ -121,6 +136,22 @@ public class BoostTests {
 		Assert.Equal(13, Untouched());
 		Assert.Equal(10, Managers.boardManager.ballCount);
 		Assert.Equal(0, Owned(Boost.BoostType.RockIt));
+	}
+
+	[Fact]
+	public void LightningStrikeOnTheGreenPegRunsUntilJimmysBallsFallOut() {
+		Enter("boost_strike", new[] { "RockIt" });
+		Play.Do("press boost_RockIt");
+		Play.Do("tap 0 -1");
+		var spawned = new System.Collections.Generic.HashSet<Ball>();
+		Assert.True(EngineDriver.RunUntil(() => {
+			spawned.UnionWith(Managers.boardManager.GetBallList().Where(b => b.gameObject != Managers.objectRegistry.primaryShooter.nextBall));
+			return spawned.Count > 0 && Managers.boardManager.state == BoardManager.State.ReadyToShoot;
+		}, 3000));
+		Assert.Equal(2, spawned.Count);
+		Assert.All(spawned, ball => Assert.True(ball == null, "a ball stands at " + (ball ? ball.transform.position.ToString() : "")));
+		Assert.Equal(10, Managers.boardManager.ballCount);
+		Assert.Empty(Play.Errors);
 	}
 
 	[Fact]
