@@ -2,6 +2,5 @@
 namespace LanroNix { }
 namespace LanroNix.Localization { }
 namespace LanroNix.Games.Shared.MobileMetadataVO { }
-namespace LanroNix.Peggle.LevelManager { }
 namespace Metrics { }
 namespace SharedCommon { }

@@ -15,7 +15,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using LanroNix.Peggle.LevelManager;
 
 public class TransactionManager : MonoBehaviour 
 {

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 /// <summary>
 /// One HTTP server for every host the game names; the engine's WWW sends them all here, keeping
 /// path and query, so requests are routed by path:
-///   POST /PeggleMobileWeb...     save server: {"execute":"load"|"save", ...} as Endure's Loader and Persistor send
+///   POST (the save server's path) save server: {"execute":"load"|"save", ...} as Endure's Loader and Persistor send
 ///   POST /iMFS/...               friend ranking: the posted accounts that have saved data, highest maxLevelPlayed first
 ///   GET  /tunables/.../tunableDataVersion.txt, .../tunableData.json   tunables
 ///   POST /placements/{name}      ad server: no ad to show
@@ -77,11 +77,7 @@ public static class LocalGameServer
 		{
 			string path = context.Request.Url.AbsolutePath;
 			string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-			if (path.StartsWith("/PeggleMobileWeb"))
-			{
-				reply = Saves(JsonNode.Parse(body).AsObject());
-			}
-			else if (path.StartsWith("/iMFS"))
+			if (path.StartsWith("/iMFS"))
 			{
 				reply = Friends(JsonNode.Parse(body).AsObject());
 			}
@@ -93,6 +89,10 @@ public static class LocalGameServer
 			else if (path.StartsWith("/placements/"))
 			{
 				reply = "{\"ad\":null}";
+			}
+			else if (body.Contains("\"execute\""))
+			{
+				reply = Saves(JsonNode.Parse(body).AsObject());
 			}
 			else
 			{
