@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 /// <summary>
 /// Drop the things into the bucket to complete the objective; inactive in levels without things to
 /// drop (numberOfThingsRequired 0).
@@ -18,21 +16,11 @@ public class DropTheThingObjective : LevelObjective {
 	}
 
 	public override string GetDescription() {
-		var localizedDescVars = new Dictionary<string, string> {
-			{ "{COUNT}", GetGoalValue().ToString() }
-		};
-		return SharedManagers.localizationManager.GetLocalizedString(DescriptionStringKey, localizedDescVars);
+		return GetCountDescription(DescriptionStringKey);
 	}
 
 	public override string GetProgressRemainingText() {
-		int remainingCount = GetGoalValue() - GetCurrentValue();
-		if (remainingCount == 1) {
-			return SharedManagers.localizationManager.GetLocalizedString(RemainingSingleStringKey, null);
-		}
-		var localizedVars = new Dictionary<string, string> {
-			{ "{COUNT}", remainingCount.ToString() }
-		};
-		return SharedManagers.localizationManager.GetLocalizedString(RemainingPluralStringKey, localizedVars);
+		return GetCountRemainingText(RemainingSingleStringKey, RemainingPluralStringKey);
 	}
 
 	#endregion LevelObjective Implementation

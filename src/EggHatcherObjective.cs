@@ -69,21 +69,11 @@ public class EggHatcherObjective : LevelObjective {
 	}
 
 	public override string GetDescription() {
-		var localizedDescVars = new Dictionary<string, string> {
-			{ "{COUNT}", GetGoalValue().ToString() }
-		};
-		return SharedManagers.localizationManager.GetLocalizedString(DescriptionStringKey, localizedDescVars);
+		return GetCountDescription(DescriptionStringKey);
 	}
 
 	public override string GetProgressRemainingText() {
-		int remainingCount = GetGoalValue() - GetCurrentValue();
-		if (remainingCount == 1) {
-			return SharedManagers.localizationManager.GetLocalizedString(RemainingSingleStringKey, null);
-		}
-		var localizedVars = new Dictionary<string, string> {
-			{ "{COUNT}", remainingCount.ToString() }
-		};
-		return SharedManagers.localizationManager.GetLocalizedString(RemainingPluralStringKey, localizedVars);
+		return GetCountRemainingText(RemainingSingleStringKey, RemainingPluralStringKey);
 	}
 
 	#endregion LevelObjective Implementation

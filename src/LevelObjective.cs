@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -34,6 +35,30 @@ public abstract class LevelObjective : MonoBehaviour {
 	public void ModifyCurrentValue(int delta) {
 		_currentValue += delta;
 		Managers.objectivesManager.NotifyObjectiveChanged();
+	}
+
+	/// <summary>
+	/// The description string with the goal as its {COUNT}.
+	/// </summary>
+	protected string GetCountDescription(string descriptionKey) {
+		var localizedDescVars = new Dictionary<string, string> {
+			{ "{COUNT}", GetGoalValue().ToString() }
+		};
+		return SharedManagers.localizationManager.GetLocalizedString(descriptionKey, localizedDescVars);
+	}
+
+	/// <summary>
+	/// What is left to do: the single string for one, else the plural one with the count as its {COUNT}.
+	/// </summary>
+	protected string GetCountRemainingText(string remainingSingleKey, string remainingPluralKey) {
+		int remainingCount = GetGoalValue() - GetCurrentValue();
+		if (remainingCount == 1) {
+			return SharedManagers.localizationManager.GetLocalizedString(remainingSingleKey, null);
+		}
+		var localizedVars = new Dictionary<string, string> {
+			{ "{COUNT}", remainingCount.ToString() }
+		};
+		return SharedManagers.localizationManager.GetLocalizedString(remainingPluralKey, localizedVars);
 	}
 
 	public virtual void HighlightObjective() {
