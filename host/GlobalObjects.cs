@@ -27,7 +27,8 @@ public static class GlobalObjects {
 		LevelManager levels = root.GetComponentInChildren<LevelManager>(true);
 		levels.levelNames = Levels.All;
 		levels.crewGateLevels = Levels.CrewGates;
-		Prefabs.AddAll(root, new[] { typeof(SharedManagers), typeof(LogManager) });
+		root.AddComponent<SharedManagers>();
+		root.AddComponent<LogManager>();
 		foreach (Component c in root.GetComponentsInChildren<MonoBehaviour>(true)) Prefabs.Fill(c, 0);
 		root.GetComponentInChildren<BackButton>(true).onClick.Add(new EventDelegate(root.GetComponentInChildren<DraperManager>(true), "HandleBackButton"));
 		root.GetComponentInChildren<EventManager>(true).eventIconPrefabMap = new[] { new EventIconPrefabMapping { iconName = "daily",
