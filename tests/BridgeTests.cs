@@ -1,13 +1,20 @@
-// The native SDK bridge's services against the native stand-in: each request calls back once, on the next frame, with
-// no error and the stand-in's empty answer.
+// The native SDK bridge's services against the native stand-in: each request calls back on the next frame with no
+// error, and what the game hands over (a chat message's text, a tracking event, trigger names) comes back.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 
 public class BridgeTests {
+	// The native side reads the save folder's setting from the process environment, as a shell sets it; the managed
+	// Environment.SetEnvironmentVariable that Play.Start calls does not reach it.
+	[DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
+
 	static List<NimbleBridge_Error> Errors() {
 		Play.Start(frames: 1);
+		setenv("GAME_DATA_DIR", Play.DataDir, 1);
 		return new List<NimbleBridge_Error>();
 	}
 
@@ -29,14 +36,16 @@ public class BridgeTests {
 	}
 
 	[Fact]
-	public void FriendsRefreshGivesAnEmptyList() {
+	public void FriendsRefreshGivesAnEmptyListAndSucceeds() {
 		Errors();
 		var list = (NimbleBridge_FriendsList)Activator.CreateInstance(typeof(NimbleBridge_FriendsList), true);
 		string[] friends = null;
-		list.RefreshFriendsList(new NimbleBridge_FriendsRefreshBasicInfo(), (l, scope, result) => friends = l.GetFriends());
+		bool success = false;
+		list.RefreshFriendsList(new NimbleBridge_FriendsRefreshBasicInfo(), (l, scope, result) => { friends = l.GetFriends(); success = result.IsSuccess(); });
 		Assert.Null(friends);
 		EngineDriver.Step();
 		Assert.Empty(friends);
+		Assert.True(success);
 	}
 
 	[Fact]
@@ -52,14 +61,19 @@ public class BridgeTests {
 	}
 
 	[Fact]
-	public void MessagingConnectsAndSendsToAChannel() {
+	public void MessagingConnectsAndSendsAMessageThatKeepsItsText() {
 		var errors = Errors();
 		var messaging = NimbleBridge_MessagingService.GetComponent();
 		int channels = -1;
 		messaging.Connect((c, e) => { errors.Add(e); channels = c.Length; }, new NimbleBridge_MessagingNotificationListener());
-		messaging.SendMessage(new NimbleBridge_ChatMessage("hello"), errors.Add);
+		var message = new NimbleBridge_ChatMessage("hello");
+		messaging.SendMessage(message, errors.Add);
 		NoErrorsAfterOneFrame(errors, 2);
 		Assert.Equal(0, channels);
+		message.SetText("hi");
+		Assert.Equal("hi", message.GetText());
+		Assert.Equal("hello", message.GetOriginalText());
+		Assert.Equal(NimbleBridge_MessageType.CHAT_MESSAGE, message.GetMessageType());
 	}
 
 	[Fact]
@@ -72,23 +86,37 @@ public class BridgeTests {
 	}
 
 	[Fact]
-	public void ArubaTriggerRequestCallsBackWithAnEmptyTrigger() {
+	public void ArubaTriggerRequestCallsBackWithATriggerPerName() {
 		var errors = Errors();
-		string id = null;
-		NimbleBridge_ArubaService.GetComponent().RequestTrigger("level_end", new Dictionary<string, string> { { "level", "1" } },
-			new NimbleBridge_ArubaService.AssetResolution(1024, 768), (t, e) => { errors.Add(e); id = t.getTriggerId(); });
-		NoErrorsAfterOneFrame(errors, 1);
-		Assert.Equal("", id);
+		var ids = new List<string>();
+		NimbleBridge_ArubaService.GetComponent().RequestTriggers(new[] { "level_end", "level_start" }, new Dictionary<string, string> { { "level", "1" } },
+			new[] { new NimbleBridge_ArubaService.AssetResolution(1024, 768) }, (t, e) => { errors.Add(e); ids.Add(t.getTriggerId()); });
+		NoErrorsAfterOneFrame(errors, 2);
+		Assert.Equal(new[] { "level_end", "level_start" }, ids);
 	}
 
 	[Fact]
-	public void TrackingLogsAPinEventAndRefusesOneWithoutAName() {
+	public void TrackingLogsAPinEventToTheSaveFolderAndRefusesOneWithoutAName() {
 		Errors();
 		var tracking = NimbleBridge_TrackingService.GetService();
 		Assert.True(tracking.LogEvent(new Tracking.PinBootStartEvent("launch", "success")).IsNull());
+		string log = Path.Combine(Play.DataDir, "tracking.log");
+		Assert.EndsWith("{\"type\":\"pin\",\"parameters\":{\"core\":{\"en\":\"boot_start\"},\"source\":\"launch\",\"status\":\"success\"}}\n", File.ReadAllText(log));
+		long logged = new FileInfo(log).Length;
 		NimbleBridge_Error error = tracking.LogEvent(new Tracking.PinEvent(""));
 		Assert.Equal((int)NimbleBridge_Error.Code.INVALID_ARGUMENT, error.GetCode());
 		Assert.Contains("Invalid event name", error.GetReason());
+		Assert.Equal(logged, new FileInfo(log).Length);
+	}
+
+	[Fact]
+	public void BridgeCommandSendsTheTextAndShowsAnEmptyOneRefused() {
+		Errors();
+		string sent = Play.Do("bridge hello");
+		Assert.Contains("messaging send: 'hello', error no error", sent);
+		Assert.Contains("aruba trigger: id 'level_end', error no error", sent);
+		Assert.Contains("tracking pin event: tracking.log {\"type\":\"pin\",\"parameters\":{\"core\":{\"en\":\"boot_start\"},\"source\":\"hello\"", sent);
+		Assert.Contains("tracking pin event: error 100: Null/empty value for key source", Play.Do("bridge \"\""));
 	}
 
 	[Fact]

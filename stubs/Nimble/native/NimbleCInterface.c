@@ -5,14 +5,20 @@
  * There is no service behind it, so every answer is neutral: NULL handles and lists, empty strings
  * (malloc'd, since the runtime frees returned strings), zero structs, 0 and false. A one-shot
  * request calls its callback once, synchronously, with a NULL error and the caller's callback data;
- * listener, conductor and provider callbacks are never called, and disposes do nothing. String
- * lists and maps the C# side builds for a call (MarshalUtility) are handed over, so they are freed
- * here. The build (native.targets) compiles this one file and installs it under all ten names.
+ * listener, conductor and provider callbacks are never called, and disposes free only what is kept
+ * here. What the game only hands over is kept and given back: a chat message holds its text, a
+ * tracking event is appended as one JSON line to tracking.log in the save folder, a trigger request
+ * calls back once per trigger name with a trigger holding that name, and a friends refresh with no
+ * error is a success. String lists and maps the C# side builds for a call (MarshalUtility) are
+ * handed over, so they are freed here. The build (native.targets) compiles this one file and
+ * installs it under all ten names.
  */
 #include <stdbool.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
+#include <stdio.h>
+#include <sys/stat.h>
 
 #define EXPORT __attribute__((visibility("default")))
 
@@ -129,6 +135,25 @@ static void free_map(NimbleBridge_Map map)
     free_list(map.values);
 }
 
+/* A chat message made by NimbleBridge_ChatMessage_ChatMessage; an Aruba trigger is its strdup'd id. */
+typedef struct { char* text; char* originalText; } ChatMessage;
+
+/* One line as the C# tracking stand-in writes it, {"type":...,"parameters":...}, the event's JSON being the
+ * parameters, in the save folder by the same setting as the engine's persistentDataPath: GAME_DATA_DIR, else
+ * gamedata under the working directory. */
+static void append_tracking_log(const char* type, const char* eventData)
+{
+    const char* dir = getenv("GAME_DATA_DIR");
+    if (dir == NULL || *dir == '\0') dir = "gamedata";
+    mkdir(dir, 0777);
+    char path[4096];
+    snprintf(path, sizeof path, "%s/tracking.log", dir);
+    FILE* log = fopen(path, "a");
+    if (log == NULL) return;
+    fprintf(log, "{\"type\":\"%s\",\"parameters\":%s}\n", type, eventData);
+    fclose(log);
+}
+
 /* ---- libNimbleCInterface ---- */
 EXPORT void NimbleBridge_IdentityPersona_dispose(void* wrapper) { }
 EXPORT int32_t NimbleBridge_IdentityPersona_isNull(void* wrapper) { return wrapper == NULL; }
@@ -208,8 +233,8 @@ EXPORT void* NimbleBridge_FriendsRefreshIdentityInfo_getTargetedFriendIds(void* 
 EXPORT void* NimbleBridge_FriendsRefreshImageUrl_FriendsRefreshImageUrl(void* userIds) { free_list(userIds); return NULL; }
 EXPORT void* NimbleBridge_FriendsRefreshImageUrl_getTargetedFriendIds(void* wrapper) { return NULL; }
 EXPORT void NimbleBridge_FriendsRefreshResult_dispose(void* wrapper) { }
-EXPORT int32_t NimbleBridge_FriendsRefreshResult_isSuccess(void* wrapper) { return 0; }
 EXPORT void* NimbleBridge_FriendsRefreshResult_getError(void* wrapper) { return NULL; }
+EXPORT int32_t NimbleBridge_FriendsRefreshResult_isSuccess(void* wrapper) { return NimbleBridge_FriendsRefreshResult_getError(wrapper) == NULL; }
 EXPORT void* NimbleBridge_FriendsRefreshResult_getUpdatedFriends(void* wrapper) { return NULL; }
 EXPORT void NimbleBridge_FriendsRefreshScope_dispose(void* wrapper) { }
 EXPORT void NimbleBridge_GenericLoginResolver_dispose(void* wrapper) { }
@@ -298,8 +323,8 @@ EXPORT char* NimbleBridge_ArubaAction_getType(void* wrapper) { return strdup("")
 EXPORT char* NimbleBridge_ArubaAction_getSubType(void* wrapper) { return strdup(""); }
 EXPORT void NimbleBridge_ArubaAction_Load(void* wrapper, ArubaAction_OnLoadDelegate callback, void* cbData) { callback(NULL, NULL, cbData); }
 EXPORT void NimbleBridge_ArubaAction_Run(void* wrapper, ArubaAction_OnRunDelegate callback, void* cbData) { callback(NULL, 2 /* FINISHED */, NULL, cbData); }
-EXPORT void NimbleBridge_ArubaTrigger_Dispose(void* wrapper) { }
-EXPORT char* NimbleBridge_ArubaTrigger_getTriggerId(void* wrapper) { return strdup(""); }
+EXPORT void NimbleBridge_ArubaTrigger_Dispose(void* wrapper) { free(wrapper); }
+EXPORT char* NimbleBridge_ArubaTrigger_getTriggerId(void* wrapper) { return strdup(wrapper); }
 EXPORT void* NimbleBridge_ArubaTrigger_getActions(void* wrapper) { return NULL; }
 EXPORT void NimbleBridge_ArubaActionProvider_Dispose(void* wrapper) { }
 EXPORT void NimbleBridge_ArubaActionProvider_CallLoadCallback(void* error, void* callbackPtr) { }
@@ -310,7 +335,12 @@ EXPORT void NimbleBridge_ArubaActionProvider_TrackConversion(void* action) { }
 EXPORT void NimbleBridge_ArubaOneClickPurchaseProvider_TrackInteraction(void* action, const char* sku, float price) { }
 EXPORT void NimbleBridge_ArubaOneClickPurchaseProvider_TrackConversion(void* action, const char* sku, float price) { }
 EXPORT void NimbleBridge_ArubaService_SetEnvironment(const char* env) { }
-EXPORT void NimbleBridge_ArubaService_RequestTriggers(void* triggerNames, NimbleBridge_Map gameVariables, const AssetResolution* resolutions, int32_t resolutionSize, ArubaService_OnRequestDelegate callback, void* cbData) { free_list(triggerNames); free_map(gameVariables); callback(NULL, NULL, cbData); }
+EXPORT void NimbleBridge_ArubaService_RequestTriggers(void* triggerNames, NimbleBridge_Map gameVariables, const AssetResolution* resolutions, int32_t resolutionSize, ArubaService_OnRequestDelegate callback, void* cbData)
+{
+    for (char** name = (char**)triggerNames; name != NULL && *name != NULL; name++) callback(strdup(*name), NULL, cbData);
+    free_list(triggerNames);
+    free_map(gameVariables);
+}
 EXPORT void NimbleBridge_ArubaService_SetGovernanceId(const char* governanceId) { }
 EXPORT void NimbleBridge_ArubaService_RegisterProvider(const char* actionType, const char* actionSubType, ArubaActionProvider_BridgeLoadCallback loadCallback, void* loadCallbackData, ArubaActionProvider_BridgeRunCallback runCallback, void* showCallbackData) { }
 
@@ -356,10 +386,16 @@ EXPORT void NimbleBridge_NexusPersonaConflictResolver_resolveConflict(void* wrap
 EXPORT void NimbleBridge_NexusPersonaConflictResolver_cancelConflictResolution(void* wrapper) { }
 
 /* ---- libNimbleCInterfaceMessaging ---- */
-EXPORT char* NimbleBridge_ChatMessage_getText(void* wrapper) { return strdup(""); }
-EXPORT void NimbleBridge_ChatMessage_setText(void* wrapper, const char* text) { }
-EXPORT char* NimbleBridge_ChatMessage_getOriginalText(void* wrapper) { return strdup(""); }
-EXPORT void* NimbleBridge_ChatMessage_ChatMessage(const char* text) { return NULL; }
+EXPORT char* NimbleBridge_ChatMessage_getText(void* wrapper) { return strdup(((ChatMessage*)wrapper)->text); }
+EXPORT void NimbleBridge_ChatMessage_setText(void* wrapper, const char* text) { free(((ChatMessage*)wrapper)->text); ((ChatMessage*)wrapper)->text = strdup(text); }
+EXPORT char* NimbleBridge_ChatMessage_getOriginalText(void* wrapper) { return strdup(((ChatMessage*)wrapper)->originalText); }
+EXPORT void* NimbleBridge_ChatMessage_ChatMessage(const char* text)
+{
+    ChatMessage* message = malloc(sizeof(ChatMessage));
+    message->text = strdup(text);
+    message->originalText = strdup(text);
+    return message;
+}
 EXPORT char* NimbleBridge_CustomMessage_getRecipientUserId(void* wrapper) { return strdup(""); }
 EXPORT char* NimbleBridge_CustomMessage_getCustomType(void* wrapper) { return strdup(""); }
 EXPORT char* NimbleBridge_CustomMessage_getPayload(void* wrapper) { return strdup(""); }
@@ -405,7 +441,14 @@ EXPORT void NimbleBridge_MessagingConnectionService_disconnect(void) { }
 EXPORT void NimbleBridge_MessagingConnectionService_reconnect(MessagingConnectionService_BridgeConnectCallback callback, void* callbackData) { callback(NULL, callbackData); }
 EXPORT void* NimbleBridge_MessagingConnectionService_addDisconnectedListener(MessagingConnectionService_BridgeDisconnectedCallback callback, void* callbackData) { return NULL; }
 EXPORT void NimbleBridge_MessagingConnectionService_removeDisconnectedListener(void* listener) { }
-EXPORT void NimbleBridge_MessagingMessage_Dispose(void* wrapper) { }
+/* Only chat messages are ever made here. */
+EXPORT void NimbleBridge_MessagingMessage_Dispose(void* wrapper)
+{
+    if (wrapper == NULL) return;
+    free(((ChatMessage*)wrapper)->text);
+    free(((ChatMessage*)wrapper)->originalText);
+    free(wrapper);
+}
 EXPORT int32_t NimbleBridge_MessagingMessage_getType(void* wrapper) { return 0; }
 EXPORT char* NimbleBridge_MessagingMessage_getMessageId(void* wrapper) { return strdup(""); }
 EXPORT char* NimbleBridge_MessagingMessage_getAuthorUserId(void* wrapper) { return strdup(""); }
@@ -467,8 +510,8 @@ EXPORT char* NimbleBridge_FriendsUser_getUserId(void* wrapper) { return strdup("
 EXPORT char* NimbleBridge_FriendsUser_getDisplayName(void* wrapper) { return strdup(""); }
 
 /* ---- libNimbleCInterfaceTracking2 ---- */
-EXPORT void* NimbleBridge_TrackingService_logEvent(const char* eventData) { return NULL; }
-EXPORT void* NimbleBridge_TrackingService_logFTEvent(const char* eventData) { return NULL; }
+EXPORT void* NimbleBridge_TrackingService_logEvent(const char* eventData) { append_tracking_log("pin", eventData); return NULL; }
+EXPORT void* NimbleBridge_TrackingService_logFTEvent(const char* eventData) { append_tracking_log("pin_ft", eventData); return NULL; }
 EXPORT int32_t NimbleBridge_TrackingService_isEnabled(void) { return 0; }
 EXPORT void NimbleBridge_TrackingService_setEnable(int32_t enable) { }
 EXPORT int32_t NimbleBridge_TrackingService_isPostEnabled(void) { return 0; }
