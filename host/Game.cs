@@ -22,6 +22,7 @@ public static class Game {
 		EngineDriver.Reset();
 		Prefabs.Clear();
 		Server.StartIfAsked();
+		EngineDriver.ExecutionOrder[typeof(LevelObjective)] = -1; // the objectives know their goal before the board shows it
 		foreach (string file in Directory.GetFiles(DataDir))
 			EngineDriver.RegisterResource(Path.GetFileNameWithoutExtension(file), new TextAsset(File.ReadAllBytes(file)));
 		Dialogs.Declare();

@@ -1,5 +1,6 @@
 // The Resources prefab "GlobalObjects": SharedManagers and LogManager on the root, each manager on a child.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class GlobalObjects {
@@ -27,6 +28,9 @@ public static class GlobalObjects {
 		LevelManager levels = root.GetComponentInChildren<LevelManager>(true);
 		levels.levelNames = Levels.All;
 		levels.crewGateLevels = Levels.CrewGates;
+		// What the master says after the last level is won, before the post-level dialog.
+		levels.endOfGameDialogList = new List<MasterDialogData> { new MasterDialogData { masterSpritePrefab = Prefabs.Make("masterSpritePrefab", typeof(MeshRenderer), typeof(tk2dSprite)),
+			speechBubbleText = "EndOfGameDialogText", buttonText = "EndOfGameDialogButton" } };
 		root.AddComponent<SharedManagers>();
 		root.AddComponent<LogManager>();
 		foreach (Component c in root.GetComponentsInChildren<MonoBehaviour>(true)) Prefabs.Fill(c, 0);

@@ -1,7 +1,7 @@
 // Reads a level's layout file: one line per object, "KIND X Y [OPTION ...]", placed on the board (local units, the
 // board is 12.4 wide and 23 high, x -6.2..6.2, y -11.5..11); and "set Type.field=VALUE ..." lines for the level's
 // settings on the first component of that type in the scene (BoardManager.ballCount=12, PegManager.redPegsCount=5,
-// BoardManager.stageRemixParams.isStageRemixLevel=true).
+// BoardManager.stageRemixParams.isStageRemixLevel=true); "dialogs NAME ..." for the dialogs before the first shot (MasterPrefabs.Dialogs).
 // KIND: a kind of LevelPrefabs.Kinds (peg, brick, wall, bumper) or any component type of the game (Warp, FirePit,
 // PegPathCircle, ...), given a sprite, animator and renderer.
 // OPTION: name=N, parent=NAME (placed under that object of the layout or the scene; a peg under a PegPath is on that path), z=Z, rot=DEG,
@@ -15,6 +15,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -42,7 +43,8 @@ public static class LevelLayout {
 					}
 					continue;
 				}
-				Place(p, board, named, late, sceneRoot, n++);
+				if (p[0] == "dialogs") MasterPrefabs.Dialogs(sceneRoot, p.Skip(1));
+				else Place(p, board, named, late, sceneRoot, n++);
 			} catch (Exception e) {
 				throw new InvalidDataException(Path.GetFileName(path) + ": " + line + ": " + e.Message, e);
 			}

@@ -22,6 +22,7 @@ public static class MasterPrefabs {
 		Prefabs.Values["GrowingBall.ballParametersPerSize"] = sizes;
 		Prefabs.Values["Summoner.spawnCount"] = 3;
 		Prefabs.Values["Bucket.draggableRange"] = 5f; // how far from the middle the draggable bucket goes
+		Prefabs.Values["Bucket.minecartCatchingArea"] = new Bounds(new Vector3(0f, 0.5f, 0f), new Vector3(1.4f, 1f, 0f)); // the minecart's inside, above its floor
 
 		// The prefabs the powers spawn.
 		Prefabs.ByField["debugExplosionPrefab"] = new[] { typeof(DebugExplosion) };
@@ -61,19 +62,24 @@ public static class MasterPrefabs {
 		Prefabs.ByField["masterBannerPrefab"] = new[] { typeof(ConsumableMasterBanner) };
 		Prefabs.Clicks["ConsumableMasterDescription.singleTextButton"] = Prefabs.Clicks["ConsumableMasterDescription.coinButton"] = "BuyOrUseCredit";
 
-		// The dialogs before a first level's first shot, which a layout cannot list: the master's word, the swipe-to-aim and
-		// tap-to-fire tutorials (each closed by its button), then the instructions.
 		Prefabs.ByField["instructionsDialogPrefab"] = new[] { typeof(InstructionsDialog) };
-		Prefabs.Values.Remove("MasterDialogManager.dialogList");
-		Prefabs.Values.Remove("InstructionsDialogManager.dialogList");
-		if (Application.loadedLevelName == "master_intro") {
-			Prefabs.Values["MasterDialogManager.dialogList"] = new List<MasterDialogData> {
-				new MasterDialogData { masterSpritePrefab = Prefabs.Make("masterSpritePrefab", typeof(MeshRenderer), typeof(tk2dSprite)) },
-				new MasterDialogData { overrideWithPrefab = Tutorial("swipeToAimPrefab", typeof(SwipeToAimTutorial), "FUESwipeToAim") },
-				new MasterDialogData { overrideWithPrefab = Tutorial("tapToFirePrefab", typeof(TapToFireTutorial), "FUETapToFire") },
-			};
-			Prefabs.Values["InstructionsDialogManager.dialogList"] = new List<InstructionsDialogData> { new InstructionsDialogData { instructionsText = "Clear the orange pegs!" } };
-		}
+	}
+
+	// A layout's "dialogs" line, the dialogs before a first level's first shot in its order: "master" (the master's word),
+	// "swipeToAim" and "tapToFire" (tutorials shown as master dialogs, each closed by its button), "instructions".
+	public static void Dialogs(GameObject sceneRoot, IEnumerable<string> names) {
+		var master = new List<MasterDialogData>();
+		var instructions = new List<InstructionsDialogData>();
+		foreach (string name in names)
+			switch (name) {
+				case "master": master.Add(new MasterDialogData { masterSpritePrefab = Prefabs.Make("masterSpritePrefab", typeof(MeshRenderer), typeof(tk2dSprite)) }); break;
+				case "swipeToAim": master.Add(new MasterDialogData { overrideWithPrefab = Tutorial("swipeToAimPrefab", typeof(SwipeToAimTutorial), "FUESwipeToAim") }); break;
+				case "tapToFire": master.Add(new MasterDialogData { overrideWithPrefab = Tutorial("tapToFirePrefab", typeof(TapToFireTutorial), "FUETapToFire") }); break;
+				case "instructions": instructions.Add(new InstructionsDialogData { instructionsText = "Clear the orange pegs!" }); break;
+				default: throw new ArgumentException("unknown dialog " + name);
+			}
+		sceneRoot.GetComponentInChildren<MasterDialogManager>(true).dialogList = master;
+		sceneRoot.GetComponentInChildren<InstructionsDialogManager>(true).dialogList = instructions;
 	}
 
 	// A tutorial shown as a master dialog, with its text: its close button moves the cannon back and closes it.

@@ -25,6 +25,7 @@ public static class ScreenPrint {
 		if (nodes.Count > 0) sb.AppendLine("map: " + string.Join(", ", nodes));
 		foreach (string t in texts) sb.AppendLine("  " + t.Replace("\n", " / "));
 		foreach (string t in EngineDriver.GUIDrawn) sb.AppendLine("  gui: " + t);
+		if (EngineDriver.OpenedURLs.Count > 0) sb.AppendLine("opened: " + string.Join(", ", EngineDriver.OpenedURLs));
 		if (PersistedDataManager.InstanceInitialized()) {
 			PersistedDataManager pdm = PersistedDataManager.instance;
 			sb.Append("coins: " + pdm.GetCoinBalance());
@@ -42,6 +43,11 @@ public static class ScreenPrint {
 			sb.Append("  stars: " + Managers.objectRegistry.starMeter.activeThresholds + "  fever: " + Managers.feverManager.state + (Managers.feverManager.IsFeverModeActive() ? " " + Managers.feverManager.feverMode : ""));
 			foreach (Ball ball in bm.GetBallList()) sb.Append(FormattableString.Invariant($"  ball at {ball.transform.position.x:0.00},{ball.transform.position.y:0.00}"));
 			sb.AppendLine();
+			// How far the aim guide is drawn, along its path.
+			List<SexyVector2> path = shooter.GetSimulationPath();
+			float guide = 0f;
+			for (int i = 1; path != null && i < path.Count; i++) guide += (path[i] - path[i - 1]).Magnitude();
+			if (guide > 0f) sb.AppendLine(FormattableString.Invariant($"guide: {guide:0.0}"));
 		}
 		return sb.ToString().TrimEnd();
 	}

@@ -80,6 +80,7 @@ public class LevelTests {
 		Assert.True(orange.IsTouched() && orange.gameObject.activeSelf);
 		Assert.Equal(3, Scores.GetMultiplier());
 		Assert.Equal(300, Scores.runningTotalScore);
+		Assert.Contains("GameText_Score(Clone): 300", Play.Do("screen")); // the peg's score pops up where it was hit
 		var lit = new List<Peg>();
 		Pegs.OnPegTouched += (peg, toucher) => lit.Add(peg);
 		Play.Do("wait");
@@ -146,6 +147,17 @@ public class LevelTests {
 		Assert.Equal(Scores.runningTotalScore, PersistedDataManager.instance.GetLevelMaxScore("lv_fever"));
 		Assert.Contains("newScore: Your score: " + ScoreUIController.FormatScoreString(Scores.runningTotalScore), screen);
 		Assert.Contains("stars: 1", screen);
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void WinningWithTheLastLevelDoneShowsTheMastersEndOfGameWordThenThePostLevelDialog() {
+		Play.Start("lv_fever");
+		foreach (LevelInfo level in Levels.All) PersistedDataManager.instance.RecordLevelData(level.sceneName, 500, 1);
+		Enter(null);
+		string screen = Shoot(0);
+		Assert.Contains("speechBubbleTextMesh: You've cleared every level there is! New levels are on their way.", screen);
+		Assert.Contains("outcome: Level Complete!", Play.Do("press button"));
 		Assert.Empty(Play.Errors);
 	}
 

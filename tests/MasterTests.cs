@@ -145,14 +145,21 @@ public class MasterTests {
 	}
 
 	[Fact]
-	public void DraggableBucketFollowsTheFinger() {
+	public void DraggableBucketFollowsTheFingerAndCatchesABall() {
 		Start("master_draggable_bucket");
 		MasterPower power = Activate();
 		Transform bucket = Managers.objectRegistry.bucket.transform;
 		float x = bucket.position.x;
 		Play.Do("drag 2");
 		Assert.Equal(x + 2f, bucket.position.x, 2);
-		LastShot(power, 20f);
+		// The minecart, dragged under the falling ball, catches it: a free ball.
+		int freeBalls = 0;
+		Board.OnBucketFreeBall += () => freeBalls++;
+		LastShot(power, 35f, () => {
+			Ball ball = Board.GetBallList().Find(b => b.transform.position.y < -6f);
+			if (freeBalls == 0 && ball != null && Math.Abs(ball.transform.position.x - bucket.position.x) > 0.1f) LevelInput.Drag(ball.transform.position.x - bucket.position.x);
+		});
+		Assert.Equal(1, freeBalls);
 	}
 
 	[Fact]

@@ -21,10 +21,11 @@ public class MetaTests {
 
 	static PersistedDataManager Save => PersistedDataManager.instance;
 
-	// From the map into a level's first shot, as the player taps the node and the intro dialog's play button.
-	static void EnterLevel(string level) {
+	// From the map into a level's first shot, as the player taps the node, the intro dialog's play button and the others given.
+	static void EnterLevel(string level, params string[] presses) {
 		Play.Do("press node_" + level + "/unlockedSprite");
 		Play.Do("press playButton");
+		foreach (string press in presses) Play.Do("press " + press);
 		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 600));
 	}
 
@@ -231,7 +232,7 @@ public class MetaTests {
 	[Fact]
 	public void WinningALevelAwardsItsAchievements() {
 		Returning();
-		EnterLevel("level000");
+		EnterLevel("level000", "button"); // the first level's instructions show on every play
 		Play.Do("aim 30");
 		Assert.Contains("GUIPostLevelDialog", ShootUntilDone(0, -15, 15, -30, 30, -45, 45, -8, 8, -22));
 		Assert.Equal(5, Save.GetAchievementsTrackingData(AchievementsManager.LifetimeOrangePegCountKey));

@@ -278,7 +278,7 @@ public class ServiceTests {
 		string dir = Returning();
 		ServerTunables(dir, "\"appMinVersion_android\":\"99.0\",\"appUpdateURL_row\":\"https://store.example/game\"");
 		using (var server = new Server()) server.Start(dir);
-		Assert.Equal(new[] { "https://store.example/game" }, EngineDriver.OpenedURLs);
+		Assert.Contains("opened: https://store.example/game\n", Play.Do("screen") + "\n");
 	}
 
 	// The server stand-in writes on its own thread: a file not yet (or being) written reads as empty.

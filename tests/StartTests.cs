@@ -29,6 +29,10 @@ public class StartTests {
 		EngineDriver.RunFrames(120);
 		Assert.Equal("level000", Application.loadedLevelName);
 		Assert.Equal("25", Platform.ReadDataFromRegistry("AgeGateFlag", ""));
+		// The first level's dialogs: the master's word, the aim and fire tutorials, the instructions, then the objective.
+		Assert.Contains("speechBubbleTextMesh: Welcome!", Play.Do("screen"));
+		foreach (string button in new[] { "button", "closeButton", "closeButton", "button" }) Play.Do("press " + button);
+		Assert.Contains("text: Clear 5 orange pegs", Play.Do("screen"));
 		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 1200));
 		Assert.Empty(Play.Errors);
 	}

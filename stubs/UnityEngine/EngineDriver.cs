@@ -25,6 +25,9 @@ namespace UnityEngine {
 		// What the scripts' OnGUI drew in the last frame: labels' text, and buttons' text as "[text]".
 		public static readonly List<string> GUIDrawn = new List<string>();
 		internal static string _guiPress;
+		// The project's script execution order (a project setting the host gives): a lower number starts first; a class
+		// without one takes its base class's, else 0.
+		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
 
 		// Destroys every object (DontDestroyOnLoad ones too), clears the registries and sets the clock and Random back.
 		public static void Reset() {
@@ -102,8 +105,12 @@ namespace UnityEngine {
 		}
 
 		static bool Running(MonoBehaviour mb) => !mb._destroyed && mb._enabled && mb._go != null && mb._go.activeInHierarchy;
+		static int Order(MonoBehaviour mb) {
+			for (Type t = mb.GetType(); t != null; t = t.BaseType) if (ExecutionOrder.TryGetValue(t, out int order)) return order;
+			return 0;
+		}
 		static void RunStarts() {
-			foreach (MonoBehaviour mb in _behaviours.ToArray())
+			foreach (MonoBehaviour mb in _behaviours.Where(b => !b._started).OrderBy(Order).ToArray())
 				if (!mb._started && Running(mb)) { mb._started = true; Messages.Send(mb, "Start", null); }
 		}
 		static void ResumeCoroutines() {
