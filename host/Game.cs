@@ -34,6 +34,8 @@ public static class Game {
 			EngineDriver.RegisterScene(name, () => LevelScene.Build(name));
 		}
 		LevelScene.RegisterOthers();
+		// The global objects' services (Facebook's init among them) start in the first frame, before the first scene, loaded at its end, wakes.
+		LevelMonitor.CreateGlobalObjects();
 		Application.LoadLevel(startScene ?? StartScene);
 		EngineDriver.Step();
 	}

@@ -33,10 +33,11 @@ public static class MetaMapScene {
 			stage.tag = "meta_map_background";
 			stage.GetComponent<MetaMapStageBackground>().firstLevelSceneName = def.unlockedLevelName;
 		}
-		GameObject background = Prefabs.Child(root, "Background", typeof(BoxCollider), typeof(TransformGesture), typeof(MetaMapBackgroundController));
 		GameObject manager = Prefabs.Child(root, "MetaMapManager", typeof(MetaMapUIController), typeof(Audio_MetaMapManager), typeof(CrewGateManager));
 		MetaMapManager mmm = manager.AddComponent<MetaMapManager>();
 		mmm.uiController = manager.GetComponent<MetaMapUIController>();
+		// The background after the manager: its map root's friend data manager places cached friends on the manager's nodes as it wakes.
+		GameObject background = Prefabs.Child(root, "Background", typeof(BoxCollider), typeof(TransformGesture), typeof(MetaMapBackgroundController));
 		mmm.backgroundController = background.GetComponent<MetaMapBackgroundController>();
 		Prefabs.Fill(mmm, 0);
 		root.SetActive(true);

@@ -15,6 +15,7 @@ public static class Program {
 			try { Console.WriteLine(Commands.Run(l)); }
 			catch (Exception e) { Console.WriteLine("! " + e.Message); }
 		}
+		EngineDriver.Quit();
 		LocalGameServer.Stop();
 	}
 }

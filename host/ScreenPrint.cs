@@ -17,7 +17,8 @@ public static class ScreenPrint {
 				string type = mb.GetType().Name;
 				if (type.EndsWith("Dialog") || type == "ObjectiveBanner" || type == "CoinStoreFront") dialogs.Add(type + " (" + go.name + ")");
 				if (mb is UILabel label && label.enabled && !string.IsNullOrEmpty(label.text)) texts.Add(go.name + ": " + label.text);
-				if (mb is MetaMapNode node) nodes.Add(node.levelSceneName + (node.unlockedSprite.activeSelf ? " " + new string('*', Array.FindAll(node.starSprites, s => s.activeSelf).Length) : " locked").TrimEnd());
+				if (mb is MetaMapNode node) nodes.Add(node.levelSceneName + (node.unlockedSprite.activeSelf ? " " + new string('*', Array.FindAll(node.starSprites, s => s.activeSelf).Length) : " locked").TrimEnd()
+					+ (node.GetComponentsInChildren<MetaMapFriendIndicator>().Length is int friends && friends > 0 ? " (friends " + friends + ")" : ""));
 				if (mb is tk2dTextMesh mesh && !string.IsNullOrEmpty(mesh.text)) texts.Add(go.name + ": " + mesh.text);
 			}
 		}

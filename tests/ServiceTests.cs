@@ -137,11 +137,10 @@ public class ServiceTests {
 			string dir = Returning(save: ",\"playerFBID\":\"100\",\"playerFBToken\":\"old\"");
 			FacebookUser(dir, token: "");
 			File.WriteAllText(InFolder(dir, "facebook_session.json"), "{}");
+			// The kept session is back before the map wakes, so the first save at start carries the expired token.
 			server.Start(dir);
-			Assert.True(FB.IsLoggedIn);
-			PersistedDataManager.instance.SaveImmediate();
-			EngineDriver.RunFrames(10);
 			Assert.False(FB.IsLoggedIn);
+			Assert.False(File.Exists(InFolder(dir, "facebook_session.json")));
 			Assert.Null(SharedManagers.facebookManager.GetFBID());
 		}
 	}

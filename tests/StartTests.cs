@@ -34,6 +34,16 @@ public class StartTests {
 	}
 
 	[Fact]
+	public void QuittingSavesWhatTheThrottledSaveHasNotWrittenYet() {
+		Play.Start();
+		LifeManager.instance.DecrementLifeCount();
+		EngineDriver.Quit();
+		Assert.Contains("\"lifeCount\":4", File.ReadAllText(Path.Combine(Play.DataDir, "persistedData.json")));
+		Assert.Contains("lives: 4", Play.Start(dataDir: Play.DataDir));
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
 	public void TooYoungPlayerCannotAccept() {
 		Play.Start();
 		Play.Do("press acceptBtn");

@@ -1,12 +1,13 @@
-// Stands in for the native SDK's network component: the network is connected, over wifi, unless a test sets Status.
+// Stands in for the native SDK's network component: the network is connected, over wifi, unless GAME_OFFLINE=1 (no connection) or a test sets Status.
 public class NimbleBridge_Network
 {
+    private const int StatusNone = 1;
     private const int StatusConnected = 3;
 
     /// <summary>
-    /// The device's network status (a test may set it).
+    /// The device's network status: none with the setting GAME_OFFLINE=1 (a test may set it).
     /// </summary>
-    public static int Status = StatusConnected;
+    public static int Status = System.Environment.GetEnvironmentVariable("GAME_OFFLINE") == "1" ? StatusNone : StatusConnected;
 
     private NimbleBridge_Network()
     {

@@ -74,6 +74,12 @@ namespace UnityEngine {
 				if (!mb._destroyed && mb._go.activeInHierarchy) Messages.Send(mb, message, arg);
 		}
 
+		// The app quits: OnApplicationQuit to every script of every active object, then every object goes (OnDisable, OnDestroy).
+		public static void Quit() {
+			SendToAll("OnApplicationQuit", null);
+			foreach (GameObject go in Objects()) if (!go._destroyed && go.transform._parent == null) DestroyNow(go);
+		}
+
 		// One frame: Start, FixedUpdate, Update, Invoke and coroutines, LateUpdate, OnGUI, then the destroys and scene loads of the frame.
 		public static void Step() {
 			Time.Advance();
