@@ -1,5 +1,6 @@
 // The Resources prefab "GlobalObjects": SharedManagers and LogManager on the root, each manager on a child.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class GlobalObjects {
@@ -33,6 +34,43 @@ public static class GlobalObjects {
 		root.GetComponentInChildren<BackButton>(true).onClick.Add(new EventDelegate(root.GetComponentInChildren<DraperManager>(true), "HandleBackButton"));
 		root.GetComponentInChildren<EventManager>(true).eventIconPrefabMap = new[] { new EventIconPrefabMapping { iconName = "daily",
 			eventIconPrefab = Prefabs.PrefabFor("EventManager", "eventIconPrefab"), eventTutorialPrefab = Prefabs.PrefabFor("EventManager", "eventTutorialPrefab") } };
+		Achievements(root.GetComponentInChildren<AchievementsManager>(true));
 		return root;
+	}
+
+	// AchievementsManager's mappings: lifetime goals, and the map's levels in chapters named in the chapter enum's order (a boss
+	// level ends a chapter), each with its stars, its three-star levels and its boss, identified by the achievement enum's names.
+	static readonly AchievementsManager.Achievement[][] ChapterGoals = {
+		new[] { AchievementsManager.Achievement.LifeBeginsAt30, AchievementsManager.Achievement.ItsFullOfStars, AchievementsManager.Achievement.BjornBlasted },
+		new[] { AchievementsManager.Achievement.Starrific, AchievementsManager.Achievement.SoManyStars, AchievementsManager.Achievement.FallenFnord },
+	};
+
+	static AchievementMapping Goal(AchievementsManager.Achievement id, AchievementsManager.AchievementType type, int count = 0) =>
+		new AchievementMapping { googlePlayIdentifier = id.ToString(), type = type, count = count };
+
+	static void Achievements(AchievementsManager manager) {
+		manager.genericAchievements = new[] {
+			Goal(AchievementsManager.Achievement.Millenial, AchievementsManager.AchievementType.LifetimeOrangePegCount, 1000),
+			Goal(AchievementsManager.Achievement.Pentamillenial, AchievementsManager.AchievementType.LifetimeOrangePegCount, 5000),
+			Goal(AchievementsManager.Achievement.TenHundredThousand, AchievementsManager.AchievementType.LifetimeOrangePegCount, 1000000),
+			Goal(AchievementsManager.Achievement.SecretSpotter, AchievementsManager.AchievementType.LifetimeSecretPegCount, 1),
+		};
+		var chapters = new List<ChapterAchievementsMapping>();
+		ChapterAchievementsMapping chapter = null;
+		foreach (LevelInfo level in Levels.All) {
+			if (chapter == null) chapters.Add(chapter = new ChapterAchievementsMapping { chapter = AchievementsManager.AchievementChapter.Bjorn + chapters.Count, levels = new List<string>() });
+			if (level.isBossLevel) { chapter.bossLevel = level.sceneName; chapter = null; }
+			else chapter.levels.Add(level.sceneName);
+		}
+		for (int i = 0; i < chapters.Count; i++) {
+			var mappings = new List<AchievementMapping>();
+			if (i < ChapterGoals.Length) {
+				mappings.Add(Goal(ChapterGoals[i][0], AchievementsManager.AchievementType.ChapterStarCount, 30));
+				mappings.Add(Goal(ChapterGoals[i][1], AchievementsManager.AchievementType.ChapterStarCompletion));
+				if (chapters[i].bossLevel != null) mappings.Add(Goal(ChapterGoals[i][2], AchievementsManager.AchievementType.ChapterBossBattle));
+			}
+			chapters[i].achievements = mappings.ToArray();
+		}
+		manager.chapterAchievements = chapters.ToArray();
 	}
 }

@@ -26,6 +26,7 @@ public static class ScreenPrint {
 		if (nodes.Count > 0) sb.AppendLine("map: " + string.Join(", ", nodes));
 		foreach (string t in texts) sb.AppendLine("  " + t.Replace("\n", " / "));
 		foreach (string t in EngineDriver.GUIDrawn) sb.AppendLine("  gui: " + t);
+		if (AndroidJavaClass.PostedAchievements.Count > 0) sb.AppendLine("achievements: " + string.Join(", ", new List<KeyValuePair<string, float>>(AndroidJavaClass.PostedAchievements).ConvertAll(a => FormattableString.Invariant($"{a.Key} {a.Value:0.#}%"))));
 		if (PersistedDataManager.InstanceInitialized()) {
 			PersistedDataManager pdm = PersistedDataManager.instance;
 			sb.Append("coins: " + pdm.GetCoinBalance());

@@ -280,6 +280,22 @@ public class ServiceTests {
 		Assert.Equal(new[] { "https://store.example/game" }, EngineDriver.OpenedURLs);
 	}
 
+	[Fact]
+	public void WinningAMapLevelPostsItsChaptersAchievementsToTheSignedInGameService() {
+		Play.Start(dataDir: Returning());
+		Play.Do("press node_level000/unlockedSprite");
+		Play.Do("press playButton");
+		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 600));
+		string screen = "";
+		foreach (int angle in new[] { 0, -15, 15, -30, 30, -45, 45, -8, 8, -22, 22, -38, 38, -4, 4 })
+			if (Managers.boardManager.state == BoardManager.State.ReadyToShoot) { Play.Do("aim " + angle); Play.Do("tap"); screen = Play.Do("wait"); }
+		Assert.Contains("GUIPostLevelDialog", screen);
+		// level000 is the first chapter's: 3 of its 30 stars, 1 of its 3 levels with three stars, its boss not beaten.
+		Assert.Contains("achievements: LifeBeginsAt30 10%, ItsFullOfStars 33.3%", screen);
+		Assert.Equal(2, AndroidJavaClass.PostedAchievements.Count);
+		Assert.Empty(Play.Errors);
+	}
+
 	// The server stand-in writes on its own thread: a file not yet (or being) written reads as empty.
 	static string ReadWhenWritten(string path) {
 		try { return File.ReadAllText(path); } catch (IOException) { return ""; }

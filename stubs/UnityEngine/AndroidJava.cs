@@ -1,4 +1,5 @@
-// Stands in for the device's Java side: a registry file, locale, version, number format, notifications kept in a list; else a neutral default.
+// Stands in for the device's Java side: a registry file, locale, version, number format, notifications kept in a list,
+// the game services plugin (the device's account signs in, answering through the game's callback; posted achievements kept); else a neutral default.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,6 +23,10 @@ namespace UnityEngine {
 		// The local notifications the game has scheduled and not cancelled.
 		public static readonly List<Notification> ScheduledNotifications = new List<Notification>();
 		static int _nextNotificationId = 1;
+		// The game services' achievements posted while signed in: identifier to the highest percent complete.
+		public static readonly Dictionary<string, float> PostedAchievements = new Dictionary<string, float>();
+		static string _gamesCallbackObject, _gamesCallbackMethod;
+		static bool _gamesSignedIn;
 
 		public AndroidJavaClass(string className) : base(className) { }
 
@@ -39,6 +44,19 @@ namespace UnityEngine {
 				case "getFullVersion": return args.Length > 1 ? args[1] + " (1)" : null;
 				case "FormatNumbers": return Convert.ToDouble(args[0]).ToString("#,##0.##", CultureInfo.GetCultureInfo("en-US"));
 				case "GSGetLicenseStatus": return -1;
+				case "GMSetupCallback": _gamesCallbackObject = (string)args[1]; _gamesCallbackMethod = (string)args[2]; return null;
+				case "GSAutoConnect": case "GSAuthenticate":
+					_gamesSignedIn = true;
+					GameObject.Find(_gamesCallbackObject ?? "")?.SendMessage(_gamesCallbackMethod, "1"); // AUTHENTICATION_SUCCESS
+					return null;
+				case "GSSignOut": _gamesSignedIn = false; return null;
+				case "GSIsAuthenticated": return _gamesSignedIn;
+				case "GSPost": {
+					if (!_gamesSignedIn || Convert.ToInt32(args[0]) != 1) return null; // achievements only, for the signed-in account
+					float percent = JsonDocument.Parse((string)args[2]).RootElement.GetProperty("percentComplete").GetSingle();
+					PostedAchievements[(string)args[1]] = Math.Max(percent, PostedAchievements.TryGetValue((string)args[1], out float had) ? had : 0f);
+					return null;
+				}
 				case "WriteDataToRegistry": {
 					Dictionary<string, string> r = Registry();
 					r[(string)args[1]] = args[2]?.ToString();

@@ -35,6 +35,7 @@ namespace UnityEngine {
 			SceneManagement.SceneManager._active = new SceneManagement.Scene { name = "", buildIndex = -1 };
 			Time.Reset(); Random.InitState(Random.Seed());
 			AndroidJavaClass.ScheduledNotifications.Clear();
+			AndroidJavaClass.PostedAchievements.Clear();
 		}
 
 		public static void RegisterScene(string name, Action build) { if (!_scenes.ContainsKey(name)) _sceneNames.Add(name); _scenes[name] = build; }
