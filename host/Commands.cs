@@ -41,19 +41,23 @@ public static class Commands {
 		else throw new ArgumentException(name + " takes no value");
 	}
 
-	// Presses the active object with that name (or path).
+	// Presses the active object with that name (or path) that a finger can touch: one with a collider or button (a checkbox
+	// too), on the top dialog when one is open (the last opened, with what opened after it in front of it).
 	public static GameObject Press(string name) {
-		GameObject go = Find(name);
-		if (go == null) throw new ArgumentException("nothing active is called " + name);
+		GameObject[] all = EngineDriver.AllObjects();
+		int top = Array.FindLastIndex(all, g => g.activeInHierarchy && Array.Exists(g.GetComponents<MonoBehaviour>(), m => m.GetType().Name.EndsWith("Dialog")));
+		GameObject go = Find(name, g => (g.GetComponent<Collider>() != null || g.GetComponent<UIButton>() != null || g.GetComponent<UIToggle>() != null
+			|| g.GetComponent<tk2dUIItem>() != null) && Array.IndexOf(all, g) >= top);
+		if (go == null) throw new ArgumentException("nothing a finger can touch is called " + name + (top >= 0 ? " on " + all[top].name : ""));
 		EngineDriver.Press(go);
 		return go;
 	}
 
-	public static GameObject Find(string name) {
+	public static GameObject Find(string name, Predicate<GameObject> touchable = null) {
 		GameObject found = GameObject.Find(name);
-		if (found != null) return found;
+		if (found != null && (touchable == null || touchable(found))) return found;
 		foreach (GameObject go in EngineDriver.AllObjects())
-			if (go.activeInHierarchy && go.name == name) return go;
+			if (go.activeInHierarchy && go.name == name && (touchable == null || touchable(go))) return go;
 		return null;
 	}
 }

@@ -110,7 +110,7 @@ public static class Dialogs {
 		Buttons["CoinPurchaseFailed"] = new[] { "closeButton:OnCloseButtonClicked", "retryButton:OnRetryButtonClicked" };
 		// Events, challenges and the spinner, achievements.
 		Prefabs.ByField["eventIconPrefab"] = new[] { typeof(MetaMapEventIcon), typeof(UIPanel) };
-		Prefabs.ByField["challengeIconPrefab"] = new[] { typeof(DailyChallengeButton), typeof(UIPanel) };
+		Prefabs.ByField["challengeIconPrefab"] = new[] { typeof(BoxCollider), typeof(DailyChallengeButton), typeof(UIPanel) };
 		Prefabs.Values["EventManager.minRequiredUnlockedLevel"] = "level001";
 		Prefabs.Clicks["MetaMapEventIcon.playButton"] = "OnClick";
 		Buttons["EventTutorialDialog"] = Buttons["ChallengeTutorialDialog"] = new[] { "closeButton:OnCloseButtonClicked" };

@@ -58,7 +58,7 @@ public static class MasterPrefabs {
 				(typeof(GrowingBall), StoreItemID.CreditRoxy), (typeof(DraggableBucket), StoreItemID.CreditBuddy), (typeof(Shotgun), StoreItemID.CreditBee),
 				(typeof(TapToExplode), StoreItemID.CreditTula) })
 			Prefabs.Values[power.Name + ".creditsStoreItemID"] = credit;
-		Prefabs.ByField["masterBannerPrefab"] = new[] { typeof(ConsumableMasterBanner) };
+		Prefabs.ByField["masterBannerPrefab"] = new[] { typeof(BoxCollider), typeof(ConsumableMasterBanner) };
 		Prefabs.Clicks["ConsumableMasterDescription.singleTextButton"] = Prefabs.Clicks["ConsumableMasterDescription.coinButton"] = "BuyOrUseCredit";
 
 		// The dialogs before a first level's first shot, which a layout cannot list: the master's word, the swipe-to-aim and

@@ -260,7 +260,7 @@ public class BoostTests {
 		Assert.Equal(0, Owned(Boost.BoostType.CoinsDeferred));
 		SharedManagers.transactionManager.GrantItemBySKU("869112");
 		Assert.Equal(1, Owned(Boost.BoostType.ExtraLivesDeferred));
-		Assert.Contains("GUILifeBankDialog", Play.Do("press node_level001/unlockedSprite"));
+		Assert.Contains("GUILifeBankDialog", Play.Do("screen"));
 		Play.Do("press coinBuyButton");
 		Assert.Equal(LifeManager.CalculateMaxLives(), LifeManager.instance.GetLifeCount());
 		Assert.Equal(0, Owned(Boost.BoostType.ExtraLivesDeferred));
