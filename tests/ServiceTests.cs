@@ -204,6 +204,21 @@ public class ServiceTests {
 	}
 
 	[Fact]
+	public void FriendsStayOnTheMapAfterALevelAndOnTheNextStart() {
+		using (var server = new Server()) {
+			string dir = Returning();
+			FacebookUser(dir);
+			File.WriteAllText(InFolder(dir, "server/saves.json"), "{\"PublicPersistedData\":{\"200\":{\"rev\":1,\"dto\":{\"schemaVersion\":1,\"maxLevelPlayed\":3,\"playerFBID\":\"200\"}}}}");
+			server.Start(dir);
+			LogIn();
+			Play.Do("load level000");
+			Assert.Contains("level002 locked (friends 1)", Play.Do("load metamap"));
+			Assert.Contains("level002 locked (friends 1)", server.Start(dir));
+			Assert.Empty(Play.Errors);
+		}
+	}
+
+	[Fact]
 	public void AcceptingAGiftAddsALifeAndAcceptingARequestSendsOne() {
 		string dir = Returning(lives: 3);
 		FacebookUser(dir, "token100", Request("r1", "GrantLife", 1), Request("r2", "GrantLife", 30), Request("r3", "RequestLife", 0));
