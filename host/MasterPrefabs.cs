@@ -59,7 +59,7 @@ public static class MasterPrefabs {
 				(typeof(GrowingBall), StoreItemID.CreditRoxy), (typeof(DraggableBucket), StoreItemID.CreditBuddy), (typeof(Shotgun), StoreItemID.CreditBee),
 				(typeof(TapToExplode), StoreItemID.CreditTula) })
 			Prefabs.Values[power.Name + ".creditsStoreItemID"] = credit;
-		Prefabs.ByField["masterBannerPrefab"] = new[] { typeof(ConsumableMasterBanner) };
+		Prefabs.ByField["masterBannerPrefab"] = new[] { typeof(BoxCollider), typeof(ConsumableMasterBanner) };
 		Prefabs.Clicks["ConsumableMasterDescription.singleTextButton"] = Prefabs.Clicks["ConsumableMasterDescription.coinButton"] = "BuyOrUseCredit";
 
 		Prefabs.ByField["instructionsDialogPrefab"] = new[] { typeof(InstructionsDialog) };

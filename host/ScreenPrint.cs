@@ -17,7 +17,8 @@ public static class ScreenPrint {
 				string type = mb.GetType().Name;
 				if (type.EndsWith("Dialog") || type == "ObjectiveBanner" || type == "CoinStoreFront") dialogs.Add(type + " (" + go.name + ")");
 				if (mb is UILabel label && label.enabled && !string.IsNullOrEmpty(label.text)) texts.Add(go.name + ": " + label.text);
-				if (mb is MetaMapNode node) nodes.Add(node.levelSceneName + (node.unlockedSprite.activeSelf ? " " + new string('*', Array.FindAll(node.starSprites, s => s.activeSelf).Length) : " locked").TrimEnd());
+				if (mb is MetaMapNode node) nodes.Add(node.levelSceneName + (node.unlockedSprite.activeSelf ? " " + new string('*', Array.FindAll(node.starSprites, s => s.activeSelf).Length) : " locked").TrimEnd()
+					+ (node.GetComponentsInChildren<MetaMapFriendIndicator>().Length is int friends && friends > 0 ? " (friends " + friends + ")" : ""));
 				if (mb is tk2dTextMesh mesh && !string.IsNullOrEmpty(mesh.text)) texts.Add(go.name + ": " + mesh.text);
 			}
 		}
@@ -26,6 +27,7 @@ public static class ScreenPrint {
 		foreach (string t in texts) sb.AppendLine("  " + t.Replace("\n", " / "));
 		foreach (string t in EngineDriver.GUIDrawn) sb.AppendLine("  gui: " + t);
 		if (EngineDriver.OpenedURLs.Count > 0) sb.AppendLine("opened: " + string.Join(", ", EngineDriver.OpenedURLs));
+		if (AndroidJavaClass.PostedAchievements.Count > 0) sb.AppendLine("achievements: " + string.Join(", ", new List<KeyValuePair<string, float>>(AndroidJavaClass.PostedAchievements).ConvertAll(a => FormattableString.Invariant($"{a.Key} {a.Value:0.#}%"))));
 		if (PersistedDataManager.InstanceInitialized()) {
 			PersistedDataManager pdm = PersistedDataManager.instance;
 			sb.Append("coins: " + pdm.GetCoinBalance());

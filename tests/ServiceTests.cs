@@ -137,11 +137,10 @@ public class ServiceTests {
 			string dir = Returning(save: ",\"playerFBID\":\"100\",\"playerFBToken\":\"old\"");
 			FacebookUser(dir, token: "");
 			File.WriteAllText(InFolder(dir, "facebook_session.json"), "{}");
+			// The kept session is back before the map wakes, so the first save at start carries the expired token.
 			server.Start(dir);
-			Assert.True(FB.IsLoggedIn);
-			PersistedDataManager.instance.SaveImmediate();
-			EngineDriver.RunFrames(10);
 			Assert.False(FB.IsLoggedIn);
+			Assert.False(File.Exists(InFolder(dir, "facebook_session.json")));
 			Assert.Null(SharedManagers.facebookManager.GetFBID());
 		}
 	}
@@ -200,6 +199,21 @@ public class ServiceTests {
 			Assert.Null(SharedManagers.facebookManager.GetFBID());
 			Assert.Null(SharedManagers.iMFSManager.GetSortedFriendIDs());
 			Assert.Null(Commands.Find("node_level002").GetComponentInChildren<MetaMapFriendIndicator>());
+			Assert.Empty(Play.Errors);
+		}
+	}
+
+	[Fact]
+	public void FriendsStayOnTheMapAfterALevelAndOnTheNextStart() {
+		using (var server = new Server()) {
+			string dir = Returning();
+			FacebookUser(dir);
+			File.WriteAllText(InFolder(dir, "server/saves.json"), "{\"PublicPersistedData\":{\"200\":{\"rev\":1,\"dto\":{\"schemaVersion\":1,\"maxLevelPlayed\":3,\"playerFBID\":\"200\"}}}}");
+			server.Start(dir);
+			LogIn();
+			Play.Do("load level000");
+			Assert.Contains("level002 locked (friends 1)", Play.Do("load metamap"));
+			Assert.Contains("level002 locked (friends 1)", server.Start(dir));
 			Assert.Empty(Play.Errors);
 		}
 	}
@@ -279,6 +293,23 @@ public class ServiceTests {
 		ServerTunables(dir, "\"appMinVersion_android\":\"99.0\",\"appUpdateURL_row\":\"https://store.example/game\"");
 		using (var server = new Server()) server.Start(dir);
 		Assert.Contains("opened: https://store.example/game\n", Play.Do("screen") + "\n");
+	}
+
+	[Fact]
+	public void WinningAMapLevelPostsItsChaptersAchievementsToTheSignedInGameService() {
+		Play.Start(dataDir: Returning());
+		Play.Do("press node_level000/unlockedSprite");
+		Play.Do("press playButton");
+		Play.Do("press button"); // the first level's instructions
+		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 600));
+		string screen = "";
+		foreach (int angle in new[] { 0, -15, 15, -30, 30, -45, 45, -8, 8, -22, 22, -38, 38, -4, 4 })
+			if (Managers.boardManager.state == BoardManager.State.ReadyToShoot) { Play.Do("aim " + angle); Play.Do("tap"); screen = Play.Do("wait"); }
+		Assert.Contains("GUIPostLevelDialog", screen);
+		// level000 is the first chapter's: 3 of its 30 stars, 1 of its 3 levels with three stars, its boss not beaten.
+		Assert.Contains("achievements: LifeBeginsAt30 10%, ItsFullOfStars 33.3%", screen);
+		Assert.Equal(2, AndroidJavaClass.PostedAchievements.Count);
+		Assert.Empty(Play.Errors);
 	}
 
 	// The server stand-in writes on its own thread: a file not yet (or being) written reads as empty.

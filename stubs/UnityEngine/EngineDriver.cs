@@ -38,6 +38,7 @@ namespace UnityEngine {
 			SceneManagement.SceneManager._active = new SceneManagement.Scene { name = "", buildIndex = -1 };
 			Time.Reset(); Random.InitState(Random.Seed());
 			AndroidJavaClass.ScheduledNotifications.Clear();
+			AndroidJavaClass.PostedAchievements.Clear();
 		}
 
 		public static void RegisterScene(string name, Action build) { if (!_scenes.ContainsKey(name)) _sceneNames.Add(name); _scenes[name] = build; }
@@ -75,6 +76,12 @@ namespace UnityEngine {
 		public static void SendToAll(string message, object arg) {
 			foreach (MonoBehaviour mb in _behaviours.ToArray())
 				if (!mb._destroyed && mb._go.activeInHierarchy) Messages.Send(mb, message, arg);
+		}
+
+		// The app quits: OnApplicationQuit to every script of every active object, then every object goes (OnDisable, OnDestroy).
+		public static void Quit() {
+			SendToAll("OnApplicationQuit", null);
+			foreach (GameObject go in Objects()) if (!go._destroyed && go.transform._parent == null) DestroyNow(go);
 		}
 
 		// One frame: Start, FixedUpdate, Update, Invoke and coroutines, LateUpdate, OnGUI, then the destroys and scene loads of the frame.
