@@ -136,7 +136,6 @@ public static class Dialogs {
 		foreach (AdsMissionControl.AdsRewardType r in Enum.GetValues(typeof(AdsMissionControl.AdsRewardType)))
 			icons.Add(new RewardIcon { reward = r, spriteNames = new[] { r.ToString() }, singleItemLocalizationId = "Reward" + r, multipleItemLocalizationId = "Reward" + r + "Count", showQuantity = true });
 		Prefabs.Values["AdsSpinnerDialog.rewardIcons"] = icons.ToArray();
-		Prefabs.Values["AchievementsManager.genericAchievements"] = new[] { new AchievementMapping { type = AchievementsManager.AchievementType.LifetimeOrangePegCount, count = 100, googlePlayIdentifier = "orange_pegs_100" } };
 		Part("HeartUIHelper.starBar", typeof(StarBar));
 		ServiceParts.Declare();
 		Prefabs.Changes["AgeGateTOSDialog.slider"] = "OnSliderValueChanged";
