@@ -14,6 +14,24 @@ public static class BoostPrefabs {
 		foreach (string f in new[] { "RockIt.tapTextPrefab", "RockIt.explosionEffectPrefab", "EggNet.netPrefab" })
 			Prefabs.Values[f] = Prefabs.PrefabFor(f.Split('.')[0], f.Split('.')[1]);
 		Prefabs.Clicks["BossBattlePurchaseConfirmationDialog.coinBuyButton"] = "YesButtonClicked";
+		// The boosts a player picks are unlocked with a map level: the extra green pegs first, with the first intro dialog (the
+		// replay intro dialog waits for them), the rainbow ball with the first boss battle. A boost's first level shows its
+		// tutorial; the lightning strike's first win also gives one free, and later levels recall it until it is first used.
+		foreach ((Type boost, string level) in new[] { (typeof(ExtraGreenPegs), "level001"), (typeof(RingOfFire), "level001"), (typeof(ExtraPurplePegs), "level002"),
+				(typeof(SuperGuideBoost), "level002"), (typeof(SuperMaster), "level003"), (typeof(RainbowBall), "level003"), (typeof(RockIt), "level004") })
+			Prefabs.Values[boost.Name + ".unlockedAtLevel"] = level;
+		foreach (Type boost in new[] { typeof(ExtraGreenPegs), typeof(ExtraPurplePegs), typeof(RockIt) }) Prefabs.Values[boost.Name + ".tutorialName"] = boost.Name + "Tutorial";
+		Prefabs.Values["RockIt.postLevelTutorialName"] = "RockItPostLevelTutorial";
+		Prefabs.Values["RockIt.reminderTutorialName"] = "RockItReminderTutorial";
+		Tutorials.Declare();
+		// Each boost's name (string id), and for those sold in the boost confirmation dialog its title (the name) and body.
+		foreach (Type boost in typeof(Boost).Assembly.GetTypes())
+			if (boost.IsSubclassOf(typeof(Boost)) && !boost.IsAbstract) Prefabs.Values[boost.Name + ".BoostNameStringKey"] = "BoostName" + boost.Name;
+		foreach (Type boost in new[] { typeof(ExtraGreenPegs), typeof(ExtraPurplePegs), typeof(SuperGuideBoost), typeof(SuperMaster), typeof(ExtraBalls),
+				typeof(RingOfFire), typeof(RainbowBall), typeof(RockIt) }) {
+			Prefabs.Values[boost.Name + ".purchaseConfirmationTitle"] = "BoostName" + boost.Name;
+			Prefabs.Values[boost.Name + ".purchaseConfirmationDescription"] = "BoostPurchase" + boost.Name;
+		}
 		// The level's intro dialog offers the first three of these that can be used in the level.
 		Prefabs.Values["GUIIntroDialog.selectableBoostTypes"] = new[] { Boost.BoostType.ExtraGreenPegs, Boost.BoostType.ExtraPurplePegs,
 			Boost.BoostType.SuperGuide, Boost.BoostType.SuperMaster, Boost.BoostType.ExtraBalls };

@@ -115,6 +115,7 @@ public static class Dialogs {
 		Prefabs.Clicks["MetaMapEventIcon.playButton"] = "OnClick";
 		Buttons["EventTutorialDialog"] = Buttons["ChallengeTutorialDialog"] = new[] { "closeButton:OnCloseButtonClicked" };
 		Buttons["EventIntroDialog"] = new[] { "closeButton:OnClose" };
+		Prefabs.Counts["EventIntroDialog.progressIcons"] = 7; // one per puzzle of the daily event
 		Prefabs.Clicks["GUIPostLevelDialog.retryButtonCentered"] = "OnRetryButtonRelease";
 		Buttons["EventRewardDialog"] = Buttons["EventMaxRewardDialog"] = Buttons["EventSummaryDialog"] = new[] { "okButton:OnDismiss" };
 		Prefabs.Values["ChallengeManager.enabledAtLevel"] = "level002";

@@ -23,6 +23,7 @@ public static class LevelPrefabs {
 
 	// What a placed board object takes from its prefab besides its fields: its animator's clips.
 	public static void Setup(GameObject go) {
+		if (go.GetComponent<FirstLevelTutorial>() != null && go.GetComponent<TutorialHandler>() is TutorialHandler tutorials) Tutorials.FirstLevel(tutorials);
 		foreach (KeyValuePair<Type, string[]> c in Clips)
 			if (go.GetComponent(c.Key) != null)
 				foreach (string clip in c.Value) go.GetComponent<tk2dSpriteAnimator>().Library.clips.Add(LevelScene.Clip(clip, 6));
@@ -70,8 +71,8 @@ public static class LevelPrefabs {
 		Prefabs.Counts["ExplodingBarrel.stateProgression"] = Prefabs.Counts["EggHatcher.stateProgression"] = 4;
 		Prefabs.Counts["GUIIntroDialog.filledStars"] = 3;
 		Prefabs.Counts["GUIIntroDialog.objectivesText"] = 2;
-		Dialog("introDialogPrefab", typeof(UIPanel), typeof(GUIIntroDialog));
-		Dialog("replayIntroDialogPrefab", typeof(UIPanel), typeof(GUIIntroDialog));
+		Dialog("introDialogPrefab", IntroDialog, typeof(UIPanel), typeof(TutorialHandler), typeof(GUIIntroDialog));
+		Dialog("replayIntroDialogPrefab", IntroDialog, typeof(UIPanel), typeof(TutorialHandler), typeof(GUIIntroDialog));
 		Prefabs.Parts["GUIPostLevelDialog.nextButton"] = Prefabs.Parts["GUIPostLevelDialog.retryButtonCentered"] = new[] { typeof(UILabel) };
 		foreach (string f in new[] { "objectivesText", "completeIcons", "incompleteIcons" }) Prefabs.Counts["GUIPostLevelDialog." + f] = 2;
 		Prefabs.Counts["GUIPostLevelDialog.stars"] = Prefabs.Counts["GUIPostLevelDialog.emptyStars"] = 3;
@@ -119,6 +120,12 @@ public static class LevelPrefabs {
 			setup?.Invoke(prefab);
 			return prefab;
 		};
+	}
+
+	// The intro dialog's tutorials; the master credit's description waits hidden until a master is shown with credits.
+	static void IntroDialog(GameObject prefab) {
+		prefab.GetComponent<GUIIntroDialog>().masterDescription.gameObject.SetActive(false);
+		Tutorials.IntroDialog(prefab);
 	}
 
 	// The stage remix's wheel: its masters' slots run along a line across the dialog.

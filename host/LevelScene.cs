@@ -56,7 +56,7 @@ public static class LevelScene {
 		("SettingsButton", "settings_button", new[] { typeof(tk2dUIItem), typeof(SettingsButton), typeof(BackButton) }),
 		("BottomHUD/FastForward", null, new[] { typeof(tk2dUIItem), typeof(FastForwardButton) }),
 		("BottomHUD/boost_RingOfFire", "hud_boost_button", new[] { typeof(BoostButton) }), ("BottomHUD/boost_SuperGuide", "hud_boost_button", new[] { typeof(BoostButton) }),
-		("BottomHUD/boost_RockIt", "hud_boost_button", new[] { typeof(BoostButton) }), ("BottomHUD/boost_RainbowBall", "hud_boost_button", new[] { typeof(BoostButton) }),
+		("BottomHUD/boost_RockIt", "hud_boost_button", new[] { typeof(BoostButton), typeof(TutorialHandler) }), ("BottomHUD/boost_RainbowBall", "hud_boost_button", new[] { typeof(BoostButton) }),
 		("BottomHUD", null, new[] { typeof(BoostButtonLayout) }),
 	};
 
@@ -115,6 +115,7 @@ public static class LevelScene {
 			boost.available = true;
 			boost.isBossBattleBoost = boost.boostType == Boost.BoostType.RainbowBall;
 			boost.transform.localPosition = new Vector3((int)boost.boostType * 0.5f - 4f, -10.8f, 0f);
+			if (boost.GetComponent<TutorialHandler>() != null) Tutorials.HudBoost(boost);
 		}
 		StageRemixParameters remix = managers.GetComponent<BoardManager>().stageRemixParams = new StageRemixParameters();
 		remix.stageRemixSpinDialogPrefab = Prefabs.PrefabFor("StageRemixParameters", "stageRemixSpinDialogPrefab");

@@ -51,13 +51,16 @@ public static class MasterPrefabs {
 
 		Prefabs.Clicks["GUIIntroDialog.previousMasterButton"] = "OnPrevMasterButtonClick";
 
-		// Master credits (when the tunables allow them): each master's store item, the intro dialog's reminder banner and
-		// the description's button that uses a credit or buys one.
+		// Master credits (when the tunables allow them): each master's store item and the bundle that sells one (in the store
+		// catalog and the tunables' bundles), the intro dialog's reminder banner and the description's button that uses a
+		// credit or buys one.
 		foreach ((Type power, StoreItemID credit) in new[] { (typeof(SuperGuide), StoreItemID.CreditBjorn), (typeof(Multiball), StoreItemID.CreditJimmy),
 				(typeof(BlueYourself), StoreItemID.CreditKablooey), (typeof(SonicScream), StoreItemID.CreditBatrina), (typeof(SuperSlime), StoreItemID.CreditShelldon),
 				(typeof(GrowingBall), StoreItemID.CreditRoxy), (typeof(DraggableBucket), StoreItemID.CreditBuddy), (typeof(Shotgun), StoreItemID.CreditBee),
-				(typeof(TapToExplode), StoreItemID.CreditTula) })
+				(typeof(TapToExplode), StoreItemID.CreditTula) }) {
 			Prefabs.Values[power.Name + ".creditsStoreItemID"] = credit;
+			Prefabs.Values[power.Name + ".creditsBundleID"] = credit + "_Single";
+		}
 		Prefabs.ByField["masterBannerPrefab"] = new[] { typeof(ConsumableMasterBanner) };
 		Prefabs.Clicks["ConsumableMasterDescription.singleTextButton"] = Prefabs.Clicks["ConsumableMasterDescription.coinButton"] = "BuyOrUseCredit";
 

@@ -17,6 +17,23 @@ public class BoostTests {
 		return Begin(grants, presses);
 	}
 
+	// The same, as a player who reached the map level that unlocks the boosts used.
+	static string Enter(string reached, string level, string[] grants, params string[] presses) {
+		Play.Start();
+		Reached(reached);
+		Play.Start(level, Play.DataDir);
+		return Begin(grants, presses);
+	}
+
+	// The player reached that map level: it and the levels before it are unlocked in the save, and the boosts with them.
+	static void Reached(string mapLevel) {
+		foreach (LevelInfo level in Levels.All) {
+			PersistedDataManager.instance.UnlockLevel(level.sceneName);
+			if (level.sceneName == mapLevel) break;
+		}
+		PersistedDataManager.instance.SaveImmediate(false);
+	}
+
 	static string Begin(string[] grants, string[] presses) {
 		foreach (string grant in grants) Grant(grant);
 		foreach (string press in presses) Play.Do("press " + press);
@@ -41,7 +58,9 @@ public class BoostTests {
 
 	[Fact]
 	public void AGrantAddsToTheCountAndRaisesTheEvent() {
-		Play.Start("boost001");
+		Play.Start();
+		Reached("level002");
+		Play.Start("boost001", Play.DataDir);
 		Boost.BoostType changed = Boost.BoostType.Unknown;
 		SharedManagers.boostManager.OnBoostInventoryChanged += t => changed = t;
 		string screen = Grant("ExtraPurplePegs 2");
@@ -53,7 +72,7 @@ public class BoostTests {
 	[Fact]
 	public void IntroDialogBoostsActBeforeTheFirstShot() {
 		// Jimmy is the master; the super guide boost gives Bjorn's guide for its own turns.
-		Enter("boost001", new[] { "ExtraGreenPegs", "ExtraPurplePegs", "SuperGuide" },
+		Enter("level002", "boost001", new[] { "ExtraGreenPegs", "ExtraPurplePegs", "SuperGuide" },
 			"introDialogBoosts0/unlockedButton", "introDialogBoosts1/unlockedButton", "introDialogBoosts2/unlockedButton");
 		Assert.Equal(2, Pegs(Peg.Type.Green));
 		Assert.Equal(2, Pegs(Peg.Type.Purple));
@@ -70,7 +89,7 @@ public class BoostTests {
 
 	[Fact]
 	public void SuperGuideLastsItsTurnsWhenBjornIsTheMaster() {
-		Enter("master_bjorn", new[] { "SuperGuide" });
+		Enter("level002", "master_bjorn", new[] { "SuperGuide" });
 		Play.Do("press boost_SuperGuide");
 		MasterPower guide = Managers.masterPowersManager.currentMasterPower;
 		int deactivations = 0;
@@ -85,7 +104,7 @@ public class BoostTests {
 
 	[Fact]
 	public void ExtraPurplePegNeverLandsOnADisallowedPeg() {
-		Enter("boost004", new[] { "ExtraPurplePegs" }, "introDialogBoosts0/unlockedButton");
+		Enter("level002", "boost004", new[] { "ExtraPurplePegs" }, "introDialogBoosts0/unlockedButton");
 		Assert.Equal(Peg.Type.Purple, GameObject.Find("allowed").GetComponent<Peg>().type);
 		Assert.Equal(2, Pegs(Peg.Type.Purple));
 	}
@@ -95,6 +114,7 @@ public class BoostTests {
 		// A first point of loss out of balls lets the player take extra balls into later levels.
 		Play.Start("boost003");
 		PersistedDataManager.instance.EnableExtraBallBoost();
+		Reached("level003");
 		Play.Do("load boost003");
 		Begin(new[] { "SuperMaster", "ExtraBalls" }, new[] { "introDialogBoosts1/unlockedButton", "introDialogBoosts2/unlockedButton" });
 		Assert.Equal(13, Managers.boardManager.ballCount);
@@ -108,10 +128,10 @@ public class BoostTests {
 
 	[Fact]
 	public void RingOfFireBurnsPegsNearTheBallAndIsGivenBackBeforeTheShot() {
-		Enter("boost001", new string[0]);
+		Enter("level001", "boost001", new string[0]);
 		Shoot(8);
 		int plain = Untouched();
-		Enter("boost001", new[] { "RingOfFire 2" });
+		Enter("level001", "boost001", new[] { "RingOfFire 2" });
 		Play.Do("press boost_RingOfFire");
 		Assert.True(NextBall.ringOfFireEnabled);
 		Assert.Equal(1, Owned(Boost.BoostType.RingOfFire));
@@ -127,11 +147,11 @@ public class BoostTests {
 
 	[Fact]
 	public void LightningStrikeLightsThePegsInItsBlast() {
-		Enter("boost001", new[] { "RockIt" });
+		Enter("level004", "boost001", new[] { "RockIt" });
 		Assert.Contains("Tap to strike!", Play.Do("press boost_RockIt"));
-		string screen = Play.Do("tap 0 -1");
+		string screen = Play.Do("tap 0 5");
 		screen = Play.Do("frames 60");
-		// the three orange pegs of the row at y -1 within two units of the tap, and no ball used
+		// the three orange pegs of the row at y 5 within two units of the tap, and no ball used
 		Assert.Contains("1 orange peg left", screen);
 		Assert.Equal(13, Untouched());
 		Assert.Equal(10, Managers.boardManager.ballCount);
@@ -140,7 +160,7 @@ public class BoostTests {
 
 	[Fact]
 	public void LightningStrikeOnTheGreenPegRunsUntilJimmysBallsFallOut() {
-		Enter("boost_strike", new[] { "RockIt" });
+		Enter("level004", "boost_strike", new[] { "RockIt" });
 		Play.Do("press boost_RockIt");
 		Play.Do("tap 0 -1");
 		var spawned = new System.Collections.Generic.HashSet<Ball>();
@@ -169,7 +189,7 @@ public class BoostTests {
 
 	[Fact]
 	public void RainbowBallInABossBattleAndTheRebattleBoughtWithCoins() {
-		Enter("level003", new[] { "RainbowBall", "coins 100" });
+		Enter("level003", "level003", new[] { "RainbowBall", "coins 100" });
 		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot && !Managers.bossBattleManager.isBossControllingShooter, 3000));
 		Play.Do("press boost_RainbowBall");
 		Assert.True(NextBall.ringOfFireEnabled);
@@ -187,7 +207,7 @@ public class BoostTests {
 
 	[Fact]
 	public void ABoostIsBoughtWithCoinsDuringALevelAndRefusedWithTooFew() {
-		Enter("boost001", new string[0]);
+		Enter("level001", "boost001", new string[0]);
 		Assert.Contains("coinAmount: 60", Play.Do("press boost_RingOfFire"));
 		string screen = Play.Do("press coinBuyButton");
 		Assert.Contains("resultText: Purchase failed.", screen);
@@ -195,7 +215,7 @@ public class BoostTests {
 		Assert.Equal(0, Owned(Boost.BoostType.RingOfFire));
 		Assert.Equal(10, PersistedDataManager.instance.GetCoinBalance());
 
-		Enter("boost001", new[] { "coins 100" });
+		Enter("level001", "boost001", new[] { "coins 100" });
 		Play.Do("press boost_RingOfFire");
 		screen = Play.Do("press coinBuyButton");
 		Assert.DoesNotContain("GUIBoostConfirmationDialog", screen);

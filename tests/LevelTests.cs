@@ -15,6 +15,7 @@ public class LevelTests {
 		Assert.Contains("levelNameText: 2. Obstacle Course", screen);
 		Assert.Contains("objectivesText1: Clear 6 orange pegs", screen);
 		Assert.Equal(BoardManager.State.IntroDialog, Board.state);
+		Play.ReadTutorial();
 		screen = Play.Do("press playButton");
 		Assert.Contains("ObjectiveBanner", screen);
 		Assert.Contains("text: Clear 6 orange pegs", screen);
@@ -391,6 +392,7 @@ public class LevelTests {
 	// Starts the level (null: the one loaded) and plays through its intro to the first shot.
 	static void Enter(string level) {
 		if (level != null) Play.Start(level);
+		Play.ReadTutorial();
 		Play.Do("press playButton");
 		Assert.True(EngineDriver.RunUntil(() => Board.state == BoardManager.State.ReadyToShoot, 600));
 	}

@@ -24,6 +24,7 @@ public class MetaTests {
 	// From the map into a level's first shot, as the player taps the node and the intro dialog's play button.
 	static void EnterLevel(string level) {
 		Play.Do("press node_" + level + "/unlockedSprite");
+		Play.ReadTutorial();
 		Play.Do("press playButton");
 		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 600));
 	}

@@ -39,6 +39,9 @@ public static class Play {
 
 	public static string Do(string command) => Commands.Run(command);
 
+	// A tutorial on the screen (the intro dialog's, on a level's first attempt) is read and closed by its next button.
+	public static void ReadTutorial() { if (Get<TutorialText>() != null) Do("press nextButton"); }
+
 	public static T Get<T>() where T : Component {
 		foreach (GameObject go in EngineDriver.AllObjects())
 			if (go.activeInHierarchy && go.GetComponent<T>() is T t) return t;

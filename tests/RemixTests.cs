@@ -13,6 +13,7 @@ public class RemixTests {
 	// Into level004 past its intro dialog, where the remix wheel waits for the spin.
 	static StageRemixSpinDialog Open(string dataDir = null) {
 		Play.Start("level004", dataDir);
+		Play.ReadTutorial();
 		Play.Do("press playButton");
 		return Play.Get<StageRemixSpinDialog>();
 	}
