@@ -175,6 +175,27 @@ public class BoostTests {
 	}
 
 	[Fact]
+	public void TheLightningStrikeIsTaughtInItsLevelAndRecalledUntilUsed() {
+		// Its level: the intro dialog tells of it, then the HUD, once the objectives have been shown.
+		Play.Start();
+		Reached("level004");
+		Play.Start("level004", Play.DataDir);
+		Assert.Contains("tutorialText0: New boost: Lightning Strike!", Play.Do("screen"));
+		Play.Do("press nextButton");
+		Play.Do("press playButton");
+		Play.Do("press spinButton");
+		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 1200));
+		Assert.Contains("tutorialText0: New boost: Lightning Strike!", Shoot(0));
+		Play.Do("press nextButton");
+		Assert.Null(Play.Get<TutorialText>());
+		// Another level, never used yet: it is recalled.
+		Enter("level004", "boost001", new string[0]);
+		Assert.Contains("tutorialText0: Don't forget your Lightning Strike!", Shoot(8));
+		Play.Do("press nextButton");
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
 	public void OwnedPyroBallIsPlayedFromTheLevelStart() {
 		Enter("boost001", new string[0]);
 		Shoot(8);

@@ -15,6 +15,7 @@ public class LevelTests {
 		Assert.Contains("levelNameText: 2. Obstacle Course", screen);
 		Assert.Contains("objectivesText1: Clear 6 orange pegs", screen);
 		Assert.Equal(BoardManager.State.IntroDialog, Board.state);
+		Assert.Null(Commands.Find("singleTextButton")); // no master credits: their description stays hidden
 		Play.ReadTutorial();
 		screen = Play.Do("press playButton");
 		Assert.Contains("ObjectiveBanner", screen);

@@ -292,6 +292,22 @@ public class MasterTests {
 	}
 
 	[Fact]
+	public void WithTheActiveTutorialSwitchedOffTheFirstLevelTellsOfSwipeAndTap() {
+		// The A/B test's variable chooses the first level's tutorial: off, a dialog tells of both, closed by its button.
+		string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
+		System.IO.Directory.CreateDirectory(dir);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "swrve_resources.json"), "{\"use_active_input_fue_tutorial\":{\"use_active_input_fue_tutorial\":\"false\"}}");
+		Play.Start("level000", dir);
+		Assert.True(EngineDriver.RunUntil(() => Board.state == BoardManager.State.ReadyToShoot, 1200));
+		string screen = Play.Do("frames 5");
+		Assert.Contains("tutorialText0: Swipe to aim", screen);
+		Assert.Contains("tutorialText1: Tap to fire", screen);
+		Play.Do("press nextButton");
+		Assert.Null(Play.Get<TutorialText>());
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
 	public void IntroDialogPlaysAMasterOnACreditWhenTheTunablesAllowCredits() {
 		// The server's tunables switch master credits on; the game keeps them for the next start.
 		string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
@@ -313,8 +329,11 @@ public class MasterTests {
 		PersistedDataManager.instance.SaveImmediate(false);
 		Play.Start("master_bjorn", dir);
 		Assert.True(GameDataTunables.IsConsumableMastersEnabled());
-		// The intro dialog gives each master a first credit and shows a banner for one of them: tapping it picks that master.
+		// The intro dialog gives each master a first credit and shows a banner for one of them, which the first time a
+		// tutorial points at: tapping it picks that master.
+		Assert.Contains("tutorialText0: You have a credit to play with", Play.Do("screen"));
 		Play.Do("press masterBannerPrefab(Clone)");
+		Assert.Null(Play.Get<TutorialText>());
 		MasterPower chosen = Managers.masterPowersManager.currentMasterPower;
 		Assert.NotEqual(MasterPowersManager.MasterPowerID.BJORN, chosen.masterPowerID);
 		string credit = chosen.creditsStoreItemID.ToString();

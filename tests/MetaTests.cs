@@ -91,9 +91,13 @@ public class MetaTests {
 	[Fact]
 	public void ABoostIsBoughtWithCoinsBeforeALevel() {
 		Returning(pdm => pdm.RecordCoinData(100));
-		Play.Do("press node_level001/unlockedSprite");
+		// The level that unlocks the extra green peg teaches it: a tap on the boost ends the tutorial and offers the boost.
+		Assert.Contains("tutorialText0: New boost: Extra Green Peg!", Play.Do("press node_level001/unlockedSprite"));
 		string screen = Play.Do("press introDialogBoosts0/unlockedButton");
+		Assert.Null(Play.Get<TutorialText>());
 		Assert.Contains("GUIBoostConfirmationDialog", screen);
+		Assert.Contains("titleLabel: Extra Green Peg", screen);
+		Assert.Contains("bodyLabel: Three boosts that each add a green peg to the board.", screen);
 		Assert.Contains("coinAmount: 60", screen);
 		screen = Play.Do("press coinBuyButton");
 		Assert.Equal(40, Save.GetCoinBalance());
@@ -159,7 +163,9 @@ public class MetaTests {
 		string screen = Play.Do("frames 120");
 		Assert.Equal("metamap", Application.loadedLevelName);
 		Assert.Contains("EventRewardDialog", screen);
+		Assert.Contains("description: Coins", screen);
 		Assert.DoesNotContain("EventRewardDialog", Play.Do("press okButton"));
+		Assert.Contains("Wins so far: 1", Play.Do("press eventIconPrefab(Clone)"));
 	}
 
 	[Fact]
