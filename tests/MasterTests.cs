@@ -308,12 +308,16 @@ public class MasterTests {
 	}
 
 	[Fact]
-	public void IntroDialogPlaysAMasterOnACreditWhenTheTunablesAllowCredits() {
+	public void IntroDialogPlaysAMasterOnACreditAndSellsOneWhenTheTunablesAllowCredits() {
 		// The server's tunables switch master credits on; the game keeps them for the next start.
 		string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
 		System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "server"));
 		System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "server", "tunableDataVersion.txt"), "2");
-		System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "server", "tunableData.json"), "{\"version\":\"2\",\"consumableMastersEnabled\":true}");
+		// The tunables the game ships (with the credits' bundles), credits switched on.
+		string shipped = AppContext.BaseDirectory;
+		while (!System.IO.File.Exists(System.IO.Path.Combine(shipped, "data", "defaultTunableData.json"))) shipped = System.IO.Path.GetDirectoryName(shipped);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "server", "tunableData.json"), System.IO.File.ReadAllText(System.IO.Path.Combine(shipped, "data", "defaultTunableData.json"))
+			.Replace("\"version\": \"1\"", "\"version\": \"2\"").Replace("\"consumableMastersEnabled\": false", "\"consumableMastersEnabled\": true"));
 		var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 		probe.Start();
 		Environment.SetEnvironmentVariable("GAME_SERVER_PORT", ((System.Net.IPEndPoint)probe.LocalEndpoint).Port.ToString());
@@ -343,6 +347,15 @@ public class MasterTests {
 		Assert.Equal(0, PersistedDataManager.instance.GetInventoryItemCount("Credits", credit));
 		Assert.True(MasterPowersManager.consumableMasterActive);
 		Assert.Same(chosen, Managers.masterPowersManager.currentMasterPower);
+		// Out of credits for that master, the next time one is bought with coins.
+		Play.Do("load master_bjorn");
+		SharedManagers.transactionDecider.coinManager.Deposit(90);
+		string screen = Play.Do("press nextMasterButton");
+		for (int i = 0; i < 10 && !screen.Contains("masterNameLabel: " + chosen.GetLocalizedName()); i++) screen = Play.Do("press nextMasterButton");
+		Assert.Contains("coinButtonPriceLabel: 60", screen);
+		Assert.Contains("creditCounterLabel: 1", Play.Do("press coinButton"));
+		Assert.Equal(1, PersistedDataManager.instance.GetInventoryItemCount("Credits", credit));
+		Assert.Equal(40, PersistedDataManager.instance.GetCoinBalance());
 		Assert.Empty(Play.Errors);
 	}
 }
