@@ -24,6 +24,7 @@ public class MetaTests {
 	// From the map into a level's first shot, as the player taps the node, the intro dialog's play button and the others given.
 	static void EnterLevel(string level, params string[] presses) {
 		Play.Do("press node_" + level + "/unlockedSprite");
+		Play.ReadTutorial();
 		Play.Do("press playButton");
 		foreach (string press in presses) Play.Do("press " + press);
 		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 600));
@@ -91,9 +92,13 @@ public class MetaTests {
 	[Fact]
 	public void ABoostIsBoughtWithCoinsBeforeALevel() {
 		Returning(pdm => pdm.RecordCoinData(100));
-		Play.Do("press node_level001/unlockedSprite");
+		// The level that unlocks the extra green peg teaches it: a tap on the boost ends the tutorial and offers the boost.
+		Assert.Contains("tutorialText0: New boost: Extra Green Peg!", Play.Do("press node_level001/unlockedSprite"));
 		string screen = Play.Do("press introDialogBoosts0/unlockedButton");
+		Assert.Null(Play.Get<TutorialText>());
 		Assert.Contains("GUIBoostConfirmationDialog", screen);
+		Assert.Contains("titleLabel: Extra Green Peg", screen);
+		Assert.Contains("bodyLabel: Three boosts that each add a green peg to the board.", screen);
 		Assert.Contains("coinAmount: 60", screen);
 		screen = Play.Do("press coinBuyButton");
 		Assert.Equal(40, Save.GetCoinBalance());
@@ -159,7 +164,10 @@ public class MetaTests {
 		string screen = Play.Do("frames 120");
 		Assert.Equal("metamap", Application.loadedLevelName);
 		Assert.Contains("EventRewardDialog", screen);
-		Assert.DoesNotContain("EventRewardDialog", Play.Do("press okButton"));
+		Assert.Contains("description: Coins", screen);
+		screen = Play.Do("press okButton");
+		Assert.DoesNotContain("EventRewardDialog", screen);
+		Assert.Contains("Wins so far: 1", screen); // the event's intro, waiting for tomorrow's puzzle
 	}
 
 	[Fact]

@@ -39,6 +39,12 @@ public static class Play {
 
 	public static string Do(string command) => Commands.Run(command);
 
+	// Closes the first level's dialogs as a new player does: the master's word, the aim and fire tutorials, the instructions.
+	public static void FirstLevelDialogs() { foreach (string button in new[] { "button", "closeButton", "closeButton", "button" }) Do("press " + button); }
+
+	// A tutorial on the screen (the intro dialog's, on a level's first attempt) is read and closed by its next button.
+	public static void ReadTutorial() { if (Get<TutorialText>() != null) Do("press nextButton"); }
+
 	public static T Get<T>() where T : Component {
 		foreach (GameObject go in EngineDriver.AllObjects())
 			if (go.activeInHierarchy && go.GetComponent<T>() is T t) return t;
