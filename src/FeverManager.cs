@@ -98,6 +98,16 @@ public class FeverManager : MonoBehaviour {
 		if (balls.Count > 0) {
 			_feverBall = balls[0].gameObject;
 		}
+		if (!balls.Exists(b => b.hasAffectedBoard)) {
+			// Started with no ball of the shot on the board (a boost's lightning strike, which leaves the level to complete):
+			// the shot ends once the strike is done and no ball is left.
+			BoardManager boardManager = Managers.boardManager;
+			this.InvokeWhenConditionIsTrue(() => {
+				if (boardManager.state == BoardManager.State.ShotInProgress) {
+					boardManager.DoCrumbleBoard(true);
+				}
+			}, () => !boardManager.shotCompleteLock.IsLocked() && boardManager.GetActiveBallCount() == 0);
+		}
 	}
 
 	private bool AllPegsTouched() {

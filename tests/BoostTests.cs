@@ -159,6 +159,20 @@ public class BoostTests {
 	}
 
 	[Fact]
+	public void LightningStrikeOnTheLastOrangePegStartsTheFeverThatFiresTheBallsLeftAndWinsTheLevel() {
+		Enter("level004", "lv_fever", new[] { "RockIt" });
+		int bonusShots = 0;
+		Managers.feverManager.preAutoBonusShotEvent += () => bonusShots++;
+		Play.Do("press boost_RockIt");
+		Vector3 orange = Managers.pegManager.redPegsAndBricks[0].transform.position;
+		Play.Do(FormattableString.Invariant($"tap {orange.x} {orange.y}"));
+		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.LevelFinished, 3000));
+		Assert.Equal(3, bonusShots);
+		Assert.Contains("outcome: Level Complete!", Play.Do("frames 60"));
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
 	public void LightningStrikeOnTheGreenPegRunsUntilJimmysBallsFallOut() {
 		Enter("level004", "boost_strike", new[] { "RockIt" });
 		Play.Do("press boost_RockIt");
