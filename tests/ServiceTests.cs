@@ -180,14 +180,20 @@ public class ServiceTests {
 		Assert.False(File.Exists(InFolder(dir, "facebook_session.json")));
 	}
 
+	// A returning player logged in to Facebook, whose friend 200 has a save on the server that reached level003.
+	static string LoggedInWithAFriend(Server server) {
+		string dir = Returning();
+		FacebookUser(dir);
+		File.WriteAllText(InFolder(dir, "server/saves.json"), "{\"PublicPersistedData\":{\"200\":{\"rev\":1,\"dto\":{\"schemaVersion\":1,\"maxLevelPlayed\":3,\"playerFBID\":\"200\"}}}}");
+		server.Start(dir);
+		LogIn();
+		return dir;
+	}
+
 	[Fact]
 	public void FacebookLogInShowsFriendsOnTheMapAndLogOutClearsThem() {
 		using (var server = new Server()) {
-			string dir = Returning();
-			FacebookUser(dir);
-			File.WriteAllText(InFolder(dir, "server/saves.json"), "{\"PublicPersistedData\":{\"200\":{\"rev\":1,\"dto\":{\"schemaVersion\":1,\"maxLevelPlayed\":3,\"playerFBID\":\"200\"}}}}");
-			server.Start(dir);
-			LogIn();
+			string dir = LoggedInWithAFriend(server);
 			Assert.Equal("100", SharedManagers.facebookManager.GetFBID());
 			Assert.Equal(new[] { "200" }, SharedManagers.iMFSManager.GetSortedFriendIDs());
 			Assert.NotNull(Commands.Find("node_level002").GetComponentInChildren<MetaMapFriendIndicator>());
@@ -206,11 +212,7 @@ public class ServiceTests {
 	[Fact]
 	public void FriendsStayOnTheMapAfterALevelAndOnTheNextStart() {
 		using (var server = new Server()) {
-			string dir = Returning();
-			FacebookUser(dir);
-			File.WriteAllText(InFolder(dir, "server/saves.json"), "{\"PublicPersistedData\":{\"200\":{\"rev\":1,\"dto\":{\"schemaVersion\":1,\"maxLevelPlayed\":3,\"playerFBID\":\"200\"}}}}");
-			server.Start(dir);
-			LogIn();
+			string dir = LoggedInWithAFriend(server);
 			Play.Do("load level000");
 			Assert.Contains("level002 locked (friends 1)", Play.Do("load metamap"));
 			Assert.Contains("level002 locked (friends 1)", server.Start(dir));
