@@ -1,5 +1,5 @@
 // The level list (LevelManager.levelNames, crewGateLevels) read from levels/levels.txt: one level per line,
-// "sceneName [series=ID] [boss]", or a crew gate, "gate requiredLevel unlockedLevel [free] [remix]".
+// "sceneName [series=ID] [boss] [node=TYPE]" (TYPE: the map node's MetaMapNodeType), or a crew gate, "gate requiredLevel unlockedLevel [free] [remix]".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,6 +28,14 @@ public static class Levels {
 			}
 			return list;
 		}
+	}
+
+	// The level's map node type: its line's node=TYPE, else BossBattle for a boss level, else OrangePeg.
+	public static MetaMapNodeType NodeType(LevelInfo level) {
+		foreach (string[] p in Lines())
+			if (p[0] == level.sceneName)
+				foreach (string o in p) if (o.StartsWith("node=")) return (MetaMapNodeType)Enum.Parse(typeof(MetaMapNodeType), o.Substring(5));
+		return level.isBossLevel ? MetaMapNodeType.BossBattle : MetaMapNodeType.OrangePeg;
 	}
 
 	public static CrewGateDefinition[] CrewGates {

@@ -18,7 +18,7 @@ public static class MetaMapScene {
 			MetaMapNode mapNode = node.AddComponent<MetaMapNode>();
 			mapNode.levelSceneName = mapNode.text = level.sceneName;
 			Prefabs.Fill(mapNode, 0);
-			if (level.isBossLevel) mapNode.nodeType = MetaMapNodeType.BossBattle;
+			mapNode.nodeType = Levels.NodeType(level);
 			foreach (GameObject star in mapNode.starSprites) star.SetActive(false);
 		}
 		Prefabs.Child(nodes, "FinalStageFX", typeof(FinalStageFX));

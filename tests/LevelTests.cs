@@ -383,6 +383,33 @@ public class LevelTests {
 		Assert.All(swarm.flock.boids, b => Assert.True((b.location - swarm.transform.position).magnitude < 3f));
 	}
 
+	[Fact]
+	public void GemsDroppedIntoTheBucketWinTheGemLevelAndALostGemThatIsNeededLosesIt() {
+		// gem001 asks for its two gems, each resting on a peg over a funnel whose chute ends over the bucket's way.
+		Enter("gem001");
+		string screen = Shoot(-30);
+		// One gem dropped into the bucket, the other lost below the floor: the level is lost with balls left.
+		Assert.Contains("progressText: 1 gem left", screen);
+		Assert.Contains("outcome: Level Failed", screen);
+		Assert.Equal(9, Board.ballCount);
+		// A player past the first three levels, whose daily challenges count the gems.
+		Play.Start();
+		foreach (string level in new[] { "level000", "level001", "level002" }) PersistedDataManager.instance.RecordLevelData(level, 1000, 3);
+		PersistedDataManager.instance.SaveImmediate(false);
+		Play.Start("gem001", Play.DataDir);
+		Assert.Contains("text: Drop 2 gems into the bucket", Play.Do("press playButton"));
+		Assert.True(EngineDriver.RunUntil(() => Board.state == BoardManager.State.ReadyToShoot, 600));
+		Assert.Contains("progressText: 1 gem left", Shoot(20));
+		Play.Do("aim -10");
+		Play.Do("tap");
+		Assert.True(EngineDriver.RunUntil(() => Managers.feverManager.IsFeverModeActive(), 600));
+		Assert.Equal(FeverManager.Style.EggOrThingObjective, Managers.feverManager.feverStyle);
+		Assert.Contains("outcome: Level Complete!", Play.Do("wait"));
+		Assert.True(PersistedDataManager.instance.GetLevelMaxStars("gem001") > 0);
+		Assert.Equal(2, PersistedDataManager.instance.GetChallengeTrackingData("gemsDropped"));
+		Assert.Empty(Play.Errors);
+	}
+
 	// Shared helpers.
 	static BoardManager Board => Managers.boardManager;
 	static PegManager Pegs => Managers.pegManager;

@@ -45,7 +45,7 @@ public class MetaTests {
 	public void MapShowsLockedAndUnlockedNodesWithStarsFromTheSave() {
 		string screen = Returning(pdm => { pdm.RecordLevelData("level001", 500, 2); pdm.UnlockLevel("level002"); });
 		Assert.Equal("metamap", Application.loadedLevelName);
-		Assert.Contains("map: level000 ***, level001 **, level002, level003 locked, level004 locked", screen);
+		Assert.Contains("map: level000 ***, level001 **, level002, gem001 locked, level003 locked, level004 locked", screen);
 		Assert.Empty(Play.Errors);
 	}
 
