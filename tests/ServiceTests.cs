@@ -308,8 +308,8 @@ public class ServiceTests {
 		foreach (int angle in new[] { 0, -15, 15, -30, 30, -45, 45, -8, 8, -22, 22, -38, 38, -4, 4 })
 			if (Managers.boardManager.state == BoardManager.State.ReadyToShoot) { Play.Do("aim " + angle); Play.Do("tap"); screen = Play.Do("wait"); }
 		Assert.Contains("GUIPostLevelDialog", screen);
-		// level000 is the first chapter's: 3 of its 30 stars, 1 of its 3 levels with three stars, its boss not beaten.
-		Assert.Contains("achievements: LifeBeginsAt30 10%, ItsFullOfStars 33.3%", screen);
+		// level000 is the first chapter's: 3 of its 30 stars, 1 of its 4 levels with three stars, its boss not beaten.
+		Assert.Contains("achievements: LifeBeginsAt30 10%, ItsFullOfStars 25%", screen);
 		Assert.Equal(2, AndroidJavaClass.PostedAchievements.Count);
 		Assert.Empty(Play.Errors);
 	}
