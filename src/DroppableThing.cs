@@ -23,22 +23,7 @@ public class DroppableThing : PegglePhysicsComponent {
 
 	protected override void CreatePhysicsObject(PhysWorld world) {
 		if (_physShape == null) {
-			PhysShapeCircle circleShape = world.CreateShape_Circle(isDynamicPhysicsObject);
-			circleShape.SetUserData(this);
-			circleShape.SetRadius(sphereCollider.bounds.extents.x * Managers.boardManager.boardScale);
-			circleShape.SetRestitution(restitution);
-			circleShape.SetRolly(rolly);
-			circleShape.SetMass(5f);
-			circleShape.SetActive(isDynamicPhysicsObject);
-			circleShape.SetSlidingDrag(slidingDrag);
-			circleShape.mGroupID = 1;
-			circleShape.mDoNotCollideWithGroupID = 2;
-
-			sphereCollider.enabled = false;
-
-			_physShape = circleShape;
-			Vector3 pos = _transform.position;
-			_physShape.SetPos(pos.x, pos.y);
+			_physShape = EggHatcher.CreateLooseCircle(this, world, isDynamicPhysicsObject, sphereCollider, restitution, rolly, slidingDrag);
 		} else {
 			world.AddShape(_physShape);
 			_physicsDirty = true;

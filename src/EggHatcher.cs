@@ -40,24 +40,31 @@ public class EggHatcher : PegglePhysicsComponent {
 		}
 	}
 
+	// A loose circle on the board for a component with a sphere collider (an egg, a droppable thing): the collider's
+	// radius at the component's position, in place of the collider.
+	public static PhysShapeCircle CreateLooseCircle(PegglePhysicsComponent owner, PhysWorld world, bool dynamic, SphereCollider collider,
+		float restitution, float rolly, float slidingDrag) {
+		PhysShapeCircle circleShape = world.CreateShape_Circle(dynamic);
+		circleShape.SetUserData(owner);
+		circleShape.SetRadius(collider.bounds.extents.x * Managers.boardManager.boardScale);
+		circleShape.SetRestitution(restitution);
+		circleShape.SetRolly(rolly);
+		circleShape.SetMass(5f);
+		circleShape.SetActive(dynamic);
+		circleShape.SetSlidingDrag(slidingDrag);
+		circleShape.mGroupID = 1;
+		circleShape.mDoNotCollideWithGroupID = 2;
+
+		collider.enabled = false;
+
+		Vector3 pos = owner.transform.position;
+		circleShape.SetPos(pos.x, pos.y);
+		return circleShape;
+	}
+
 	protected override void CreatePhysicsObject(PhysWorld world) {
 		if (_physShape == null) {
-			PhysShapeCircle circleShape = world.CreateShape_Circle(isDynamicPhysicsObject);
-			circleShape.SetUserData(this);
-			circleShape.SetRadius(sphereCollider.bounds.extents.x * Managers.boardManager.boardScale);
-			circleShape.SetRestitution(restitution);
-			circleShape.SetRolly(rolly);
-			circleShape.SetMass(5f);
-			circleShape.SetActive(isDynamicPhysicsObject);
-			circleShape.SetSlidingDrag(slidingDrag);
-			circleShape.mGroupID = 1;
-			circleShape.mDoNotCollideWithGroupID = 2;
-
-			sphereCollider.enabled = false;
-
-			_physShape = circleShape;
-			Vector3 pos = _transform.position;
-			_physShape.SetPos(pos.x, pos.y);
+			_physShape = CreateLooseCircle(this, world, isDynamicPhysicsObject, sphereCollider, restitution, rolly, slidingDrag);
 		} else {
 			world.AddShape(_physShape);
 			_physicsDirty = true;
