@@ -238,6 +238,18 @@ public class ServiceTests {
 	}
 
 	[Fact]
+	public void AReturningPlayersMessagesOpenOverTheMapAtStart() {
+		string dir = Returning(lives: 2);
+		FacebookUser(dir, "token100", Request("r1", "GrantLife", 1), Request("r2", "RequestLife", 1));
+		File.WriteAllText(InFolder(dir, "facebook_session.json"), "{}");
+		Assert.Contains("dialogs: MessageCenterDialog", Play.Start(dataDir: dir));
+		EngineDriver.RunFrames(60);
+		Play.Do("press selectAllButton");
+		Play.Do("press acceptButton");
+		Assert.Equal(3, LifeManager.instance.GetLifeCount());
+	}
+
+	[Fact]
 	public void AfterTheDailyAcceptLimitGiftsOfThatTypeAreHidden() {
 		string dir = Returning(lives: 3, registry: ",\"MessageLimitAccepted\":\"" + DateTime.Today.ToString("yyyy-MM-dd") + "|GrantLife:25\"");
 		FacebookUser(dir, "token100", Request("r1", "GrantLife", 1));

@@ -177,11 +177,11 @@ namespace Facebook.Unity
 		}
 	}
 
-	// Runs the answers on the next frame from a hidden object that survives scene loads.
+	// Runs the answers on a frame after the one they were asked in, from a hidden object that survives scene loads.
 	class FacebookAnswers : MonoBehaviour
 	{
 		static FacebookAnswers _instance;
-		readonly List<Action> _pending = new List<Action>();
+		readonly List<KeyValuePair<int, Action>> _pending = new List<KeyValuePair<int, Action>>();
 
 		public static void Later(Action answer)
 		{
@@ -190,14 +190,14 @@ namespace Facebook.Unity
 				DontDestroyOnLoad(go);
 				_instance = go.AddComponent<FacebookAnswers>();
 			}
-			_instance._pending.Add(answer);
+			_instance._pending.Add(new KeyValuePair<int, Action>(Time.frameCount, answer));
 		}
 
 		void Update()
 		{
-			Action[] due = _pending.ToArray();
-			_pending.Clear();
-			foreach (Action answer in due) answer();
+			var due = _pending.FindAll(p => p.Key < Time.frameCount);
+			_pending.RemoveAll(p => p.Key < Time.frameCount);
+			foreach (KeyValuePair<int, Action> answer in due) answer.Value();
 		}
 	}
 }
