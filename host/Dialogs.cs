@@ -109,7 +109,7 @@ public static class Dialogs {
 		Buttons["CoinPurchaseSuccess"] = new[] { "continueButton:OnContinueButtonClicked" };
 		Buttons["CoinPurchaseFailed"] = new[] { "closeButton:OnCloseButtonClicked", "retryButton:OnRetryButtonClicked" };
 		// Events, challenges and the spinner, achievements.
-		Prefabs.ByField["eventIconPrefab"] = new[] { typeof(MetaMapEventIcon), typeof(UIPanel) };
+		Prefabs.ByField["eventIconPrefab"] = new[] { typeof(BoxCollider), typeof(MetaMapEventIcon), typeof(UIPanel) };
 		Prefabs.ByField["challengeIconPrefab"] = new[] { typeof(BoxCollider), typeof(DailyChallengeButton), typeof(UIPanel) };
 		Prefabs.Values["EventManager.minRequiredUnlockedLevel"] = "level001";
 		Prefabs.Clicks["MetaMapEventIcon.playButton"] = "OnClick";

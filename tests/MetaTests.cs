@@ -168,6 +168,10 @@ public class MetaTests {
 		screen = Play.Do("press okButton");
 		Assert.DoesNotContain("EventRewardDialog", screen);
 		Assert.Contains("Wins so far: 1", screen); // the event's intro, waiting for tomorrow's puzzle
+		Play.Do("press closeButton");
+		screen = Play.Do("press eventIconPrefab(Clone)");
+		Assert.Contains("Wins so far: 1", screen);
+		Assert.DoesNotContain("playDialogPrefab", screen);
 	}
 
 	[Fact]
