@@ -170,8 +170,3 @@ public static class Dialogs {
 		return go;
 	}
 }
-
-// The settings buttons' own part of their prefab: a press switches the setting the button stands for (music or sound).
-public class SettingButton : MonoBehaviour {
-	void OnClick() { Preferences.Toggle(name == "musicBtn" ? Preferences.enableMusic : Preferences.enableSound); }
-}
