@@ -23,6 +23,7 @@ public static class Game {
 		Prefabs.Clear();
 		Server.StartIfAsked();
 		EngineDriver.ExecutionOrder[typeof(LevelObjective)] = -1; // the objectives know their goal before the board shows it
+		EngineDriver.ExecutionOrder[typeof(MetaMapFriendDataManager)] = 1; // the player's indicator is on its node before friends join it
 		foreach (string file in Directory.GetFiles(DataDir))
 			EngineDriver.RegisterResource(Path.GetFileNameWithoutExtension(file), new TextAsset(File.ReadAllBytes(file)));
 		Dialogs.Declare();

@@ -12,7 +12,11 @@ public class MetaMapFriendDataManager : MonoBehaviour
     {
 		SharedManagers.facebookManager.OnLoginChanged		+= OnFacebookLoginChanged;
 		PersistedFriendDataManager.instance.OnFriendPublicDataAvailable += OnFriendDataAvailable;
+    }
 
+    // Friends are placed once the player's indicator stands on its node (MetaMapManager.Start), so it keeps its place there.
+    private void Start()
+    {
         LoadFriendProgressData();
     }
 

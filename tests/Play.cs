@@ -12,6 +12,7 @@ using Xunit;
 
 public static class Play {
 	static List<KeyValuePair<FieldInfo, object>> _statics;
+	static string _home;
 	public static readonly List<string> Errors = new List<string>();
 	public static string DataDir { get; private set; }
 
@@ -24,11 +25,11 @@ public static class Play {
 	// Boots into a scene (default: the map) with a new save folder, or the given one to play on from an earlier run.
 	public static string Start(string scene = "metamap", string dataDir = null, int frames = 60) {
 		EngineDriver.Reset(); // the last run's objects go while the statics they reach are still theirs
-		RestoreStatics();
-		Errors.Clear();
 		DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(DataDir);
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+		RestoreStatics();
+		Errors.Clear();
 		Game.Boot(scene);
 		EngineDriver.RunFrames(frames);
 		return ScreenPrint.Text();
@@ -55,6 +56,7 @@ public static class Play {
 	// once from a throwaway load of the same assemblies (whose type initializers may run there without harm).
 	static void RestoreStatics() {
 		if (_statics == null) {
+			_home = Application.persistentDataPath;
 			_statics = new List<KeyValuePair<FieldInfo, object>>();
 			var context = new AssemblyLoadContext("statics", true);
 			string dir = Path.GetDirectoryName(typeof(Play).Assembly.Location);
@@ -77,7 +79,9 @@ public static class Play {
 				}
 			context.Unload();
 		}
+		// A path under the save folder of the run the values were read in (a cache folder) moves to this run's.
 		foreach (KeyValuePair<FieldInfo, object> s in _statics)
-			s.Key.SetValue(null, s.Value is Type collection ? Activator.CreateInstance(collection) : s.Value);
+			s.Key.SetValue(null, s.Value is Type collection ? Activator.CreateInstance(collection)
+				: s.Value is string path && path.StartsWith(_home) ? DataDir + path.Substring(_home.Length) : s.Value);
 	}
 }

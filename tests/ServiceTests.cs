@@ -180,11 +180,11 @@ public class ServiceTests {
 		Assert.False(File.Exists(InFolder(dir, "facebook_session.json")));
 	}
 
-	// A returning player logged in to Facebook, whose friend 200 has a save on the server that reached level003.
-	static string LoggedInWithAFriend(Server server) {
+	// A returning player logged in to Facebook, whose friend 200 has a save on the server that reached level003 (or the level given).
+	static string LoggedInWithAFriend(Server server, int friendLevel = 3) {
 		string dir = Returning();
 		FacebookUser(dir);
-		File.WriteAllText(InFolder(dir, "server/saves.json"), "{\"PublicPersistedData\":{\"200\":{\"rev\":1,\"dto\":{\"schemaVersion\":1,\"maxLevelPlayed\":3,\"playerFBID\":\"200\"}}}}");
+		File.WriteAllText(InFolder(dir, "server/saves.json"), "{\"PublicPersistedData\":{\"200\":{\"rev\":1,\"dto\":{\"schemaVersion\":1,\"maxLevelPlayed\":" + friendLevel + ",\"playerFBID\":\"200\"}}}}");
 		server.Start(dir);
 		LogIn();
 		return dir;
@@ -217,6 +217,16 @@ public class ServiceTests {
 			Assert.Contains("level002 locked (friends 1)", Play.Do("load metamap"));
 			Assert.Contains("level002 locked (friends 1)", server.Start(dir));
 			Assert.Empty(Play.Errors);
+		}
+	}
+
+	[Fact]
+	public void AFriendOnThePlayersNodeStaysACountBesideThePlayerAfterALevel() {
+		using (var server = new Server()) {
+			LoggedInWithAFriend(server, friendLevel: 1);
+			Assert.Contains("text: +1", Play.Do("screen"));
+			Play.Do("load level000");
+			Assert.Contains("text: +1", Play.Do("load metamap"));
 		}
 	}
 
