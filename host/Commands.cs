@@ -42,12 +42,13 @@ public static class Commands {
 	}
 
 	// Presses the active object with that name (or path) that a finger can touch: one with a collider or button (a checkbox
-	// too), on the top dialog when one is open (the last opened, with what opened after it in front of it).
+	// too), on the top dialog when one is open (the last opened, with what opened after it in front of it), and above a
+	// tutorial's lightbox while one is up.
 	public static GameObject Press(string name) {
 		GameObject[] all = EngineDriver.AllObjects();
 		int top = Array.FindLastIndex(all, g => g.activeInHierarchy && Array.Exists(g.GetComponents<MonoBehaviour>(), m => m.GetType().Name.EndsWith("Dialog")));
 		GameObject go = Find(name, g => (g.GetComponent<Collider>() != null || g.GetComponent<UIButton>() != null || g.GetComponent<UIToggle>() != null
-			|| g.GetComponent<tk2dUIItem>() != null) && Array.IndexOf(all, g) >= top);
+			|| g.GetComponent<tk2dUIItem>() != null) && Array.IndexOf(all, g) >= top && Tutorials.Reaches(g));
 		if (go == null) throw new ArgumentException("nothing a finger can touch is called " + name + (top >= 0 ? " on " + all[top].name : ""));
 		EngineDriver.Press(go);
 		return go;

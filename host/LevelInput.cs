@@ -1,6 +1,6 @@
 // A finger on a level's touch screen: aiming by a press and a pan on the touch target (TouchTargetController turns the
 // pan into Shooter.Rotate), a tap (fires, or goes to the master power's in-shot touch target during a shot), dragging
-// the draggable bucket, and running frames until the shot is over.
+// the draggable bucket, and running frames until the shot is over. A tutorial's lightbox over the board catches them.
 using System;
 using TouchScript.Gestures;
 using TouchScript.Gestures.TransformGestures;
@@ -21,6 +21,7 @@ public static class LevelInput {
 	public static void Aim(float degrees) {
 		Shooter shooter = Managers.objectRegistry.activeShooter;
 		TouchTargetController target = Managers.objectRegistry.touchTarget;
+		if (!Tutorials.Reaches(target.gameObject)) return;
 		Vector3 pivot = shooter.transform.position;
 		Vector3 At(float a) => pivot + Reach * new Vector3(Mathf.Sin(a * Mathf.Deg2Rad), -Mathf.Cos(a * Mathf.Deg2Rad), 0f);
 		float finger = Angle, ratio = 1f;
@@ -55,7 +56,7 @@ public static class LevelInput {
 	public static void Tap(Vector3? world = null) {
 		Vector2 at = world.HasValue ? Screen(world.Value) : new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
 		Component target = (Managers.boardManager.state == BoardManager.State.ShotInProgress ? InShotTarget() : null) ?? (Component)Managers.objectRegistry.touchTarget;
-		target.GetComponent<TapGesture>().RaiseForHost(Gesture.GestureState.Ended, at);
+		if (Tutorials.Reaches(target.gameObject)) target.GetComponent<TapGesture>().RaiseForHost(Gesture.GestureState.Ended, at);
 		EngineDriver.Step();
 	}
 
@@ -86,7 +87,7 @@ public static class LevelInput {
 	}
 
 	// Runs frames until the shot is over: the cannon is ready for the player again (the boss's turns run on), the level is
-	// finished, or a dialog opens (at once when the board waits for the player in a dialog).
+	// finished, or a dialog (a tutorial's too) opens (at once when the board waits for the player in a dialog).
 	public static int Wait(int maxFrames = 6000) {
 		BoardManager board = Managers.boardManager;
 		int dialogs = Dialogs();
@@ -106,7 +107,7 @@ public static class LevelInput {
 		foreach (GameObject go in EngineDriver.AllObjects())
 			if (go.activeInHierarchy)
 				foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
-					if (mb.GetType().Name.EndsWith("Dialog") && mb.enabled) n++;
+					if ((mb.GetType().Name.EndsWith("Dialog") || mb is TutorialText) && mb.enabled) n++;
 		return n;
 	}
 }

@@ -2,7 +2,9 @@
 // A/B test's choice when the active swipe and tap are off), the intro dialog's boost and master credit tutorials, and a HUD
 // boost's first, post-level and reminder tutorials. Each is one state: the tutorial dialog with its texts (the string ids)
 // and a next button that ends it, over a lightbox that lifts the whitelisted objects; a tap on one of them ends it too.
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 public static class Tutorials {
@@ -37,7 +39,24 @@ public static class Tutorials {
 		new TutorialState { dialogPrefab = Prefabs.PrefabFor("TutorialState", "tutorialDialogPrefab"), dialogHasNextButton = true, stringIDs = textIDs ?? new[] { name },
 			whitelistedObjects = new List<GameObject>(whitelisted), blacklistedObjects = new List<GameObject>() } } };
 
-	// The tutorial dialog (two texts and the next button) and the lightbox's background (one for each UI toolkit).
+	// While a lightbox is up, its full-screen background catches every touch but those on what it lifts above it: the
+	// tutorial dialog and the whitelisted objects, with their children.
+	public static bool Reaches(GameObject touched) {
+		const BindingFlags Own = BindingFlags.Instance | BindingFlags.NonPublic;
+		foreach (GameObject go in EngineDriver.AllObjects()) {
+			LightboxAndWhitelist box = go.GetComponent<LightboxAndWhitelist>();
+			GameObject background = box == null ? null : (GameObject)typeof(LightboxAndWhitelist).GetField("_background", Own).GetValue(box);
+			if (background == null || background.GetComponentInChildren<Collider>() == null) continue;
+			var lifted = (GameObject[])typeof(LightboxAndWhitelist).GetField("_whitelistedObjects", Own).GetValue(box);
+			Transform t = touched.transform;
+			while (t != null && Array.IndexOf(lifted, t.gameObject) < 0) t = t.parent;
+			if (t == null) return false;
+		}
+		return true;
+	}
+
+	// The tutorial dialog (two texts and the next button) and the lightbox's full-screen background (one for each UI toolkit),
+	// whose collider catches the touches.
 	public static void Declare() {
 		Prefabs.Builders["tutorialDialogPrefab"] = () => {
 			GameObject dialog = Prefabs.Make("tutorialDialogPrefab", typeof(TutorialText));
@@ -49,8 +68,8 @@ public static class Tutorials {
 		};
 		Prefabs.Builders["LightboxAndWhitelist.backgroundPrefab"] = () => {
 			GameObject background = Prefabs.Make("backgroundPrefab");
-			Prefabs.Child(background, "nguiBackground", typeof(UI2DSprite));
-			Prefabs.Child(background, "tk2dBackground", typeof(tk2dSprite));
+			Prefabs.Child(background, "nguiBackground", typeof(UI2DSprite), typeof(BoxCollider));
+			Prefabs.Child(background, "tk2dBackground", typeof(tk2dSprite), typeof(BoxCollider));
 			return background;
 		};
 	}

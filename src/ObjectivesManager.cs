@@ -100,10 +100,15 @@ public class ObjectivesManager : PeggleSerializableManager {
 	}
 
 	/// <summary>
-	/// The primary objective is highlighted when the board is first ready; with loopHighlight it
+	/// The objectives are set up once their banner is done and the board is revealed, before the first
+	/// ready state; the primary objective is highlighted when the board is first ready; with loopHighlight it
 	/// repeats until the first shot.
 	/// </summary>
 	private void OnBoardStateChanged(BoardManager.State state) {
+		if (state == BoardManager.State.RevealBoard && OnObjectivesInitialized != null) {
+			OnObjectivesInitialized();
+			OnObjectivesInitialized = null;
+		}
 		if (state == BoardManager.State.ReadyToShoot && !_highlighted) {
 			_highlighted = true;
 			HighlightPrimaryObjective();
@@ -117,10 +122,6 @@ public class ObjectivesManager : PeggleSerializableManager {
 		}
 		primary.HighlightObjective();
 		this.InvokeAsync(primary.highlightLength, () => {
-			if (OnObjectivesInitialized != null) {
-				OnObjectivesInitialized();
-				OnObjectivesInitialized = null;
-			}
 			if (loopHighlight) {
 				this.InvokeAsync(loopHighlightPause, () => {
 					if (Managers.boardManager.state == BoardManager.State.ReadyToShoot) {

@@ -34,12 +34,15 @@ public class BoostTests {
 		PersistedDataManager.instance.SaveImmediate(false);
 	}
 
+	// The screen at the first ready state; a tutorial there is then read, as a player does.
 	static string Begin(string[] grants, string[] presses) {
 		foreach (string grant in grants) Grant(grant);
 		foreach (string press in presses) Play.Do("press " + press);
 		Play.Do("press playButton");
 		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 600));
-		return Play.Do("frames 30");
+		string screen = Play.Do("frames 30");
+		Play.ReadTutorial();
+		return screen;
 	}
 
 	// What the game's rewards (ads, challenges, the store) grant: boosts through the boost manager, coins to the balance.
@@ -190,22 +193,31 @@ public class BoostTests {
 
 	[Fact]
 	public void TheLightningStrikeIsTaughtInItsLevelAndRecalledUntilUsed() {
-		// Its level: the intro dialog tells of it, then the HUD, once the objectives have been shown.
+		// Its level, after every other level won: the intro dialog tells of it, then the HUD before the first shot, once the
+		// objectives have been shown. Each tutorial's lightbox catches a press, aim or tap under it.
 		Play.Start();
+		foreach (LevelInfo level in Levels.All) if (level.sceneName != "level004") PersistedDataManager.instance.RecordLevelData(level.sceneName, 1000, 3);
 		Reached("level004");
 		Play.Start("level004", Play.DataDir);
 		Assert.Contains("tutorialText0: New boost: Lightning Strike!", Play.Do("screen"));
+		Assert.Throws<ArgumentException>(() => Play.Do("press playButton"));
 		Play.Do("press nextButton");
 		Play.Do("press playButton");
 		Play.Do("press spinButton");
 		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 1200));
-		Assert.Contains("tutorialText0: New boost: Lightning Strike!", Shoot(0));
+		Assert.Contains("tutorialText0: New boost: Lightning Strike!", Shoot(20));
+		Assert.Equal(10, Managers.boardManager.ballCount);
+		Assert.Equal(0f, LevelInput.Angle);
 		Play.Do("press nextButton");
 		Assert.Null(Play.Get<TutorialText>());
+		// Won, the level gives one in its post-level tutorial, then the masters' end-of-game word and the post-level dialog.
+		foreach (int angle in new[] { 0, -52, 60, -25, 15, 40, -40, 5, -5, 30 })
+			if (Managers.boardManager.state == BoardManager.State.ReadyToShoot) Shoot(angle);
+		Assert.Contains("tutorialText0: You earned a free Lightning Strike!", Play.Do("screen"));
+		Assert.Contains("You've cleared every level there is!", Play.Do("press nextButton"));
+		Assert.Contains("outcome: Level Complete!", Play.Do("press button"));
 		// Another level, never used yet: it is recalled.
-		Enter("level004", "boost001", new string[0]);
-		Assert.Contains("tutorialText0: Don't forget your Lightning Strike!", Shoot(8));
-		Play.Do("press nextButton");
+		Assert.Contains("tutorialText0: Don't forget your Lightning Strike!", Enter("level004", "boost001", new string[0]));
 		Assert.Empty(Play.Errors);
 	}
 
