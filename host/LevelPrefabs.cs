@@ -39,7 +39,7 @@ public static class LevelPrefabs {
 		{ "BoardManager.ballStuckTimeout", 3f }, { "BoardManager.ballCount", 10 }, { "BoardManager.ballCounterPrefix", "" },
 		{ "SerializationManager.maxStateSnapshots", 4 }, { "BackgroundScreenOverlay.slideInTime", 0.5f },
 		{ "ScoreManager.freeBallThresholds", new[] { 25000, 75000, 125000 } }, { "CoinFlip.spinTime", 1.5f },
-		{ "ScoreUIController.scoreDisplayTime", 1.5f },
+		{ "ScoreUIController.scoreDisplayTime", 1.5f }, { "UltraExtremeFeverText.tweenTime", 1f }, { "UltraExtremeFeverText.holdTime", 1.5f },
 		{ "StyleShotObjective.shotTypes", new[] { StyleShotsManager.StyleShot.LongShot } },
 		{ "StageRemixSpinDialog.speed", 1.5f }, { "StageRemixSpinDialog.startDropAnimationThreshold", 1f }, { "StageRemixSpinDialog.revealTime", 1f },
 		{ "WheelController.pixelsPerFrame", 10f }, { "WheelController.degreesPerPixel", 0.05f },

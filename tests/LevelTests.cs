@@ -135,7 +135,7 @@ public class LevelTests {
 		Assert.True(EngineDriver.RunUntil(() => Managers.feverManager.IsFeverModeActive(), 300));
 		Assert.Equal(FeverManager.Mode.UltraExtreme, Managers.feverManager.feverMode);
 		Assert.Contains("line1: ULTRA", Play.Do("screen"));
-		EngineDriver.RunFrames(70);
+		Assert.Contains("line3: FEVER", Play.Do("frames 70")); // the banner holds
 		Assert.False(Managers.objectRegistry.bucket.gameObject.activeSelf);
 		Assert.True(Managers.objectRegistry.bonusBuckets.gameObject.activeSelf);
 		string screen = Play.Do("wait");
