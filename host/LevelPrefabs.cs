@@ -126,9 +126,11 @@ public static class LevelPrefabs {
 		};
 	}
 
-	// The intro dialog's tutorials; the master credit's description waits hidden until a master is shown with credits.
+	// The intro dialog's tutorials; the master credit's description waits hidden until a master is shown with credits, its
+	// buttons holding their labels.
 	static void IntroDialog(GameObject prefab) {
 		prefab.GetComponent<GUIIntroDialog>().masterDescription.gameObject.SetActive(false);
+		MasterPrefabs.CreditButtons(prefab.GetComponent<GUIIntroDialog>().masterDescription);
 		Tutorials.IntroDialog(prefab);
 	}
 

@@ -68,6 +68,12 @@ public static class MasterPrefabs {
 		Prefabs.ByField["instructionsDialogPrefab"] = new[] { typeof(InstructionsDialog) };
 	}
 
+	// The credit description's buttons hold their labels, which hide with them.
+	public static void CreditButtons(ConsumableMasterDescription description) {
+		foreach (UILabel label in new[] { description.coinButtonBuyLabel, description.coinButtonPriceLabel }) label.transform.SetParent(description.coinButton.transform, false);
+		description.singleTextButtonLabel.transform.SetParent(description.singleTextButton.transform, false);
+	}
+
 	// A layout's "dialogs" line, the dialogs before a first level's first shot in its order: "master" (the master's word),
 	// "swipeToAim" and "tapToFire" (tutorials shown as master dialogs, each closed by its button), "instructions".
 	public static void Dialogs(GameObject sceneRoot, IEnumerable<string> names) {

@@ -362,7 +362,9 @@ public class MasterTests {
 		for (int i = 0; i < 10 && !screen.Contains("masterNameLabel: " + chosen.GetLocalizedName()); i++) screen = Play.Do("press nextMasterButton");
 		Assert.Contains("coinButtonPriceLabel: 60", screen);
 		Assert.Matches(@"descriptionLabel: Hit a green peg for \[\w{6}\][A-Z][a-z]+( [A-Z][a-z]+)?\[-\]: ", screen); // the power's name and what it does
-		Assert.Contains("creditCounterLabel: 1", Play.Do("press coinButton"));
+		screen = Play.Do("press coinButton");
+		Assert.Contains("creditCounterLabel: 1", screen);
+		Assert.DoesNotContain("coinButtonPriceLabel", screen);
 		Assert.Equal(1, PersistedDataManager.instance.GetInventoryItemCount("Credits", credit));
 		Assert.Equal(40, PersistedDataManager.instance.GetCoinBalance());
 		Assert.Empty(Play.Errors);
