@@ -19,7 +19,7 @@ public static class Commands {
 			case "pause": EngineDriver.SendToAll("OnApplicationFocus", false); EngineDriver.SendToAll("OnApplicationPause", true); EngineDriver.Step(); return "paused";
 			case "resume": EngineDriver.SendToAll("OnApplicationPause", false); EngineDriver.SendToAll("OnApplicationFocus", true); EngineDriver.RunFrames(5); return ScreenPrint.Text();
 			case "set": Set(p[1], p[2]); EngineDriver.RunFrames(5); return ScreenPrint.Text();
-			case "bridge": var lines = new System.Text.StringBuilder(); BridgeExample.Run(p.Length > 1 ? string.Join(" ", p, 1, p.Length - 1).Trim('"') : "hello", l => lines.AppendLine(l)); return lines.ToString().TrimEnd();
+			case "bridge": var lines = new System.Text.StringBuilder(); BridgeExample.Run(p.Length > 1 ? line.TrimStart().Substring(p[0].Length + 1).Trim('"') : "hello", l => lines.AppendLine(l)); return lines.ToString().TrimEnd();
 			case "aim": if (p.Length > 2) LevelInput.AimAt(F(p[1]), F(p[2])); else LevelInput.Aim(F(p[1])); return "angle: " + LevelInput.Angle.ToString("0.0", CultureInfo.InvariantCulture);
 			case "tap": LevelInput.Tap(p.Length > 2 ? new Vector3(F(p[1]), F(p[2]), 0f) : (Vector3?)null); EngineDriver.RunFrames(5); return ScreenPrint.Text();
 			case "hold": LevelInput.Hold(Find(p[1]) ?? throw new ArgumentException("nothing active is called " + p[1]), p.Length > 2 ? int.Parse(p[2]) : 60); return ScreenPrint.Text();

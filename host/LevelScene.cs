@@ -55,8 +55,8 @@ public static class LevelScene {
 		("BackgroundScreenOverlay", null, new[] { typeof(BackgroundScreenOverlay) }),
 		("SettingsButton", "settings_button", new[] { typeof(tk2dUIItem), typeof(SettingsButton), typeof(BackButton) }),
 		("BottomHUD/FastForward", null, new[] { typeof(tk2dUIItem), typeof(FastForwardButton) }),
-		("BottomHUD/boost_RingOfFire", "hud_boost_button", new[] { typeof(BoxCollider), typeof(BoostButton) }), ("BottomHUD/boost_SuperGuide", "hud_boost_button", new[] { typeof(BoxCollider), typeof(BoostButton) }),
-		("BottomHUD/boost_RockIt", "hud_boost_button", new[] { typeof(BoxCollider), typeof(BoostButton), typeof(TutorialHandler) }), ("BottomHUD/boost_RainbowBall", "hud_boost_button", new[] { typeof(BoxCollider), typeof(BoostButton) }),
+		("BottomHUD/boost_RingOfFire", "hud_boost_button", new[] { typeof(BoxCollider), typeof(tk2dUIItem), typeof(BoostButton) }), ("BottomHUD/boost_SuperGuide", "hud_boost_button", new[] { typeof(BoxCollider), typeof(tk2dUIItem), typeof(BoostButton) }),
+		("BottomHUD/boost_RockIt", "hud_boost_button", new[] { typeof(BoxCollider), typeof(tk2dUIItem), typeof(BoostButton), typeof(TutorialHandler) }), ("BottomHUD/boost_RainbowBall", "hud_boost_button", new[] { typeof(BoxCollider), typeof(tk2dUIItem), typeof(BoostButton) }),
 		("BottomHUD", null, new[] { typeof(BoostButtonLayout) }),
 	};
 

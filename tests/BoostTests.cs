@@ -216,8 +216,16 @@ public class BoostTests {
 		Assert.Contains("tutorialText0: You earned a free Lightning Strike!", Play.Do("screen"));
 		Assert.Contains("You've cleared every level there is!", Play.Do("press nextButton"));
 		Assert.Contains("outcome: Level Complete!", Play.Do("press button"));
-		// Another level, never used yet: it is recalled.
-		Assert.Contains("tutorialText0: Don't forget your Lightning Strike!", Enter("level004", "boost001", new string[0]));
+		// Another level, never used yet: it is recalled, and a tap on the boost that the tutorial lifts ends it and readies the strike.
+		Play.Start("boost001", Play.DataDir);
+		Play.Do("press playButton");
+		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 600));
+		Assert.Contains("tutorialText0: Don't forget your Lightning Strike!", Play.Do("frames 30"));
+		Assert.Contains("Tap to strike!", Play.Do("press boost_RockIt"));
+		Assert.Null(Play.Get<TutorialText>());
+		Play.Do("tap 0 5");
+		Play.Do("frames 60");
+		Assert.Equal(13, Untouched());
 		Assert.Empty(Play.Errors);
 	}
 

@@ -112,10 +112,10 @@ public class BridgeTests {
 	[Fact]
 	public void BridgeCommandSendsTheTextAndShowsAnEmptyOneRefused() {
 		Errors();
-		string sent = Play.Do("bridge hello");
-		Assert.Contains("messaging send: 'hello', error no error", sent);
+		string sent = Play.Do("bridge hello  there");
+		Assert.Contains("messaging send: 'hello  there', error no error", sent);
 		Assert.Contains("aruba trigger: id 'level_end', error no error", sent);
-		Assert.Contains("tracking pin event: tracking.log {\"type\":\"pin\",\"parameters\":{\"core\":{\"en\":\"boot_start\"},\"source\":\"hello\"", sent);
+		Assert.Contains("tracking pin event: tracking.log {\"type\":\"pin\",\"parameters\":{\"core\":{\"en\":\"boot_start\"},\"source\":\"hello  there\"", sent);
 		Assert.Contains("tracking pin event: error 100: Null/empty value for key source", Play.Do("bridge \"\""));
 	}
 

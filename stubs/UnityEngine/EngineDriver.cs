@@ -59,11 +59,13 @@ namespace UnityEngine {
 			return done();
 		}
 
-		// What a tap on a button does: OnPress(true), OnPress(false), OnClick.
+		// What a tap on a button does: OnPress(true), OnPress(false), OnClick. A 2D Toolkit item takes these itself and raises
+		// its events; the object's other scripts hear of the tap only through them.
 		public static void Press(GameObject go) {
-			go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-			go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			tk2dUIItem item = go.GetComponent<tk2dUIItem>();
+			foreach ((string message, object arg) in new[] { ("OnPress", (object)true), ("OnPress", false), ("OnClick", null) })
+				if (item != null) Messages.Send(item, message, arg);
+				else go.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
 		}
 
 		// A tap on the GUI button with that text: its GUI.Button returns true in the next frame's OnGUI.
