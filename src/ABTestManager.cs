@@ -11,6 +11,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using Swrve.Assets;
 using Swrve.Device;
 using Swrve.Events;
@@ -395,7 +396,7 @@ public class ABTestManager: MonoBehaviour
     {
         bool ret = false;
         float newVal = 0f;
-        if (float.TryParse(value, out newVal))
+        if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out newVal))
         {
             destValue = System.Math.Max(minValue, newVal);
             ret = true;
@@ -435,7 +436,7 @@ public class ABTestManager: MonoBehaviour
     {
         bool ret = false;
         float newVal = 0f;
-        if (float.TryParse(value, out newVal))
+        if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out newVal))
         {
             destValue = System.Math.Max(minValue, destValue + newVal);
             ret = true;
@@ -451,7 +452,7 @@ public class ABTestManager: MonoBehaviour
     {
         bool ret = false;
         float newMult = 0f;
-        if (float.TryParse(value, out newMult))
+        if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out newMult))
         {
             int ceilMulResult = (int)(System.Math.Ceiling((destValue * newMult) / roundUpValue) * roundUpValue + 0.01f);
             destValue = System.Math.Max(minValue, ceilMulResult);
@@ -464,7 +465,7 @@ public class ABTestManager: MonoBehaviour
     {
         bool ret = false;
         float newMult = 0f;
-        if (float.TryParse(value, out newMult))
+        if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out newMult))
         {
             // Float multiplication is clamped with no rounding; for example, 2.0 × "0.5" with
             // minimum 1.5 gives 1.5.
