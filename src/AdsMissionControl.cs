@@ -111,7 +111,7 @@ public class AdsMissionControl : MonoBehaviour, ABTestable
 			break;
 		}
 
-		if (!string.IsNullOrEmpty(levelStr))
+		if (adsEnabled && !string.IsNullOrEmpty(levelStr))
 		{
 			levelStr = levelStr.ToLower();
 
@@ -177,6 +177,9 @@ public class AdsMissionControl : MonoBehaviour, ABTestable
 				if (free2play.ContainsKey(ADS_PRE_LEVEL_KEY))
 					preLevelLevel = free2play[ADS_PRE_LEVEL_KEY];
 
+				for (int i = 0; i < possibilities.Length; ++i)
+					possibilities[i] = 25;
+
 				if (free2play.ContainsKey(ADS_EXTRABALLS_POSSIBILITY_KEY))
 					int.TryParse(free2play[ADS_EXTRABALLS_POSSIBILITY_KEY], out possibilities[0]);
 
@@ -188,6 +191,13 @@ public class AdsMissionControl : MonoBehaviour, ABTestable
 
 				if (free2play.ContainsKey(ADS_SUPERGUIDE_POSSIBILITY_KEY))
 					int.TryParse(free2play[ADS_SUPERGUIDE_POSSIBILITY_KEY], out possibilities[2]);
+
+				maxSeed = 0;
+				for (int i = 0; i < possibilities.Length; ++i)
+				{
+					maxSeed += possibilities[i];
+					possibilities[i] = maxSeed;
+				}
 
 				if (free2play.ContainsKey(ADS_TIMECAP_LIFE))
 					int.TryParse(free2play[ADS_TIMECAP_LIFE], out lifeTimeCap);
@@ -212,7 +222,8 @@ public class AdsMissionControl : MonoBehaviour, ABTestable
 		maxSeed = 0;
 		for (int i = 0; i < possibilities.Length; ++i)
 		{
-			possibilities[i] = 25;
+			maxSeed += 25;
+			possibilities[i] = maxSeed;
 		}
 
 
