@@ -85,7 +85,7 @@ public class AgeGateTOSDialog : MonoBehaviour {
 	public static bool ShouldShow(int type)
 	{
 		string gateType = Platform.ReadDataFromRegistry(AgeGateTypeRegistryKey, string.Empty);
-		return string.IsNullOrEmpty(gateType);
+		return string.IsNullOrEmpty(gateType) || gateType != type.ToString();
 	}
 	
 	public static void RecordAgeGate(int type)
