@@ -19,7 +19,7 @@ public class AnimationAudioTriggers : MonoBehaviour {
 		_soundManager = Managers.soundManager;
 
 		if (_animationCount != startAnimationEventNames.Count
-			 && _animationCount != stopAnimationEventNames.Count) {
+			 || _animationCount != stopAnimationEventNames.Count) {
 			throw new Exception("startAnimationEventNames and stopAnimationEventNames must have the same number of members as animationNames");
 		}
 	}
