@@ -150,7 +150,9 @@ public class Baddie : PegglePhysicsComponent
 
   void OnMoveTweenComplete()
   {
-    _targetPeg.GoopPeg();
+    if(_targetPeg != null) {
+      _targetPeg.GoopPeg();
+    }
 
     _moveTweenValue = 1.0f;
     _isTweening = false;
