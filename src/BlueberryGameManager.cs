@@ -232,8 +232,6 @@ public class BlueberryGameManager : MonoBehaviour
             position.x = Camera.main.ViewportToWorldPoint(Vector3.one).x;
 		}
 		
-		position.x = position.x * 0.5f;
-
 		return position;
 	}
 }
