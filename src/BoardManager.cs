@@ -1560,7 +1560,7 @@ public class BoardManager : PeggleSerializableManager, ABTestable
                 firstLevel = lvlMgr.GetFinalLevelInSeries(firstLevel);
             }
 
-            if (!lvlMgr.HasCompletedLevel(Application.loadedLevelName) &&
+            if (!lvlMgr.HasCompletedLevel(firstLevel) &&
                 !PersistedDataManager.instance.GetUnlimitedLivesActive())
             {
                 warningDialog.ShowLoseLifeText();  
