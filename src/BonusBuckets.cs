@@ -98,7 +98,9 @@ public class BonusBuckets : MonoBehaviour {
         }
 
 
-        points = GetFeverPointsAt(bucketNumber);
+        if (bucketNumber != -1 || Managers.feverManager.feverMode == FeverManager.Mode.UltraExtreme) {
+          points = GetFeverPointsAt(bucketNumber);
+        }
         MetricsManager.telemetry_bbp = points;
 
         TriggerVisualsForBucket(bucketNumber, Managers.feverManager.feverMode == FeverManager.Mode.UltraExtreme);
