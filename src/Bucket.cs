@@ -89,7 +89,7 @@ public class Bucket : PegglePhysicsComponent, ABTestable
 		closedBucketPoints.Add(new SexyVector2(0f, -6f));
 		closedBucketPoints.Add(new SexyVector2(0.00f, -1.0f));
 		closedBucketPoints.Add(new SexyVector2(_lipOffsetProportion, -0.3f));
-		closedBucketPoints.Add(new SexyVector2(-_lipOffsetProportion, -0.3f));
+		closedBucketPoints.Add(new SexyVector2(0.88f, -0.3f));
 		closedBucketPoints.Add(new SexyVector2(1f, -1.0f));
 		closedBucketPoints.Add(new SexyVector2(1f, -6f));
 
