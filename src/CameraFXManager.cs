@@ -239,6 +239,8 @@ public class CameraFXManager : MonoBehaviour {
 				yield return new WaitForSeconds(secondsPerMove);
 			}
 
+			mainCamera.transform.position -= lastDisplacement;
+
 			if (Mathf.Abs(Managers.feverManager.currentZoomFactor - 1) <= 0.01f && Mathf.Abs(_currentCameraZoom - 1) <= 0.01f) {
 				PDebug.Log("Restoring camera position after shake to " + _originalCameraPosition);
 				mainCamera.transform.localPosition = _originalCameraPosition;
