@@ -35,6 +35,8 @@ public class DailyChallengeButton : MonoBehaviour
 	{
 		SharedManagers.challengeManager.OnChallengeProgressUpdated -= UpdateBadge;
 		SharedManagers.challengeManager.OnChallengeSpin -= UpdateBadge;
+		if (MetaMapManager.instance != null && MetaMapManager.instance.uiController != null)
+			MetaMapManager.instance.uiController.OnUIBlockUpdated -= OnUIBlockUpdated;
 	}
 
 	public void UpdateBadge()
