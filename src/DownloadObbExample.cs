@@ -65,11 +65,12 @@ using System.Collections;
 				mySkin.button.fontSize = Screen.width / 25;
 
 				GUI.Label(new Rect(10, Screen.height - 260, Screen.width - 20, 120), "Peggle needs to download game content. We recommend using a WiFi connection.",  mySkin.label);
-				// Each click calls FetchOBB and starts another OnLoadOBB coroutine.
+				// Each click calls FetchOBB; only the first starts the OnLoadOBB coroutine.
 				if (GUI.Button(new Rect(10, Screen.height - 140, Screen.width - 20, 100), "Start Download!", mySkin.button))
 				{
 					m_obbDownloader.FetchOBB();
-					StartCoroutine (OnLoadOBB());
+					if (!downloadStarted) StartCoroutine (OnLoadOBB());
+					downloadStarted = true;
 				}
 			}
 		}
@@ -151,6 +152,7 @@ using System.Collections;
 				var extractPath = Application.persistentDataPath + "/StreamingAssets" + filename;          
 				PDebug.Log ("Extracting to: " + extractPath);
 				System.IO.File.WriteAllBytes (extractPath, extractDB.bytes);
+				extractDB.Dispose();
 				PDebug.Log ("Successfully extracted file");
 			}
 			

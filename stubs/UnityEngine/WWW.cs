@@ -27,6 +27,7 @@ namespace UnityEngine {
 		public byte[] bytes => isDone ? _bytes : new byte[0];
 		public string text => System.Text.Encoding.UTF8.GetString(bytes);
 		public Texture2D texture => new Texture2D(2, 2);
+		public void Dispose() { }
 
 		async Task Fetch(string address, byte[] postData, Hashtable headers) {
 			try {
