@@ -172,6 +172,8 @@ public class EventData
 			int todaysPuzzleIndex = GetTodaysPuzzleIndex();
 			int numPuzzles = puzzles.Count;
 			result = todaysPuzzleIndex >= numPuzzles ||
+					(todaysPuzzleIndex < 0 && PersistedDataManager.instance.GetActiveEvent() == name &&
+					 DateTime.Now >= PersistedDataManager.instance.GetEventOptInDate().AddDays(numPuzzles)) ||
 					!(todaysPuzzleIndex != numPuzzles - 1 || !puzzles[todaysPuzzleIndex].IsCompleted());
 		}
 		return result;
@@ -193,7 +195,7 @@ public class EventData
 			if (activeEvent == this.name)
 			{
 				int todaysPuzzleIndex = GetTodaysPuzzleIndex();
-				for (int i = todaysPuzzleIndex + 1, count = puzzles.Count; i < count; ++i)
+				for (int i = todaysPuzzleIndex + 1, count = puzzles.Count; todaysPuzzleIndex >= 0 && i < count; ++i)
 				{
 					SchedulePuzzleUnlockedNotification(i - todaysPuzzleIndex, lnm);
 				}
