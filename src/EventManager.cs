@@ -228,17 +228,19 @@ public class EventManager : MonoBehaviour, ABTestable
                  || ((activeEvent == _currentEvent.name) && (_currentEvent.IsCompleted()))
             )
 			{
+				EventData completedEvent;
+				_events.TryGetValue(activeEvent, out completedEvent);
 				persistedData.MarkActiveEventCompleted();
                 activeEvent = string.Empty;
 				
-				if (OnEventComplete != null && CanShowEventDialogs())
+				if (completedEvent != null && OnEventComplete != null && CanShowEventDialogs())
 				{
 					// Also trigger UI notifications for a completed event
-					OnEventComplete(requestedEvent);
+					OnEventComplete(completedEvent);
 				}
-				else
+				else if (completedEvent != null)
 				{
-					_pendingEventComplete = requestedEvent;
+					_pendingEventComplete = completedEvent;
 				}
 			}
 
