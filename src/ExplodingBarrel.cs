@@ -155,6 +155,7 @@ public class ExplodingBarrel : PegglePhysicsComponent
 
     public void Explode()
     {
+        if (_exploded) { return; }
         _exploded = true;
 
         _currentState = _numberOfStates-1;
