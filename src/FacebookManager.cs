@@ -534,7 +534,7 @@ public class FacebookManager : MonoBehaviour
             fbUserFriends = new Dictionary<string, object>();
             object obj;
             dict.TryGetValue("data", out obj);
-            List<object> ids = obj as List<object>;
+            List<object> ids = obj as List<object> ?? new List<object>();
 
             fbAllFriendIds.Clear();
             fbAppFriendIds.Clear();
@@ -632,11 +632,11 @@ public class FacebookManager : MonoBehaviour
         string request;
         if (appFriends)
         {
-            request = string.Join(",", GetFBAppFriendsIds());
+            request = string.Join(",", GetFBAppFriendsIds() ?? new string[0]);
         }
         else
         {
-            request = string.Join(",", GetFBNonAppFriendsIds());
+            request = string.Join(",", GetFBNonAppFriendsIds() ?? new string[0]);
         }
 
         PDebug.Log("Facebook > " + title);
@@ -685,7 +685,7 @@ public class FacebookManager : MonoBehaviour
         bool isSilhouetteOut;
         string isInstalled;
         GetFBFriendData(fbUserId, "installed", out isInstalled, out isSilhouetteOut);
-        return isSilhouetteOut;
+        return isSilhouetteOut && isInstalled == Boolean.TrueString;
     }
 
     public string GetFBFriendLocale(string fbUserId)
@@ -869,13 +869,13 @@ public class FacebookManager : MonoBehaviour
     {
         var dict = result.ResultDictionary;
         bool didNotSendInvite = dict == null || !(dict.ContainsKey("to") && dict.ContainsKey("request"));
-        if (result.Cancelled || didNotSendInvite)
-        {
-            FBRequestCanceled();
-        }
-        else if (!String.IsNullOrEmpty(result.Error))
+        if (!String.IsNullOrEmpty(result.Error))
         {
             FBRequestFailed();
+        }
+        else if (result.Cancelled || didNotSendInvite)
+        {
+            FBRequestCanceled();
         }
         else
         {
@@ -883,6 +883,12 @@ public class FacebookManager : MonoBehaviour
             List<string> to = result.To != null ? new List<string>(result.To) : new List<string>();
             FBRequestSucceeded(request, to);
         }
+
+        if (_appRequestCallback != null)
+        {
+            _appRequestCallback(result.RawResult, dict);
+        }
+        _appRequestCallback = null;
     }
 
 	/// <summary>
@@ -1038,6 +1044,12 @@ public class FacebookManager : MonoBehaviour
             else
             {
                 Debug.LogWarning("Error requesting messages: " + result.Error);
+                _requestMessagesRetryAttempts = 0;
+                if (_requestMessagesCallback != null)
+                {
+                    _requestMessagesCallback(_cachedMessages);
+                    _requestMessagesCallback = null;
+                }
             }
             return;
 		}
@@ -1059,19 +1071,28 @@ public class FacebookManager : MonoBehaviour
             
             for (int i = 0; i < numRequests; i++)
             {
-                Dictionary<string, object> requestDict = (Dictionary<string, object>)requests[i];
-                string data = (string)requestDict["data"];
-                string timeStr = (string)requestDict["created_time"];
-                DateTime timeCreated = DateTime.Parse(timeStr);
-                
-                MessageData.RequestType requestType = (MessageData.RequestType)Enum.Parse(typeof(MessageData.RequestType), data);
-                
-                Dictionary<string, object> from = (Dictionary<string, object>)requestDict["from"];
-                
-                MessageData m = new MessageData((string)requestDict["id"], requestType, (string)from["name"], (string)from["id"], timeCreated); 
-                
-                messages.Add(m);
+                try
+                {
+                    Dictionary<string, object> requestDict = (Dictionary<string, object>)requests[i];
+                    string data = (string)requestDict["data"];
+                    string timeStr = (string)requestDict["created_time"];
+                    DateTime timeCreated = DateTime.Parse(timeStr);
+                    
+                    MessageData.RequestType requestType = (MessageData.RequestType)Enum.Parse(typeof(MessageData.RequestType), data);
+                    
+                    Dictionary<string, object> from = (Dictionary<string, object>)requestDict["from"];
+                    
+                    MessageData m = new MessageData((string)requestDict["id"], requestType, (string)from["name"], (string)from["id"], timeCreated); 
+                    
+                    messages.Add(m);
+                }
+                catch (Exception e)
+                {
+                    PDebug.LogWarning("Skipping unreadable app request: " + e.Message);
+                }
             }
+            
+            _cachedMessages = messages;
             
             if(_requestMessagesCallback != null)
             {
@@ -1328,12 +1349,13 @@ public class FacebookManager : MonoBehaviour
         yield return www;
         if(String.IsNullOrEmpty(www.error))
         {
+            Texture2D texture = www.texture;
             if (!_cachedFriendPictures.ContainsKey(fbid))
             {
-                _cachedFriendPictures.Add(fbid, www.texture);
+                _cachedFriendPictures.Add(fbid, texture);
             }
             
-            callback(fbid, www.texture);
+            callback(fbid, texture);
         }
         else if(retryAttempts < MaxRetryAttempts)
         {
@@ -1345,5 +1367,6 @@ public class FacebookManager : MonoBehaviour
         {
             PDebug.LogWarning("Error downloading " + url + ": " + www.error);
         }
+        www.Dispose();
     }
 }
