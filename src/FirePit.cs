@@ -196,6 +196,7 @@ public class FirePit : PegglePhysicsComponent, ABTestable
 		{
 			int index = ballKillLimit - _ballsLeftToKill;
 			_spriteColor.a = _collisionsEnabled ? 1 : 0.25f;
+			_sprite.color = _spriteColor;
 			_sprite.SetSprite(spriteIDs[index]);
 
 			if (_fxObject != null)
