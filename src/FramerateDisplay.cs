@@ -24,9 +24,16 @@ public class FramerateDisplay : MonoBehaviour
 
 		_colliderSize = GetComponent<BoxCollider>().size;
 	    
+        Preferences.OnPreferenceSet -= OnPreferenceSet;
+        Managers.framerateManager.OnAverageFramerateUpdated -= UpdateDisplay;
         Preferences.OnPreferenceSet += OnPreferenceSet;
 		UpdateDisplay();
 		UpdateCallback();
+	}
+
+	private void OnDestroy()
+	{
+		Preferences.OnPreferenceSet -= OnPreferenceSet;
 	}
 
 	private void OnPreferenceSet(string key, bool value)
