@@ -254,7 +254,8 @@ public class FreeBallMeter : LinearMeter
 
 		if (!active && index + 1 < meters.Length && index + 1 > 0)
 		{
-			meters[_currentMeterIndex].SetActive(false);
+			meters[index + 1].SetActive(false);
+			_currentMeterIndex = Mathf.Min(_currentMeterIndex, index);
 		}
 	}
 
