@@ -419,7 +419,7 @@ public class GUICrewGateDialog : MonoBehaviour
         }
         List<string> crewFacebookIDs = PersistedDataManager.instance.GetCrewGateFacebookIDs();
         int i = crewFacebookIDs.IndexOf(fbid);
-        if (i < friendPicturePlaceholders.Length)
+        if (i >= 0 && i < friendPicturePlaceholders.Length)
         {
             friendPicturePlaceholders[i].mainTexture = texture;
         }
