@@ -59,6 +59,7 @@ public class GUIInLevelPauseMenuDialog : MonoBehaviour
 	void OnDestroy()
 	{
 		SharedManagers.audioSourceMonitor.OnOtherSourcePlaybackChanged -= OnOtherSourcePlaybackChanged;
+		SharedManagers.facebookManager.OnLoginChanged -= OnFBLoginChanged;
 	}
 
 	void OnOtherSourcePlaybackChanged(bool othersPlaying)
