@@ -205,7 +205,7 @@ public class GUIIntroDialog : MonoBehaviour
             }
             else
             {
-                objectiveIconPlaceholder.SetDimensions((int)(objectiveIconPlaceholder.height / objectiveIconPlaceholder.aspectRatio), objectiveIconPlaceholder.height);
+                objectiveIconPlaceholder.SetDimensions((int)(objectiveIconPlaceholder.height * objectiveIconPlaceholder.aspectRatio), objectiveIconPlaceholder.height);
             }
         }
 
@@ -746,7 +746,7 @@ public class GUIIntroDialog : MonoBehaviour
         ShooterCharacter playerChar = Managers.objectRegistry.primaryShooter.character;
         CharacterAnimation character = playerChar.GetCharacterAnimation();
 
-        if (character != null && _originalCharacterPos != Vector3.zero)
+        if (character != null && _originalCharacterParent != null)
         {
             character.SetRenderQueue(-1);
             Transform characterTransform = character.transform.parent.transform;
