@@ -57,6 +57,7 @@ public class GUIMetaMapPauseMenuDialog : MonoBehaviour
 			return;
 		}
 
+		s_Instance = this;
 		googlePlayGamesButton.LoginAction += OnGooglePlayLoginButtonRelease;
 		googlePlayGamesButton.LogoutAction += OnGooglePlayLogoutButtonRelease;
 	}
@@ -111,6 +112,7 @@ public class GUIMetaMapPauseMenuDialog : MonoBehaviour
 
     public void OnDestroy()
     {
+		SharedManagers.facebookManager.OnLoginChanged -= OnFBLoginChanged;
 		if (s_Instance == this)
 		{
 			s_Instance = null;
