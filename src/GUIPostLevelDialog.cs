@@ -99,7 +99,7 @@ public class GUIPostLevelDialog : MonoBehaviour
 			}
 			else
 			{
-				objectiveIconPlaceholder.SetDimensions((int)(objectiveIconPlaceholder.height / objectiveIconPlaceholder.aspectRatio), objectiveIconPlaceholder.height);
+				objectiveIconPlaceholder.SetDimensions((int)(objectiveIconPlaceholder.height * objectiveIconPlaceholder.aspectRatio), objectiveIconPlaceholder.height);
 			}
 		}
 
@@ -183,7 +183,7 @@ public class GUIPostLevelDialog : MonoBehaviour
 			_eventWaitingForRetryAsContinue = true;
 			retryButtonCentered.SetActive(true);
 			var label = retryButtonCentered.GetComponentInChildren<UILabel>();
-			label.text = "UIButtonContinue";
+			label.text = localizationManager.GetLocalizedString("UIButtonContinue");
 
 			retryButton.SetActive(false);
 			nextButton.SetActive(false);
