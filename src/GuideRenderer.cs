@@ -105,13 +105,13 @@ public class GuideRenderer : MonoBehaviour
                         DrawNormalGuide(simulationPath, offset);
                     }
 
-                    DrawSonicWaveGuide(simulationPath, firstCollisionIndex, useSuperGuide);
+                    DrawSonicWaveGuide(simulationPath, firstCollisionIndex, false /*useSecondaryMesh*/);
                 }
                 else // Custom mesh guide.
                 {
                     GuideParams guideParams = currentMasterPower.customGuideParams;
                     DrawMeshGuide(guideParams, simulationPath, collisionPoints, 0, firstCollisionIndex,
-                                  guideRectZCoordinate, useSuperGuide);
+                                  guideRectZCoordinate, false /*useSecondaryMesh*/);
                 }
             }
             else if (useGoodFnordSuperGuide)
