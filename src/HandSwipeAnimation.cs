@@ -101,8 +101,8 @@ public class HandSwipeAnimation : MonoBehaviour
         _handColor = _handTexture.color;
 
         Hashtable iTweenAttributes = new Hashtable();
-        iTweenAttributes["from"] = fadeIn ? 0 : 1;
-        iTweenAttributes["to"] = fadeIn ? 1 : 0;
+        iTweenAttributes["from"] = fadeIn ? 0f : 1f;
+        iTweenAttributes["to"] = fadeIn ? 1f : 0f;
         iTweenAttributes["time"] = 0.25f;
         iTweenAttributes["onupdate"] = "OnAlphaTweenUpdate";
         iTweenAttributes["onupdatetarget"] = gameObject;
