@@ -203,7 +203,7 @@ public class JSONDataPersistor : IDataPersistor
 		{
 			PDebug.LogError("Error while loading the json save file");
             PDebug.LogError(exc.StackTrace);
-            Delete();
+            data = null;
 		}
 
         return false;
@@ -313,7 +313,10 @@ public class JSONDataPersistor : IDataPersistor
 		object val;
 		dict.TryGetValue(key, out val);
 		if (val != null)
-			return System.Convert.ToInt32(val.ToString());
+		{
+			try { return System.Convert.ToInt32(val.ToString()); }
+			catch (System.Exception) { PDebug.LogError("Invalid value for " + key); }
+		}
 		
 		return defaultValue;
 	}
@@ -324,7 +327,10 @@ public class JSONDataPersistor : IDataPersistor
         dict.TryGetValue(Key, out val);
 
         if (val != null)
-            return System.Convert.ToInt64(val.ToString());
+        {
+            try { return System.Convert.ToInt64(val.ToString()); }
+            catch (System.Exception) { PDebug.LogError("Invalid value for " + Key); }
+        }
 
         return defaultValue;
     }
@@ -334,7 +340,10 @@ public class JSONDataPersistor : IDataPersistor
 		object val;
 		dict.TryGetValue(key, out val);
 		if (val != null)
-			return System.Convert.ToBoolean(val.ToString());
+		{
+			try { return System.Convert.ToBoolean(val.ToString()); }
+			catch (System.Exception) { PDebug.LogError("Invalid value for " + key); }
+		}
 		
 		return defaultValue;
 	}
@@ -343,7 +352,7 @@ public class JSONDataPersistor : IDataPersistor
 	{
 		object val;
 		dict.TryGetValue(key, out val);
-		if (val != null)
+		if (val is string)
 			return (string)val;
 
 		return defaultValue;
@@ -353,7 +362,7 @@ public class JSONDataPersistor : IDataPersistor
     {
         object val;
         dict.TryGetValue(key, out val);
-        if (val != null)
+        if (val is List<object>)
         {
             List<string> listOut = new List<string>();
 
@@ -408,10 +417,17 @@ public class JSONDataPersistor : IDataPersistor
 
         foreach (string element in input)
         {
-            T dataElement = new T();
-            dataElement.ConstructFromString(element);
+            try
+            {
+                T dataElement = new T();
+                dataElement.ConstructFromString(element);
 
-            listOut.Add(dataElement);
+                listOut.Add(dataElement);
+            }
+            catch (System.Exception)
+            {
+                PDebug.LogError("Failed to parse data string " + element);
+            }
         }
 
         return listOut;
