@@ -117,9 +117,8 @@ public class Key : PegglePhysicsComponent
             }
 
             Vector3 boxSize = _boxCollider.size;
-            Vector3 scale = _transform.localScale;
-            float up = boxSize.x * scale.x * .5f;
-            float right = boxSize.y * scale.y * .5f;
+            float up = boxSize.x * .5f;
+            float right = boxSize.y * .5f;
 
             Vector3 pos = _transform.position;
             _physPolyPoints[0] = _transform.TransformPoint(-up, -right, 0f) - pos;
