@@ -79,6 +79,7 @@ public class LevelManager : MonoBehaviour
 			}
 
 			levelNames.InsertRange(insertIndex, manifest.levelNames);
+			_cachedMaxStars = -1;
 		}
 	}
 
@@ -141,6 +142,7 @@ public class LevelManager : MonoBehaviour
 
 		//See if level is in a series and what it is relative to other levels
 		_currentLevelSeriesIndex = -1;
+		_seriesLevelCount = 0;
 		if (_currentLevelIndex >= 0)
 		{
 			LevelInfo currentLevelInfo = levelNames[_currentLevelIndex];
@@ -322,10 +324,11 @@ public class LevelManager : MonoBehaviour
 		}
 		else
 		{
+			bool wasLoadInProgress = _loadInProgress;
 			DoSceneLoad(name);
 
 			// set based on whether load was successful
-			didLoadLevel = Application.isLoadingLevel;
+			didLoadLevel = !wasLoadInProgress && _loadInProgress;
 		}
 
 		return didLoadLevel;
@@ -370,7 +373,7 @@ public class LevelManager : MonoBehaviour
 	private IEnumerator DelayedLoadLevelCoroutine(string sceneName)
 	{
 		yield return new WaitForSeconds(PostBundleDownloadDelay);
-		LoadLevel(sceneName);
+		LoadLevel(sceneName, allowLoadMidSeries: true);
 	}
 
 	public void LoadFirstLevelInSeries()
@@ -503,7 +506,7 @@ public class LevelManager : MonoBehaviour
 
 	public bool IsFinalLevelInSeries()
 	{
-		return _currentLevelSeriesIndex == _seriesLevelCount - 1;
+		return _currentLevelSeriesIndex >= 0 && _currentLevelSeriesIndex == _seriesLevelCount - 1;
 	}
 
 	public void ClearLevelSeriesData()
