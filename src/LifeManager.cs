@@ -34,8 +34,8 @@ public class LifeManager : ABTestable
     
     private LifeManager(){
         _persistedDataManager = PersistedDataManager.instance;
-        UpdateLocalNotification();
         CalculateLifeRefillTime(DefaultLifeRefillTimeMinutes);
+        UpdateLocalNotification();
     }
 
     public static int CalculateMaxLives()
@@ -247,7 +247,7 @@ public class LifeManager : ABTestable
             ABTestManager.TryConvertValueAbsolute(strValue, ref lifeRefillTime, 1);
             CalculateLifeRefillTime(lifeRefillTime);
         }
-        else if (variables.TryGetValue(ABTestVariableLifeMaxCountRelative, out strValue))
+        if (variables.TryGetValue(ABTestVariableLifeMaxCountRelative, out strValue))
         {
             ABTestManager.TryConvertValueAbsolute(strValue, ref _lifeMaxCountAdjustment, 0);
         }
