@@ -20,6 +20,10 @@ public class LocalNotificationManager : MonoBehaviour
 	private LocalNotificationManager()
 	{
 		this.GetAndroidLocalNotificationPlugin();
+	}
+
+	private void Awake()
+	{
 		this.RegisterForEvents();
 	}
 
