@@ -73,7 +73,7 @@ public class LockShotWhileMoving : MonoBehaviour {
     }
 
     void OnDestroy() {
-        Managers.boardManager.shotCompleteLock.Release(this);
+        Managers.boardManager.shotCompleteLock.Release(gameObject);
         Managers.boardManager.OnShotFinished -= HandleOnShotFinished;
         Managers.boardManager.OnStateChanged -= HandleOnStateChanged;
     }
