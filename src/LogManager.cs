@@ -31,7 +31,7 @@ public class LogManager : MonoBehaviour
 
 			Hashtable hashtable = new Hashtable();
 			hashtable["event"] = "Level started";
-			hashtable["level"] = SceneManager.GetActiveScene();
+			hashtable["level"] = SceneManager.GetActiveScene().name;
 			this.log(hashtable);
 		}
 	}
