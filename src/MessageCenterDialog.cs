@@ -77,6 +77,7 @@ public class MessageCenterDialog : MonoBehaviour {
 	private void BuildMessageList(List<MessageData> messages)
 	{
 		// Create new rows if necessary
+		_selectedMessages.Clear();
 		int numMessages = messages.Count;
 		int numRows = _rows.Count;
 		for (int i = 0; i < numMessages; ++i)
