@@ -301,11 +301,11 @@ public class MessageManager : MonoBehaviour, ABTestable
 			// in this case, we want a lower sent time to be higher in the return list
 			if (IsMessageGrant(a.requestType))
 			{
-				return (b.sentTime > a.sentTime) ? 1 : -1;
+				return b.sentTime.CompareTo(a.sentTime);
 			}
 			else
 			{
-				return (b.sentTime > a.sentTime) ? -1 : 1;
+				return a.sentTime.CompareTo(b.sentTime);
 			}
 		}
 	}
@@ -354,9 +354,9 @@ public class MessageManager : MonoBehaviour, ABTestable
 		if (appFriendCount + nonAppFriendCount > 0)
 		{
 			if (appFriends != null)
-				Array.Sort(appFriends, RandomSort);
+				ShuffleFriendIDs(appFriends);
 			if (nonAppFriends != null)
-				Array.Sort(nonAppFriends, RandomSort);
+				ShuffleFriendIDs(nonAppFriends);
 
 			// add friends who play the game first
 			int i = 0;
@@ -455,6 +455,17 @@ public class MessageManager : MonoBehaviour, ABTestable
     {
         return UnityEngine.Random.value.CompareTo(0.5f);
     }
+
+	private void ShuffleFriendIDs(string[] ids)
+	{
+		for (int i = ids.Length - 1; i > 0; i--)
+		{
+			int j = UnityEngine.Random.Range(0, i + 1);
+			string tmp = ids[i];
+			ids[i] = ids[j];
+			ids[j] = tmp;
+		}
+	}
 	
 	void OnMessageRecipientsSelected(List<string> friendIDs)
 	{
