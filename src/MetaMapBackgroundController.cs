@@ -139,7 +139,7 @@ public class MetaMapBackgroundController : MonoBehaviour
 				float finalY = SetMapRootY (rootPosition.y + deltaY);
 
 				// Handle overscrolling UI indicator
-				float unclampedNewY = finalY + deltaY;
+				float unclampedNewY = rootPosition.y + deltaY;
 				if (!_hasMomentum) {
 						// If we're not in the middle of the impulse application, we should check to see if we should
 						// indicate overscrolling.
@@ -161,9 +161,11 @@ public class MetaMapBackgroundController : MonoBehaviour
 								}
 						} else {
 								MetaMapManager.instance.uiController.SetOverscrollIndicatorAlpha (0.0f, 0.0f);
+								_unclampedY = finalY;
 						}
 				} else {
 						MetaMapManager.instance.uiController.SetOverscrollIndicatorAlpha (0.0f, 0.0f);
+						_unclampedY = finalY;
 				}
 		}
 
@@ -185,7 +187,7 @@ public class MetaMapBackgroundController : MonoBehaviour
 						_boundsList.Add (metamapCollider.size); // Append list so we can keep track of metamap consistency when scaling.
 
 						_size = _boundsList [0];
-						float totalSize = _size.y;
+						float totalSize = _boxCollider.size.y;
 						for (int i = 1, max = _boundsList.Count; i < max; i++) {
 								_size.y += _boundsList [i].y;
 						}
