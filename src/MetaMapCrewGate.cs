@@ -75,7 +75,7 @@ public class MetaMapCrewGate : MetaMapClickable
 		{
 			_panning = true;
 		}
-		else if(e.State == TouchScript.Gestures.Gesture.GestureState.Ended)
+		else if(e.State == TouchScript.Gestures.Gesture.GestureState.Ended || e.State == TouchScript.Gestures.Gesture.GestureState.Cancelled || e.State == TouchScript.Gestures.Gesture.GestureState.Failed)
 		{
 			_panning = false;
 		}
