@@ -74,7 +74,7 @@ public class MetaMapFriendDataManager : MonoBehaviour
 
             // We roll through the friend's levels backwards until we find the most recent one that has a meta map node.
             MetaMapNode node = null;
-            for (int i=friendData.maxLevelPlayed-1; i >= 0; --i)
+            for (int i=Mathf.Min(friendData.maxLevelPlayed, levelManager.levelNames.Count)-1; i >= 0; --i)
             {
                 var sceneName = levelManager.levelNames[i].sceneName;
                 node = metamapManager.GetNodeForLevel(sceneName);
@@ -148,9 +148,15 @@ public class MetaMapFriendDataManager : MonoBehaviour
     {
         foreach(MetaMapFriendData mapData in _friendDataMap.Values)
         {
+            GameObject pending = null;
+            if (_pendingFriendIndicators.TryGetValue(mapData.fbid, out pending) && pending != null)
+            {
+                mapData.friendPic = pending;
+            }
             CleanupFriendData(mapData);
         }
 
+        _pendingFriendIndicators.Clear();
         _friendDataMap.Clear();
 		_friendsIndicators.Clear();
     }
