@@ -71,6 +71,7 @@ public class MetaMapHUD : MonoBehaviour
     {
         SharedManagers.facebookManager.OnLoginChanged -= OnFBLoginChanged;
         MessageManager.instance.OnMessageCountUpdated -= OnMessageCountUpdated;
+        _metaMapUIController.OnUIBlockUpdated -= OnUIBlockUpdated;
     }
 
 	private void OnUIBlockUpdated(bool blockActive)
@@ -100,7 +101,7 @@ public class MetaMapHUD : MonoBehaviour
             messagesButton.SetActive(true);
             messageCountText.text = MessageManager.instance.GetMessageCountForDisplay();
             messagesFacebookButton.SetActive(false);
-            messageCountText.gameObject.SetActive(false);
+            messageCountText.gameObject.SetActive(true);
         }
         else
         {
