@@ -309,12 +309,12 @@ public class MetaMapManager : MonoBehaviour, ABTestable
 
     private static int SortMapNodeByLevelIndex(MetaMapNode a, MetaMapNode b)
     {
-        return (a.GetLevelSceneIndex() < b.GetLevelSceneIndex()) ? -1 : 1;
+        return a.GetLevelSceneIndex().CompareTo(b.GetLevelSceneIndex());
     }
 
     static int SortCrewGateByLevelIndex(MetaMapCrewGate a, MetaMapCrewGate b)
     {
-        return (SharedManagers.levelManager.GetLevelIndex(a.unlockedLevelName) < SharedManagers.levelManager.GetLevelIndex(b.unlockedLevelName)) ? -1 : 1;
+        return SharedManagers.levelManager.GetLevelIndex(a.unlockedLevelName).CompareTo(SharedManagers.levelManager.GetLevelIndex(b.unlockedLevelName));
     }
 
     public MetaMapCrewGate GetCrewGateForLevel(string levelName)
@@ -847,6 +847,20 @@ public class MetaMapManager : MonoBehaviour, ABTestable
                     if (ABTestManager.TryConvertValueAbsolute(value, ref isON))
                     {
                         ageGateSettings = isON ? (int) AgeGateTOSDialog.AgeGateRequirement.COPPAandToS : (int) AgeGateTOSDialog.AgeGateRequirement.None;
+                    }
+                    break;
+                case ABTestToSSettingKey:
+                    bool isToSOn = false;
+                    if (ABTestManager.TryConvertValueAbsolute(value, ref isToSOn) && isToSOn)
+                    {
+                        ageGateSettings = (int) AgeGateTOSDialog.AgeGateRequirement.ToSOnly;
+                    }
+                    break;
+                case ABTestAgeGateSettingKey:
+                    bool isAgeGateOn = false;
+                    if (ABTestManager.TryConvertValueAbsolute(value, ref isAgeGateOn) && isAgeGateOn)
+                    {
+                        ageGateSettings = (int) AgeGateTOSDialog.AgeGateRequirement.COPPAOnly;
                     }
                     break;
             }
