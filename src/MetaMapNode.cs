@@ -95,7 +95,7 @@ public class MetaMapNode : MetaMapClickable
 		{
 			_panning = true;
 		}
-		else if (e.State == Gesture.GestureState.Ended)
+		else if (e.State == Gesture.GestureState.Ended || e.State == Gesture.GestureState.Cancelled || e.State == Gesture.GestureState.Failed)
 		{
 			_panning = false;
 		}
