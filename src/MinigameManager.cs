@@ -40,6 +40,7 @@ public class MinigameManager : MonoBehaviour
 		{
 			shouldActivateMinigame = false;
 			Managers.pegManager.OnCrumbleComplete -= ActivateMinigame;
+			Managers.objectRegistry.feverStarUI.OnMaxStarPop -= ActivateMinigame;
 		}
 	}
 
@@ -66,6 +67,7 @@ public class MinigameManager : MonoBehaviour
 		Managers.objectRegistry.minigamePrompt.Activate();
 		_minimumPlayTimeMet = false;
 		this.InvokeAsync(minimumPlayTime, MinimumPlayTimeMet);
+		Managers.boardManager.AllowLevelToComplete -= CanLevelComplete;
 		Managers.boardManager.AllowLevelToComplete += CanLevelComplete;
 		MetricsManager.SendPELBERIXCustomEvents("2643", "FEVER", "mini_game", string.Empty, string.Empty, string.Empty, string.Empty, false);
 	}
@@ -82,6 +84,14 @@ public class MinigameManager : MonoBehaviour
 	private bool CanLevelComplete()
 	{
 		return _minimumPlayTimeMet;
+	}
+
+	private void OnDestroy()
+	{
+		if (Managers.boardManager != null)
+		{
+			Managers.boardManager.AllowLevelToComplete -= CanLevelComplete;
+		}
 	}
 
 	private System.Collections.IEnumerator LoadBlueberryPopAsync()
