@@ -48,19 +48,44 @@ namespace Nimble.Aruba
         }
 
         /// <summary>
-        /// Passes the raw handle rather than the SafeHandle itself, so no reference count is added
+        /// Passes the raw handle rather than the SafeHandle itself, holding a reference count
         /// for the call.
         /// </summary>
         public string getTriggerId()
         {
-            return NimbleBridge_ArubaTrigger_getTriggerId(this.handle);
+            bool added = false;
+            try
+            {
+                this.DangerousAddRef(ref added);
+                return NimbleBridge_ArubaTrigger_getTriggerId(this.handle);
+            }
+            finally
+            {
+                if (added)
+                {
+                    this.DangerousRelease();
+                }
+            }
         }
 
         public NimbleBridge_ArubaAction[] getActions()
         {
             // For a native list [p1, p2, 0] this yields two actions; a zero list pointer yields
             // null rather than an empty array.
-            IntPtr actionsPtr = NimbleBridge_ArubaTrigger_getActions(this.handle);
+            IntPtr actionsPtr;
+            bool added = false;
+            try
+            {
+                this.DangerousAddRef(ref added);
+                actionsPtr = NimbleBridge_ArubaTrigger_getActions(this.handle);
+            }
+            finally
+            {
+                if (added)
+                {
+                    this.DangerousRelease();
+                }
+            }
             return MarshalUtility.ConvertPtrToArray<NimbleBridge_ArubaAction>(
                 actionsPtr,
                 (IntPtr ptr) => new NimbleBridge_ArubaAction(ptr));
