@@ -64,7 +64,7 @@ public class NimbleBridge_ArubaService {
     }
 
 
-    [MonoPInvokeCallback ( typeof(RequestCallback) )]
+    [MonoPInvokeCallback ( typeof(OnRequestDelegate) )]
     private static void OnRequest(IntPtr triggerPtr, IntPtr errorPtr, IntPtr callbackDataPtr) 
     {
         //populate data
@@ -94,11 +94,12 @@ public class NimbleBridge_ArubaService {
     {
         var idPtr = MarshalUtility.ConvertArrayToPtr(triggerIds);
         var cbData = NimbleBridge_CallbackHelper.Get().MakeCallbackData(callback);
+        if (requestDelegate == null) requestDelegate = OnRequest;
 
         NimbleBridge_ArubaService_RequestTriggers(idPtr,
             MarshalUtility.ConvertDictionaryToMap(gameVariables),
             assetResolutions, assetResolutions.Length,
-            OnRequest,
+            requestDelegate,
             cbData
         );
     }
@@ -114,8 +115,10 @@ public class NimbleBridge_ArubaService {
         NimbleBridge_ArubaActionProvider provider)
     {
         var data = NimbleBridge_CallbackHelper.Get().MakeCallbackData(provider);
+        if (loadDelegate == null) loadDelegate = NimbleBridge_ArubaActionProvider.OnLoad;
+        if (runDelegate == null) runDelegate = NimbleBridge_ArubaActionProvider.OnRun;
         NimbleBridge_ArubaService_RegisterProvider(actionType, actionSubType, 
-            NimbleBridge_ArubaActionProvider.OnLoad, data,
-            NimbleBridge_ArubaActionProvider.OnRun, data);
+            loadDelegate, data,
+            runDelegate, data);
     }
 }
