@@ -131,7 +131,8 @@ public class NimbleBridge_FriendsNotificationService
 	public void Connect(ConnectCallback callback)
 	{
 		System.IntPtr callbackDataPtr = NimbleBridge_CallbackHelper.Get().MakeCallbackData(callback);
-		NimbleBridge_FriendsNotificationService_connect(OnConnectCallback, callbackDataPtr);
+		if (bridgeConnectCallback == null) bridgeConnectCallback = OnConnectCallback;
+		NimbleBridge_FriendsNotificationService_connect(bridgeConnectCallback, callbackDataPtr);
 	}
 
 	public void Disconnect()
@@ -152,7 +153,8 @@ public class NimbleBridge_FriendsNotificationService
 	public NotificationListener AddFriendsNotificationListener(NotificationCallback callback)
 	{
 		System.IntPtr callbackDataPtr = NimbleBridge_CallbackHelper.Get().MakeCallbackData(callback);
-		return new NotificationListener(NimbleBridge_FriendsNotificationService_addFriendsNotificationListener(OnNotificationCallback, callbackDataPtr));
+		if (bridgeNotificationCallback == null) bridgeNotificationCallback = OnNotificationCallback;
+		return new NotificationListener(NimbleBridge_FriendsNotificationService_addFriendsNotificationListener(bridgeNotificationCallback, callbackDataPtr));
 	}
 
 	public void RemoveFriendsNotificationListener(NotificationListener listener)
@@ -167,7 +169,8 @@ public class NimbleBridge_FriendsNotificationService
 	public DisconnectedListener AddFriendsDisconnectedListener(DisconnectedCallback callback)
 	{
 		System.IntPtr callbackDataPtr = NimbleBridge_CallbackHelper.Get().MakeCallbackData(callback);
-		return new DisconnectedListener(NimbleBridge_FriendsNotificationService_addFriendsDisconnectedListener(OnDisconnectedCallback, callbackDataPtr));
+		if (bridgeDisconnectedCallback == null) bridgeDisconnectedCallback = OnDisconnectedCallback;
+		return new DisconnectedListener(NimbleBridge_FriendsNotificationService_addFriendsDisconnectedListener(bridgeDisconnectedCallback, callbackDataPtr));
 	}
 
 	public void RemoveFriendsDisconnectedListener(DisconnectedListener listener)
