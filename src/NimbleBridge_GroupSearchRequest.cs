@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// <para>Represents a group search request.</para>
@@ -114,7 +115,7 @@ public class NimbleBridge_GroupSearchRequest
                 NimbleBridge_Log.LOGES("Groups", "Attribute name cannot be empty.");
                 return false;
             }
-            queryParamValues.Add(attributeName + "=" + value);
+            queryParamValues.Add(attributeName + "=" + value.ToString(CultureInfo.InvariantCulture));
             return true;
         }
             
@@ -139,7 +140,7 @@ public class NimbleBridge_GroupSearchRequest
                 NimbleBridge_Log.LOGES("Groups", "Attribute minValue must be less than maxValue.");
                 return false;
             }
-            queryParamValues.Add(attributeName + "=" + minValue + ":" + maxValue);
+            queryParamValues.Add(attributeName + "=" + minValue.ToString(CultureInfo.InvariantCulture) + ":" + maxValue.ToString(CultureInfo.InvariantCulture));
             return true;
         }
 
@@ -176,12 +177,12 @@ public class NimbleBridge_GroupSearchRequest
             string filter = attributeName + "=";
             if (hasMinValue)
             {
-                filter += minValue;
+                filter += minValue.ToString(CultureInfo.InvariantCulture);
             }
             filter += ":";
             if (hasMaxValue)
             {
-                filter += maxValue;
+                filter += maxValue.ToString(CultureInfo.InvariantCulture);
             }
             queryParamValues.Add(filter);
             return true;
