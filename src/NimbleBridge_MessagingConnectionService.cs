@@ -79,7 +79,8 @@ public class NimbleBridge_MessagingConnectionService
 
         IntPtr callbackData = callbackHelper.MakeCallbackData(callback);
 
-        NimbleBridge_MessagingConnectionService_connect(OnConnectCallback, callbackData);
+        if (connectCallback == null) connectCallback = OnConnectCallback;
+        NimbleBridge_MessagingConnectionService_connect(connectCallback, callbackData);
     }
 
     public void Disconnect()
@@ -93,7 +94,8 @@ public class NimbleBridge_MessagingConnectionService
 
         IntPtr callbackData = callbackHelper.MakeCallbackData(callback);
 
-        NimbleBridge_MessagingConnectionService_reconnect(OnConnectCallback, callbackData);
+        if (reconnectCallback == null) reconnectCallback = OnConnectCallback;
+        NimbleBridge_MessagingConnectionService_reconnect(reconnectCallback, callbackData);
     }
 
     public DisconnectedListener AddDisconnectedListener(DisconnectedCallback callback)
@@ -102,7 +104,8 @@ public class NimbleBridge_MessagingConnectionService
 
         var callbackData = callbackHelper.MakeCallbackData(callback);
 
-        var listener = NimbleBridge_MessagingConnectionService_addDisconnectedListener(OnDisconnectedCallback, callbackData);
+        if (disconnectedCallback == null) disconnectedCallback = OnDisconnectedCallback;
+        var listener = NimbleBridge_MessagingConnectionService_addDisconnectedListener(disconnectedCallback, callbackData);
 
         return new DisconnectedListener(listener);
     }
