@@ -22,7 +22,7 @@ public class PMMathUtils
 
         for (int i = 0; i < listCount; ++i)
         {
-            weightTotal += weightFunction(list[i]);
+            weightTotal += Mathf.Max(weightFunction(list[i]), 0);
         }
 
         // Decide a random amount of that total.
