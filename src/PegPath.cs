@@ -52,6 +52,8 @@ public class PegPath : MonoBehaviour
 				{
 					slides++;
 					sectionSum = 0;
+					if (isFirstGapInLoop)
+						pegsInFirstGap = 0;
 				}
                 
             }
