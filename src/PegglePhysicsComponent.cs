@@ -287,7 +287,12 @@ public class PhysCommon
   
   public static float GetCanonicalAngleRad(float theRad)
   {
-	  return (theRad < 0 || theRad >= 2.0f*PhysCommon.PHYS_PI) ? theRad%(2.0f*PhysCommon.PHYS_PI) : theRad;
+	  if (theRad < 0 || theRad >= 2.0f*PhysCommon.PHYS_PI)
+	  {
+		  float aRad = theRad%(2.0f*PhysCommon.PHYS_PI);
+		  return aRad < 0 ? aRad + 2.0f*PhysCommon.PHYS_PI : aRad;
+	  }
+	  return theRad;
   }
 }
 
