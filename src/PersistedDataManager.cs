@@ -179,8 +179,15 @@ public class PersistedDataManager : MonoBehaviour
 
 						if ( wasXMLLoaded )
 						{
+							// Write the migrated data locally before removing the old XML
+							_localSaveDataNeedsUpdate = true;
+							DoLocalSave(false);
+
 							// Remove old XML
-							xmlPersistor.Delete(); 
+							if (!_localSaveDataNeedsUpdate)
+							{
+								xmlPersistor.Delete(); 
+							}
 						}
                     }
                     else
@@ -378,17 +385,15 @@ public class PersistedDataManager : MonoBehaviour
                 try
                 {
                     jsonPersistor.data = _persistedData;
-                    jsonPersistor.Save();
+                    _localSaveDataNeedsUpdate = !jsonPersistor.Save();
                 }
                 catch (System.Exception e)
                 {
                     PDebug.LogError("<PersistedDataManager> Failed to save data to " + Application.persistentDataPath + "/persistedData.json, " + e);
                 }
-
-                _localSaveDataNeedsUpdate = false;
             }
             
-            _needSave = false;
+            _needSave = _localSaveDataNeedsUpdate;
 
 			// Update save data online
             if ( doOnlineSave)
