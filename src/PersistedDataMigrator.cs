@@ -35,9 +35,8 @@ public class PersistedDataMigrator
             originalDataVersion = data.schemaVersion;
         }
 
-        do
+        while (toReturn != null && toReturn.schemaVersion < expectedSaveDataVersion)
             toReturn = Migrate(toReturn, toReturn.schemaVersion);
-        while (toReturn != null && toReturn.schemaVersion < expectedSaveDataVersion);
 
         // Gets the status flag for the telemetry data
         if (toReturn != null)
