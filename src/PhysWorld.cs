@@ -352,7 +352,7 @@ public class PhysWorld : PhysShapeContainer
         {
             mCollisionInfoList.Add(new CollisionInfo((PhysShapeCircle)io_collider, io_collidee));
         }
-        else
+        else if (io_collidee is PhysShapeCircle)
         {
             mCollisionInfoList.Add(new CollisionInfo((PhysShapeCircle)io_collidee, io_collider));
         }
