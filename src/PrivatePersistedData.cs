@@ -66,8 +66,9 @@ public class PrivatePersistedData : Endure.PersistableData
 		resolved.boughtPOLExtraBalls = attempted.boughtPOLExtraBalls || onServer.boughtPOLExtraBalls;
 		resolved.hasSentFBRequest = attempted.hasSentFBRequest || onServer.hasSentFBRequest;
 		resolved.roundID = Math.Max(attempted.roundID, onServer.roundID);
+		int attemptedMaxLevelPlayed = attempted.maxLevelPlayed;
 		resolved.maxLevelPlayed = Math.Max(attempted.maxLevelPlayed, onServer.maxLevelPlayed);
-		resolved.localNotificationEnabled = attempted.localNotificationEnabled || onServer.localNotificationEnabled;
+		resolved.localNotificationEnabled = attempted.localNotificationEnabled;
 		resolved.hasShownMasterCreditTutorial = attempted.hasShownMasterCreditTutorial || onServer.hasShownMasterCreditTutorial;
 
 		// Levels: start from the attempted save, then merge in the server's copy of each level.
@@ -112,7 +113,7 @@ public class PrivatePersistedData : Endure.PersistableData
 
 		MergeCrewGateData(attempted, onServer, resolved);
 
-		if (onServer.maxLevelPlayed > attempted.maxLevelPlayed)
+		if (onServer.maxLevelPlayed > attemptedMaxLevelPlayed)
 		{
 			resolved.hasCompletedAllAvailableContent = onServer.hasCompletedAllAvailableContent;
 		}
@@ -305,10 +306,10 @@ public class PrivatePersistedData : Endure.PersistableData
 			{
 				DateTime serverEndTime = DateTime.MinValue;
 				DateTime attemptedEndTime = DateTime.MinValue;
-				DateTime.TryParse(onServer.crewGateTimerEndTime, out serverEndTime);
+				bool serverHasEndTime = DateTime.TryParse(onServer.crewGateTimerEndTime, out serverEndTime);
 				DateTime.TryParse(attempted.crewGateTimerEndTime, out attemptedEndTime);
 
-				if (serverEndTime < attemptedEndTime)
+				if (serverHasEndTime && serverEndTime < attemptedEndTime)
 				{
 					newSave.crewGateTimerEndTime = onServer.crewGateTimerEndTime;
 				}
