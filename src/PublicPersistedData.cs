@@ -413,7 +413,7 @@ public class InventoryItemData : StringConstructable, ICloneable
 			return false;
 		}
 		
-		return extraSeeded.Contains(levelDescriptiveName);
+		return ("_" + extraSeeded).Contains("_" + levelDescriptiveName + "_");
 	}
 	
 	public void RecordExtraSeeded(string levelDescriptiveName)
