@@ -81,7 +81,7 @@ public class RedPegObjective : LevelObjective
 
 	static private int ComparePegsByHeight(Peg p1, Peg p2)
 	{
-		return p1.transform.position.y > p2.transform.position.y ? -1 : 1;
+		return p2.transform.position.y.CompareTo(p1.transform.position.y);
 	}
 
 	#endregion Public Methods
