@@ -233,7 +233,7 @@ public class ScoreManager : PeggleSerializableManager, ABTestable
 
         for (int i = _multiplierIndex; i > 0; i--)
         {
-            if (multiplierThresholds[i] > 0)
+            if (i < multiplierThresholds.Length && multiplierThresholds[i] > 0)
             {
                 break;
             }
