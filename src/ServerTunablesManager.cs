@@ -213,6 +213,7 @@ public class ServerTunablesManager : MonoBehaviour
         }
 
         _strings.Clear();
+        _objects.Clear();
         foreach (var key in decoded.Keys)
         {
             var subdictionary = decoded[key] as Dictionary<string, object>;
@@ -267,8 +268,17 @@ public class ServerTunablesManager : MonoBehaviour
             {
                 if (!string.IsNullOrEmpty(newContents))
                 {
+                    var previousVersion = _latestVersion;
+                    var previousText = _latestText;
                     _latestVersion = downloadedVersion;
                     _latestText = newContents;
+                    if (!ValidateLoadedData(null))
+                    {
+                        _latestVersion = previousVersion;
+                        _latestText = previousText;
+                        TunablesLoaded(TunablesSource.Cache);
+                        return;
+                    }
                     ProcessLoadedData();
 
                     PersistMostRecentData();
@@ -288,6 +298,7 @@ public class ServerTunablesManager : MonoBehaviour
                     var dataRequest = StartCoroutine(DoDownload(_dataDownloadURL, onContentDLComplete, delegate()
                     {
                         PDebug.Log("Error downloading server vars update");
+                        TunablesLoaded(TunablesSource.Cache);
                     }));
                 }
                 else
@@ -302,6 +313,7 @@ public class ServerTunablesManager : MonoBehaviour
             var versionRequest = StartCoroutine(DoDownload(_dataVersionDownloadURL, onVersionDLComplete, delegate()
             {
                 PDebug.Log("Error checking server vars version");
+                TunablesLoaded(TunablesSource.Cache);
             }));
         }
         else
@@ -344,8 +356,12 @@ public class ServerTunablesManager : MonoBehaviour
 
     private bool IsNewerVersion(string checkMe, string againstSavedVersion)
     {
-        var checkMeInt = Int32.Parse(checkMe);
-        var savedInt = Int32.Parse(againstSavedVersion);
+        int checkMeInt;
+        int savedInt;
+        if (!Int32.TryParse(checkMe, out checkMeInt) || !Int32.TryParse(againstSavedVersion, out savedInt))
+        {
+            return false;
+        }
         return checkMeInt > savedInt;
     }
 
