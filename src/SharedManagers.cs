@@ -358,7 +358,7 @@ public class SharedManagers : MonoBehaviour
 			   countryCode == "RO" ||
 			   countryCode == "SK" ||
 			   countryCode == "SI" ||
-			   countryCode == "UK" ||
+			   countryCode == "GB" ||
 			   countryCode == "AL" ||
 			   countryCode == "AD" ||
 			   countryCode == "BA" ||
