@@ -208,6 +208,7 @@ public class Shooter : MonoBehaviour {
 
         Managers.masterPowersManager.OnMasterPowerActivate -= OnMasterPowerActivate;
         Managers.masterPowersManager.OnMasterPowerDeactivate -= OnMasterPowerDeactivate;
+        Managers.masterPowersManager.OnMasterChanged -= OnMasterChanged;
 
         Managers.boardManager.OnStateChanged -= OnBoardStateChanged;
         Managers.boardManager.OnShotFinished -= OnShotFinished;
