@@ -100,6 +100,7 @@ public class ShooterCharacter : MonoBehaviour {
 
 	public void OnFeverInactive() {
 		_feverActive = false;
+		PlayActivePowerAnimation();
 	}
 
 	public void OnMasterPowerActive() {
@@ -201,6 +202,7 @@ public class ShooterCharacter : MonoBehaviour {
 		if (!_powerActive || _feverActive || _characterAnimation == null) return;
 		_characterAnimation.Play(CharacterAnimation.State.ShooterActivePower);
 		float delay = Random.Range(activePowerAnimationLengthMin, activePowerAnimationLengthMax);
+		StopCoroutine("WaitAndPlayPowerAnimation");
 		StartCoroutine("WaitAndPlayPowerAnimation", delay);
 	}
 
