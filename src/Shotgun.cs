@@ -184,7 +184,7 @@ public class Shotgun : MasterPower
             Transform beeTransform = bee.transform;
             beeTransform.localPosition = localPosition;
             beeTransform.localRotation = nominalRotation;
-            beeTransform.localScale = shooter.ballGraphicsScale * Vector3.one * (spinAnimationMaxScale - _spinningScaleDiff * (1f + 0.5f * spinningAnimation));
+            beeTransform.localScale = shooter.ballGraphicsScale * Vector3.one * (spinAnimationMaxScale - _spinningScaleDiff * (0.5f + 0.5f * spinningAnimation));
 
             UpdateBeeFacing(bee, localPosition.y);
         }
@@ -281,6 +281,7 @@ public class Shotgun : MasterPower
             shooter.ballColliderSize = _originalColliderSize * shotgunBallScale;
 
             pegManager.isPulseFxEnabled = false;
+            pegManager.OnPegTouched -= OnPegHit;
             pegManager.OnPegTouched += OnPegHit;
         }
         else // Restore shooter to normal if shotgun turned off
