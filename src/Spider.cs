@@ -123,7 +123,7 @@ public class Spider : PegglePhysicsComponent
 
 				Transform transform = star.transform;
 				transform.localPosition = starCenter;
-				transform.localScale = Vector3.one * ( maxStarScale - _starScaleDiff * ( 1.0f + 0.5f * sinAngle ) );
+				transform.localScale = Vector3.one * ( maxStarScale - _starScaleDiff * ( 0.5f + 0.5f * sinAngle ) );
 			}
 		}
 	}
