@@ -133,8 +133,11 @@ public class StageRemixSpinDialog : MonoBehaviour
 						} else {
 							for (int i=0; i<len; i++) {
 								string[] pair = pairStrings[i].Split(new []{':'});
-								// Entries that do not split into exactly two parts are skipped,
-								// yet the set still counts as written.
+								// An entry that does not split into exactly two parts rejects
+								// the whole set, so the defaults are used.
+								if (pair.Length!=2) {
+									throw new FormatException(pairStrings[i]);
+								}
 								if (pair.Length==2) {
 									MasterPowersManager.MasterPowerID masterPowerID = (MasterPowersManager.MasterPowerID)Enum.Parse(typeof(MasterPowersManager.MasterPowerID), pair[0]);
 									int weight = int.Parse(pair[1]);
@@ -310,10 +313,9 @@ public class StageRemixSpinDialog : MonoBehaviour
 		_chosenSpriteStartingScale = _chosenSpriteTransform.localScale;
 		
 		MasterPowersManager masterPowersManager = Managers.masterPowersManager;
-		MasterPower masterPower = masterPowersManager.currentMasterPower;
 		
-		masterPowersManager.defaultMasterPowerID = masterPower.masterPowerID;
-		masterPowersManager.SetCurrentMaster(masterPower.masterPowerID, false);
+		masterPowersManager.defaultMasterPowerID = _chosenMaster;
+		masterPowersManager.SetCurrentMaster(_chosenMaster, false);
 		Managers.bossBattleManager.RefreshPlayerMasterPower();
 
 		Managers.soundManager.RemixSpinStop(_chosenMaster);
