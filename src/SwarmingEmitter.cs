@@ -96,6 +96,7 @@ public class Boid
         sep *= flock.separationWeight;
         ali *= flock.alignmentWeight;
         coh *= flock.cohesionWeight;
+        fl *= flock.followWeight;
 
         // Add the force vectors to acceleration
         var forces = sep + ali + coh + fl;
