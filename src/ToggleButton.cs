@@ -66,6 +66,7 @@ public class ToggleButton : PegglePhysicsComponent {
 
     private void OnDestroy()
     {
+        Managers.pegManager.OnPegRemoved -= OnPegRemoved;
         Managers.feverManager.OnFeverModeChanged -= OnFeverModeChanged;
     }
 
