@@ -406,7 +406,7 @@ namespace Tracking
 
         public void setModeDuration(UInt32 duration)
         {
-            addParameterAsUInt("sdur", duration);
+            addParameterAsUInt("mdur", duration);
         }
 
         public void setGameplayDuration(UInt32 duration)
