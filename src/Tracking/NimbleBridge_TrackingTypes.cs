@@ -131,7 +131,7 @@ namespace Tracking
                 return;
             }
 
-            m_eventData[key] = (System.Single)value;
+            m_eventData[key] = (System.Double)value;
         }
 
         public void addRequiredParameterAsJsonNode(string key, JSONNode value)
@@ -175,7 +175,7 @@ namespace Tracking
 
             if (value != 0 || allowZero)
             {
-                m_eventData[key] = (System.Single)value;
+                m_eventData[key] = (System.Double)value;
             }
         }
 
@@ -189,7 +189,7 @@ namespace Tracking
 
             if (value != 0 || allowZero)
             {
-                m_eventData[key] = (System.Single)value;
+                m_eventData[key] = (System.Double)value;
             }
         }
 
