@@ -66,11 +66,11 @@ namespace Tracking
         }
         public void setRecipients(JSONNode recipients)
         {
-            addParameterAsString("recipients", (string)recipients);
+            addParameterAsJsonNode("recipients", recipients);
         }
         public void setChallenger(JSONNode challenger)
         {
-            addParameterAsString("challenger", (string)challenger);
+            addParameterAsJsonNode("challenger", challenger);
         }
         public void setChallengeGUID(string challengeGUID)
         {
