@@ -46,7 +46,7 @@ namespace Tracking
         public void setPlayerIds(Dictionary<string, string> playerIds)
         {
             // The key will explain the meaning of the key/value pair.  Example: { "synergy": "<id>" }  or { "nucleus": "<id>" }
-            addParameterAsStringMap("playerid", playerIds, true);
+            addParameterAsStringMap("playerids", playerIds, true);
         }
     }
 }
