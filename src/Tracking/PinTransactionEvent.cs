@@ -173,6 +173,8 @@ namespace Tracking
             addRequiredParameterAsString("status", status);
 
             // Note: in general, the parties should be things like players, synergy ids, games, title management systems.
+            addParameterAsStringMap("party1id", party1Ids);
+            addParameterAsJsonNode("bal1", party1Balances);
 
         }
 
