@@ -1,7 +1,7 @@
 /*
  * Pops up a fever banner whose visible lines depend on the fever mode. Start pins the banner to
- * the local origin, keeping its z, and hides it. Activate fills the text and, on the first call
- * only, shows the banner and runs an elastic scale-in. That scale-in chains to a delayed
+ * the local origin, keeping its z, and hides it. Activate fills the text and, unless the banner
+ * is already showing, shows it and runs an elastic scale-in. That scale-in chains to a delayed
  * scale-out, after which the object hides itself again. While active, Update centers it on the
  * main camera and counter-scales it by the fever zoom so its on-screen size stays constant.
  */
@@ -29,7 +29,7 @@ public class UltraExtremeFeverText : MonoBehaviour
 	private Transform _textTransform;
 	
 	/// <summary>
-	/// Only ever set to true here, so calls to Activate after the first only refresh the text.
+	/// Cleared when the banner hides, so calls to Activate while it is showing only refresh the text.
 	/// </summary>
 	private bool _activated;
 
@@ -133,6 +133,7 @@ public class UltraExtremeFeverText : MonoBehaviour
 	
 	private void OnTweenOutComplete()
 	{
+		_activated = false;
 		gameObject.SetActive(false);
 	}
 	
