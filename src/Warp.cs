@@ -206,7 +206,7 @@ public class Warp : PegglePhysicsComponent
 		shape.mCollidable = false;
 		shape.mMoving = false;
 		
-		shapeComponent.gameObject.SetActive(false);
+		if (shapeComponent != null) shapeComponent.gameObject.SetActive(false);
 
 		// The warp effect plays at the entrance now and at the exit after warpTime.
 		effectManager.PlayParticleEffect(warpEffectPrefab, _transform.position + effectOffsetZ, null, _transform);
@@ -214,7 +214,7 @@ public class Warp : PegglePhysicsComponent
 		yield return new WaitForSeconds(warpTime);
 
 		//move the ball to after this one...
-		shapeComponent.gameObject.SetActive(true);
+		if (shapeComponent != null) shapeComponent.gameObject.SetActive(true);
 
 		Vector3 warpToPosition = warpTo.position; // copying to a local variable for a minor performance gain should this be called multiple times
 		
