@@ -220,6 +220,16 @@ public class ServiceTests {
 		}
 	}
 
+	// A friend who has played more levels than this version holds stands on its last node.
+	[Fact]
+	public void AFriendPastTheLastLevelStandsOnTheLastNode() {
+		using (var server = new Server()) {
+			LoggedInWithAFriend(server, friendLevel: 50);
+			Assert.NotNull(Commands.Find("node_level004").GetComponentInChildren<MetaMapFriendIndicator>());
+			Assert.Empty(Play.Errors);
+		}
+	}
+
 	[Fact]
 	public void AFriendOnThePlayersNodeStaysACountBesideThePlayerAfterALevel() {
 		using (var server = new Server()) {
