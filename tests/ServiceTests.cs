@@ -257,6 +257,16 @@ public class ServiceTests {
 		Assert.Empty(Play.Errors);
 	}
 
+	// A request of a kind this version does not know (one from a newer version) leaves the others readable.
+	[Fact]
+	public void ARequestOfAnUnknownKindLeavesTheOthersToAccept() {
+		string dir = Returning(lives: 3);
+		FacebookUser(dir, "token100", Request("r1", "GrantCoins", 1), Request("r2", "GrantLife", 1));
+		File.WriteAllText(InFolder(dir, "facebook_session.json"), "{}");
+		Play.Start(dataDir: dir);
+		Assert.Equal(1, MessageManager.instance.GetIncomingMessageCount());
+	}
+
 	[Fact]
 	public void AReturningPlayersMessagesOpenOverTheMapAtStart() {
 		string dir = Returning(lives: 2);
