@@ -110,6 +110,24 @@ public class BridgeTests {
 	}
 
 	[Fact]
+	public void TrackingLogsLargeNumbersExactly() {
+		Errors();
+		var modeExit = new Tracking.PinModeExitEvent("mode", "leave", 16777217);
+		modeExit.setGameplayDuration(16777219);
+		Assert.True(NimbleBridge_TrackingService.GetService().LogEvent(modeExit).IsNull());
+		Assert.EndsWith("\"mdur\":16777217,\"gdur\":16777219}}\n", File.ReadAllText(Path.Combine(Play.DataDir, "tracking.log")));
+	}
+
+	[Fact]
+	public void TrackingLogsATransactionWithTheFirstPartysIdsAndBalances() {
+		Errors();
+		var transaction = new Tracking.PinTransactionEvent("spend", "purchase", "free", "success", new Dictionary<string, string> { { "synergy", "42" } },
+			SimpleJSON.JSON.Parse("[{\"name\":\"coins\",\"amount\":5}]"));
+		Assert.True(NimbleBridge_TrackingService.GetService().LogEvent(transaction).IsNull());
+		Assert.EndsWith("\"party1id\":{\"synergy\":\"42\"},\"bal1\":[{\"name\":\"coins\",\"amount\":5}]}}\n", File.ReadAllText(Path.Combine(Play.DataDir, "tracking.log")));
+	}
+
+	[Fact]
 	public void BridgeCommandSendsTheTextAndShowsAnEmptyOneRefused() {
 		Errors();
 		string sent = Play.Do("bridge hello  there");
