@@ -132,7 +132,7 @@ namespace Nimble.Aruba
         /// Runs on whatever thread native code calls back on, so it does no more than unpack
         /// arguments and defer the user callback to the main thread.
         /// </summary>
-        [MonoPInvokeCallback(typeof(LoadCallback))]
+        [MonoPInvokeCallback(typeof(OnLoadDelegate))]
         private static void OnLoad(
             IntPtr actionPtr,
             IntPtr errorPtr,
@@ -155,7 +155,7 @@ namespace Nimble.Aruba
                 () => { callback(new NimbleBridge_ArubaAction(actionPtr), error); });
         }
 
-        [MonoPInvokeCallback(typeof(RunCallback))]
+        [MonoPInvokeCallback(typeof(OnRunDelegate))]
         private static void OnRun(
             IntPtr actionPtr,
             int eventInt,
