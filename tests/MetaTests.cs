@@ -159,6 +159,7 @@ public class MetaTests {
 		Play.Do("press playButton");
 		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 600));
 		Assert.Contains("GUIPostLevelDialog", ShootUntilDone(0, -35, 35, -40, 40, -30, 30, -45, 45));
+		Assert.Contains("retryButtonCentered: Continue", Play.Do("screen"));
 		Assert.Equal(35, Save.GetCoinBalance());
 		Play.Do("press retryButtonCentered");
 		string screen = Play.Do("frames 120");
