@@ -51,7 +51,7 @@ public class ObjectiveBanner : MonoBehaviour
             icon.SetDimensions(icon.width, (int)(icon.width / icon.aspectRatio));
         }
         else {
-            icon.SetDimensions((int)(icon.height / icon.aspectRatio), icon.height);
+            icon.SetDimensions((int)(icon.height * icon.aspectRatio), icon.height);
         }
 		
 		Managers.cameraFXManager.ShadeLevel(slideInTime, shadeColor);
