@@ -48,6 +48,17 @@ public class StartTests {
 	}
 
 	[Fact]
+	public void TheToSOnlyVariantAsksNoAge() {
+		string dir = Path.Combine(Path.GetTempPath(), "gametest-" + System.Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(Path.Combine(dir, "swrve_resources.json"), "{\"abtest_legalflows\":{\"tos_only\":\"true\"}}");
+		Assert.Contains("AgeGateToS(Clone)", Play.Start(dataDir: dir));
+		Play.Do("press acceptBtn");
+		EngineDriver.RunFrames(120);
+		Assert.Equal("level000", Application.loadedLevelName);
+	}
+
+	[Fact]
 	public void TooYoungPlayerCannotAccept() {
 		Play.Start();
 		Play.Do("press acceptBtn");
