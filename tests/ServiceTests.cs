@@ -246,6 +246,7 @@ public class ServiceTests {
 		FacebookUser(dir, "token100", Request("r1", "GrantLife", 1), Request("r2", "GrantLife", 30), Request("r3", "RequestLife", 0));
 		Play.Start(dataDir: dir);
 		LogIn();
+		Assert.Contains("messageCountText: 2", Play.Do("screen")); // the unread messages
 		Assert.DoesNotContain("\"r2\"", File.ReadAllText(InFolder(dir, "facebook_user.json")));
 		Play.Do("press messagesButton");
 		EngineDriver.RunFrames(60);
