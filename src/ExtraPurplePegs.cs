@@ -28,19 +28,24 @@ public class ExtraPurplePegs : Boost
             // there has been times when the game freezes because it couldn't
             // find a blue peg so this loop has been added to attempt a limited
             // amount of random selections
+            _boostedPeg = null;
             int tryCount = 0;
-            while (tryCount++ < 100)
+            while (bluePegs.Count > 0 && tryCount++ < 100)
             {
                 int index = Random.Range(0, bluePegs.Count);
-                _boostedPeg = bluePegs[index];
+                Peg candidate = bluePegs[index];
 
-                if (_boostedPeg.purpleStatus != Peg.AllowedState.Disallowed)
+                if (candidate.purpleStatus != Peg.AllowedState.Disallowed)
                 {
+                    _boostedPeg = candidate;
                     break;
                 }
             }
 
-            RevealBoostedPeg();
+            if (_boostedPeg != null)
+            {
+                RevealBoostedPeg();
+            }
             Managers.boardManager.OnStateChanged -= DetectFirstReadyToShoot;
         }
     }
