@@ -35,6 +35,11 @@ public class FramerateManager : MonoBehaviour
 		}
 	}
 
+	private void OnDestroy()
+	{
+		Preferences.OnPreferenceSet -= OnPreferenceSet;
+	}
+
 	private void OnPreferenceSet(string key, bool value)
 	{
 		if (key == "Show framerate")
