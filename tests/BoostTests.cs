@@ -113,6 +113,14 @@ public class BoostTests {
 	}
 
 	[Fact]
+	public void ExtraGreenPegWithNoBluePegLeftTurnsNone() {
+		Enter("level002", "boost005", new[] { "ExtraGreenPegs" }, "introDialogBoosts0/unlockedButton");
+		Assert.Equal(1, Pegs(Peg.Type.Green));
+		Assert.Equal(2, Pegs(Peg.Type.Red));
+		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
 	public void SuperMasterAndExtraBallsFromTheIntroDialog() {
 		// A first point of loss out of balls lets the player take extra balls into later levels.
 		Play.Start("boost003");
