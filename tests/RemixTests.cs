@@ -51,6 +51,7 @@ public class RemixTests {
 		MasterPowersManager.MasterPowerID chosen = Chosen(dialog);
 		Assert.True(EngineDriver.RunUntil(() => Managers.boardManager.state == BoardManager.State.ReadyToShoot, 1200));
 		Assert.Equal(chosen, Managers.masterPowersManager.currentMasterPower.masterPowerID);
+		Assert.Equal(chosen, Managers.masterPowersManager.defaultMasterPowerID); // the level's master from now on
 		Assert.NotEqual(MasterPowersManager.MasterPowerID.NONE, chosen);
 		Assert.Null(Play.Get<StageRemixSpinDialog>());
 		x = BucketX;
