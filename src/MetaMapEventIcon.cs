@@ -60,6 +60,8 @@ public class MetaMapEventIcon : MonoBehaviour
 		EventManager eventManager = SharedManagers.eventManager;
 		eventManager.OnEventAvailable -= OnEventAvailable;
 		eventManager.OnEventComplete -= OnEventComplete;
+		if (MetaMapManager.instance != null && MetaMapManager.instance.uiController != null)
+			MetaMapManager.instance.uiController.OnUIBlockUpdated -= OnUIBlockUpdated;
 	}
 
 	private void OnEventAvailable(EventData eventData)
