@@ -114,6 +114,16 @@ public class ServiceTests {
 	}
 
 	[Fact]
+	public void AnOldXmlSaveOutlivesAStopBeforeTheFirstSave() {
+		string dir = Folder();
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+		Assert.True(new XMLDataPersistor { data = new PersistedData { schemaVersion = 4, coinBalance = 321, playerID = "Unknown" } }.Save());
+		Play.Start(dataDir: dir, frames: 0);
+		Play.Start(dataDir: dir);
+		Assert.Equal(321, PersistedDataManager.instance.GetCoinBalance());
+	}
+
+	[Fact]
 	public void CloudSaveMergesTheAccountsProgressIntoAnotherInstall() {
 		using (var server = new Server()) {
 			string first = Returning();
