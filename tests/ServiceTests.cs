@@ -180,6 +180,14 @@ public class ServiceTests {
 	}
 
 	[Fact]
+	public void ALifeRechargeTestKeepsTheMaxLivesAdjustment() {
+		string dir = Returning();
+		File.WriteAllText(InFolder(dir, "swrve_resources.json"), "{\"global_level_tunables\":{\"life_recharge\":\"20\",\"life_max_count_adjustment\":\"2\"}}");
+		Play.Start(dataDir: dir);
+		Assert.Equal(7, LifeManager.CalculateMaxLives());
+	}
+
+	[Fact]
 	public void WithADeadNetworkFacebookLogInIsNotTried() {
 		string dir = Returning();
 		FacebookUser(dir);
