@@ -188,6 +188,20 @@ public class ServiceTests {
 	}
 
 	[Fact]
+	public void ABTestMultipliersKeepTheirDecimalPointOnADeviceThatWritesACommaDecimal() {
+		string dir = Folder();
+		File.WriteAllText(InFolder(dir, "swrve_resources.json"), "{\"level001_tunables\":{\"shot_count_multiplier\":\"1.5\"}}");
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try {
+			Play.Start("level001", dir);
+			Assert.Equal(15, Managers.boardManager.ballCount);
+		} finally {
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	[Fact]
 	public void WithADeadNetworkFacebookLogInIsNotTried() {
 		string dir = Returning();
 		FacebookUser(dir);
