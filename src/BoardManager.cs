@@ -1554,13 +1554,13 @@ public class BoardManager : PeggleSerializableManager, ABTestable
             warningDialog.dlgCloseCallback = closeCallback;
 
             LevelManager lvlMgr = SharedManagers.levelManager;
-            string firstLevel = Application.loadedLevelName;
-            if (lvlMgr.isLevelInSeries(firstLevel))
+            string finalLevel = Application.loadedLevelName;
+            if (lvlMgr.isLevelInSeries(finalLevel))
             {
-                firstLevel = lvlMgr.GetFinalLevelInSeries(firstLevel);
+                finalLevel = lvlMgr.GetFinalLevelInSeries(finalLevel);
             }
 
-            if (!lvlMgr.HasCompletedLevel(firstLevel) &&
+            if (!lvlMgr.HasCompletedLevel(finalLevel) &&
                 !PersistedDataManager.instance.GetUnlimitedLivesActive())
             {
                 warningDialog.ShowLoseLifeText();  
