@@ -451,11 +451,6 @@ public class MessageManager : MonoBehaviour, ABTestable
 		return _whitelistedCurrencyHash.Contains(currency) || _whitelistedLocaleHash.Contains(locale);
 	}
 
-	int RandomSort(string a, string b)
-    {
-        return UnityEngine.Random.value.CompareTo(0.5f);
-    }
-
 	private void ShuffleFriendIDs(string[] ids)
 	{
 		for (int i = ids.Length - 1; i > 0; i--)
