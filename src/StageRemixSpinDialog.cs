@@ -135,14 +135,13 @@ public class StageRemixSpinDialog : MonoBehaviour
 								string[] pair = pairStrings[i].Split(new []{':'});
 								// An entry that does not split into exactly two parts rejects
 								// the whole set, so the defaults are used.
-								if (pair.Length!=2) {
-									throw new FormatException(pairStrings[i]);
-								}
 								if (pair.Length==2) {
 									MasterPowersManager.MasterPowerID masterPowerID = (MasterPowersManager.MasterPowerID)Enum.Parse(typeof(MasterPowersManager.MasterPowerID), pair[0]);
 									int weight = int.Parse(pair[1]);
 									_masterWeights[masterPowerID] = weight;
 									_sumOfWeights+=weight;
+								} else {
+									throw new FormatException(pairStrings[i]);
 								}
 							}
 							wroteWeights=true;
