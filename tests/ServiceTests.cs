@@ -173,18 +173,10 @@ public class ServiceTests {
 	[Fact]
 	public void ABTestVariablesReachTheTestables() {
 		string dir = Returning();
-		File.WriteAllText(InFolder(dir, "swrve_resources.json"), "{\"global_level_tunables\":{\"life_max_count_adjustment\":\"2\",\"ab_test_id\":\"life test_1\"}}");
+		File.WriteAllText(InFolder(dir, "swrve_resources.json"), "{\"global_level_tunables\":{\"life_recharge\":\"20\",\"life_max_count_adjustment\":\"2\",\"ab_test_id\":\"life test_1\"}}");
 		Play.Start(dataDir: dir);
 		Assert.Equal(7, LifeManager.CalculateMaxLives());
 		Assert.Equal("lifetest1", MetricsManager.telemetry_abti);
-	}
-
-	[Fact]
-	public void ALifeRechargeTestKeepsTheMaxLivesAdjustment() {
-		string dir = Returning();
-		File.WriteAllText(InFolder(dir, "swrve_resources.json"), "{\"global_level_tunables\":{\"life_recharge\":\"20\",\"life_max_count_adjustment\":\"2\"}}");
-		Play.Start(dataDir: dir);
-		Assert.Equal(7, LifeManager.CalculateMaxLives());
 	}
 
 	[Fact]
