@@ -56,6 +56,8 @@ public static class Play {
 	// once from a throwaway load of the same assemblies (whose type initializers may run there without harm).
 	static void RestoreStatics() {
 		if (_statics == null) {
+			// read with a scratch save folder, so that they hold nothing of the prepared save of the first run
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N")));
 			_home = Application.persistentDataPath;
 			_statics = new List<KeyValuePair<FieldInfo, object>>();
 			var context = new AssemblyLoadContext("statics", true);
@@ -78,6 +80,7 @@ public static class Play {
 					}
 				}
 			context.Unload();
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 		}
 		// A path under the save folder of the run the values were read in (a cache folder) moves to this run's.
 		foreach (KeyValuePair<FieldInfo, object> s in _statics)
