@@ -244,6 +244,18 @@ public class ServiceTests {
 		}
 	}
 
+	// On a start where the server can't be reached, a new friend's data fails to load and the friend cached earlier stays on the map.
+	[Fact]
+	public void WithTheServerUnreachableTheFriendCachedEarlierStaysOnTheMap() {
+		string dir;
+		using (var server = new Server()) dir = LoggedInWithAFriend(server);
+		string user = InFolder(dir, "facebook_user.json");
+		File.WriteAllText(user, File.ReadAllText(user).Replace("\"friends\":[", "\"friends\":[{\"id\":\"400\",\"name\":\"Lou\",\"installed\":true},"));
+		Play.Start(dataDir: dir);
+		Assert.NotNull(Commands.Find("node_level002").GetComponentInChildren<MetaMapFriendIndicator>());
+		Assert.Empty(Play.Errors);
+	}
+
 	// A friend who has played more levels than this version holds stands on its last node.
 	[Fact]
 	public void AFriendPastTheLastLevelStandsOnTheLastNode() {

@@ -89,6 +89,10 @@ namespace Endure
 
                                          intervalChecker.setLastEventTime();
                                          loadCallback(EndureResponseStatus.Success, idToDto);
+                                     },
+                                     delegate(string error)
+                                     {
+                                         loadCallback(EndureResponseStatus.ServerError, new Dictionary<string, T>());
                                      });
         }
     }
