@@ -285,6 +285,7 @@ public class PhysShapePoly : PhysShape
 
         mNeedInitRotatedFromPoints = false;
         mNeedSetPos = false;
+        _lineInitsDeferred = false;
 
         float cosTheta = Mathf.Cos(iRad);
         float sinTheta = Mathf.Sin(iRad);
@@ -315,6 +316,7 @@ public class PhysShapePoly : PhysShape
     /// <param name="iRad"></param>
     public void DelayedInitRotatedFromPoints(float iRad)
     {
+        mRad = iRad;
         mLeft = mTop = 1e12f;
         mRight = mBottom = -mLeft;
 
@@ -358,9 +360,12 @@ public class PhysShapePoly : PhysShape
         mLeft = mTop = 1e12f;
         mRight = mBottom = -mLeft;
 
+        float cosTheta = Mathf.Cos(mRad);
+        float sinTheta = Mathf.Sin(mRad);
         for (int count = mPointsLength, i = 0; i < count; ++i)
         {
             SexyVector2 p = mPoints[i];
+            p = new SexyVector2(p.x * cosTheta + p.y * sinTheta + mx, p.y * cosTheta - p.x * sinTheta + my);
             if (p.x < mLeft)
             {
                 mLeft = p.x;
@@ -682,8 +687,7 @@ public class PhysShapePoly : PhysShape
         }
         else
         {
-            mPoints[mPointIndex] = p1;
-            mPointIndex++;
+            AddPoint(p1.x, p1.y);
         }
         InitFromPoints(true);
     }

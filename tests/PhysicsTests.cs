@@ -141,15 +141,41 @@ public class PhysicsTests {
 	public void PolyWhosePlacementIsPendingCollidesWithItsEdges() {
 		SlimeDrop ball = Drop(2f, 1.5f);
 		Setup(gravity: 0f);
-		// A box as Key builds it: points around its position, outward lines set up later, then placed.
-		PhysShapePoly box = _world.CreateShape_Poly(false, 5);
-		box.AddPoints(new[] { new Vector3(-0.5f, -0.5f), new Vector3(-0.5f, 0.5f), new Vector3(0.5f, 0.5f), new Vector3(0.5f, -0.5f), new Vector3(-0.5f, -0.5f) });
-		if (!box.EnsureOutward(true)) box.InitFromPoints(false);
-		box.SetPos(2f, 0f);
+		PhysShapePoly box = Box(2f);
 		Circle(ball).SetVelocity(0f, -50f);
 		Step();
 		Assert.True(Circle(ball).GetYPos() >= 0.69f && Circle(ball).mvy > 0f, "the ball went into the box");
 		Assert.Equal(1, box.GetPhysicsFrameLastCollidedWith(Circle(ball)));
+	}
+
+	[Fact]
+	public void APolyClosedOrRotatedAfterItsPointsCollidesWhereItStands() {
+		SlimeDrop under = Drop(0f, -7f), onRotated = Drop(20.05f, 1.5f), onDelayed = Drop(-19.95f, 1.5f);
+		Setup(gravity: 0f);
+		// An outline left open at its bottom edge, in an array with no room for the closing point.
+		PhysShapePoly big = _world.CreateShape_Poly(false, 4);
+		big.AddPoints(new[] { new Vector3(-6f, -6f), new Vector3(-6f, 6f), new Vector3(6f, 6f), new Vector3(6f, -6f) });
+		big.Close();
+		big.EnsureOutward(true);
+		PhysShapePoly rotated = Box(20f), delayed = Box(-20f);
+		rotated.SetRotation(Mathf.PI / 4f);
+		delayed.DelayedInitRotatedFromPoints(Mathf.PI / 4f);
+		Circle(under).SetVelocity(0f, 50f);
+		foreach (SlimeDrop d in new[] { onRotated, onDelayed }) Circle(d).SetVelocity(0f, -50f);
+		Step();
+		Assert.True(Circle(under).GetYPos() <= -6.19f && Circle(under).mvy < 0f, "the ball went through the closing edge");
+		// The diamonds' top corners stand at 0.71, so those balls bounce from higher than off a flat top at 0.5.
+		foreach (SlimeDrop d in new[] { onRotated, onDelayed })
+			Assert.True(Circle(d).GetYPos() > 1.1f && Circle(d).mvy > 0f, "the ball missed the diamond's top corner");
+	}
+
+	// A unit box as Key builds it: points around its position, outward lines set up later, then placed at x.
+	PhysShapePoly Box(float x) {
+		PhysShapePoly box = _world.CreateShape_Poly(false, 5);
+		box.AddPoints(new[] { new Vector3(-0.5f, -0.5f), new Vector3(-0.5f, 0.5f), new Vector3(0.5f, 0.5f), new Vector3(0.5f, -0.5f), new Vector3(-0.5f, -0.5f) });
+		if (!box.EnsureOutward(true)) box.InitFromPoints(false);
+		box.SetPos(x, 0f);
+		return box;
 	}
 
 	// The level's Managers object with the parts the physics uses; balls and walls are the game's components.
