@@ -294,10 +294,7 @@ public class FirePit : PegglePhysicsComponent, ABTestable
 		_collisionsEnabled = reader.ReadBoolean();
 		_ballsLeftToKill = reader.ReadInt32();
 
-		if (_ballsLeftToKill > 0)
-		{
-			UpdateStateAndVisuals();
-		}
+		UpdateStateAndVisuals();
 	}
 
 	public string GetABTestResourceID()
